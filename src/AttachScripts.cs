@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class AttachScripts : MonoBehaviour 
+{
+	public UnitType type;
+	
+	void Start() 
+	{
+	    
+	}
+}

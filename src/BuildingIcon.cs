@@ -1,0 +1,33 @@
+using UnityEngine;
+
+public class BuildingIcon : GUIItem
+{
+    [SerializeField] private UI2DSprite icon;
+    [SerializeField] private UILabel label;
+
+    /// <summary>
+    /// Keeps the sprite's aspect ratio at the fixed width; a count label appears only for amounts
+    /// above one, as "x3".
+    /// </summary>
+    public void Set(int index, Sprite icon, int amount = 0)
+    {
+        this.index = index;
+
+        this.icon.sprite2D = icon;
+
+        if (icon)
+        {
+            this.icon.height = (int)(this.icon.width * (icon.bounds.extents.y / icon.bounds.extents.x));
+        }
+
+        if (amount > 1)
+        {
+            NGUITools.SetActive(label.cachedGameObject, true);
+            label.text = "x" + amount;
+        }
+        else
+        {
+            NGUITools.SetActive(label.cachedGameObject, false);
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using UnityEngine;
+
+public class LootableBuilding : BattleBuilding {
+    public ResourceType resourceType;
+    public int amount;
+    int baseAmount;
+
+    BattleUManager uManager;
+
+    protected override void Start() {
+        base.Start();
+        // The starting amount is the reference for how much loot each point of HP is worth.
+        baseAmount = amount;
+        uManager = Static.instance.uManager as BattleUManager;
+    }
+
+    public override void TakeDamage(int damageTaken) {
+        if (dead) return;
+        base.TakeDamage(damageTaken);
+        // redefine amount of resources
+        float percent = (float)HP / data.maxHP[idx];
+        int amToSab = Mathf.CeilToInt(amount - percent * baseAmount);
+        if (amToSab <= 1) return;
+        amount -= amToSab;
+        
+        
+        PPlayer.resources[resourceType] += amToSab;
+        uManager.resourcesLoot[resourceType] += amToSab;
+        GUIManager.instance.SpawnResourceParticles(transform.position, amToSab, resourceType);
+        GUIManager.instance.UpdateLoot();
+    }
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Portal uses CityBuilding behaviour unchanged.
+/// </summary>
+public class Portal : CityBuilding
+{
+
+}
