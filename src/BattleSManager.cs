@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Random = UnityEngine.Random;
-using Vectrosity;
 using Pathfinding.Util;
 
 public class BattleSManager : SceneManager
