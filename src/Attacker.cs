@@ -269,11 +269,11 @@ public class Attacker : Mover
 		movePath.Clear();
   		// The jump lands on the opposite side of the wall bounds; Update walks there until within
   		// 0.1.
-  		movePath.Add(trans.position.RevertClosestPoint((Bounds)targetBounds));
+  		movePath.Add(GeomUtil.RevertClosestPoint(trans.position, (Bounds)targetBounds));
 		
 		startJumpPoint = trans.position;
 		
-		debugPoint = trans.position.GetClosestPoint((Bounds)targetBounds);
+		debugPoint = GeomUtil.GetClosestPoint(trans.position, (Bounds)targetBounds);
 		target = null;
 	}
 

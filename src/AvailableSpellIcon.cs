@@ -10,7 +10,7 @@ public class AvailableSpellIcon : SpellIcon
     /// Fills the slot at the given index; a null icon marks an empty slot, which hides the
     /// available fold but still shows the empty fold when available.
     /// </summary>
-    public void Set(int index, bool available, Sprite icon, EventHandler cancelFunc, int id)
+    public void Set(int index, bool available, Sprite icon = null, EventHandler cancelFunc = null, int id = 0)
     {
         this.index = index;
         this.id = id;

@@ -121,7 +121,7 @@ public static class BattlesExtension
         }
     }
 
-    public static void StartEmission(this Transform transform, bool loop)
+    public static void StartEmission(this Transform transform, bool loop = true)
     {
         particleSystems = transform.GetComponentsInChildren<ParticleSystem>();
         rootParticleSystem = transform.particleSystem;

@@ -793,7 +793,7 @@ public class GUIManager : MonoBehaviour
 			buildingInfoButton.transform.localPosition = Vector3.zero;
 	}
 
-	public void SelectBuilding( CityBuilding cityBuilding, bool showMenu )
+	public void SelectBuilding( CityBuilding cityBuilding, bool showMenu = true )
 	{
 		// if construction is in progress then try to cancel it and, if successful, replace it with selected one
 		if ( currentConstruction )
@@ -2257,7 +2257,7 @@ public class GUIManager : MonoBehaviour
 		// left, it turns the timer to its warning look on every frame.
 		while (true)
 		{
-			float timeLeft = Mathf.Max(BattleSManager.combatTimeLeft, 0f);
+			float timeLeft = Mathf.Max((float)BattleSManager.combatTimeLeft, 0f);
 
 			if (timeLeft <= 15f)
 			{
@@ -2608,7 +2608,7 @@ public class GUIManager : MonoBehaviour
 
 	private List<BoxCollider2D> colliders = new List<BoxCollider2D>();
 	private List<BoxCollider2D> persistentColliders = new List<BoxCollider2D>();
-	public void ToggleGUI(bool enabled, UIButton[] exeptions)
+	public void ToggleGUI(bool enabled, UIButton[] exeptions = null)
 	{
 		StartCoroutine(ToggleGUIRoutine(enabled, exeptions));
 	}
@@ -3000,7 +3000,8 @@ public class GUIManager : MonoBehaviour
 		Unit,
 		BarrackFinish,
 		GemButton,
-		ConstructionConfirm
+		ConstructionConfirm,
+		Tap
 	}
 
 	#endregion

@@ -530,7 +530,7 @@ public class GameCamera : MonoBehaviour
     private static float shakeEndTime = 0;
     public AnimationCurve showApproachCurve;
 
-    public static void SetCameraShake(float force, bool stackShake, float duration)
+    public static void SetCameraShake(float force, bool stackShake, float duration = 0.5f)
     {
         shakeEndTime = Time.time + duration;
         if (!stackShake)

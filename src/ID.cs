@@ -108,5 +108,9 @@ public enum ID
 	FlameTower = 115,
 
 
-	TowerFlame_Base = 116
+	TowerFlame_Base = 116,
+
+	Barracks = HumanCamp,
+	Map = Portal,
+	MageTower = SpellBook
 };

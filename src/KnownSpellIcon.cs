@@ -13,7 +13,7 @@ public class KnownSpellIcon : SpellIcon
     /// Unavailable icons are drawn taller, 84 instead of 72, with no frame and a disabled add
     /// button.
     /// </summary>
-    public void Set(int index, bool available, Sprite icon, SpellIcon.EventHandler infoButtonFunc, SpellIcon.EventHandler addSpellButton, bool active,int id)
+    public void Set(int index, bool available, Sprite icon, SpellIcon.EventHandler infoButtonFunc = null, SpellIcon.EventHandler addSpellButton = null, bool active = false, int id = 0)
     {
         this.index = index;
         this.id = id;

@@ -282,7 +282,7 @@ public class PopupGUI : MonoBehaviour
 		buttonSprite.sprite2D = enabled ? onSprite : offSprite;
 	}
 	
-	public void ShowReturnToTownConfirm (EventHandler onConfirm, EventHandler onCancel)
+	public void ShowReturnToTownConfirm (EventHandler onConfirm, EventHandler onCancel = null)
 	{
 		characterConfirmConfirmLabel.localize.key = "gui_townreturnconfirm_confirm";
 		characterConfirmConfirmLabel.Localize();
@@ -310,7 +310,7 @@ public class PopupGUI : MonoBehaviour
 		this.onCancel = onCancel;
 	}
 	
-	public void ShowDefenseConfirm (EventHandler onConfirm, EventHandler onCancel)
+	public void ShowDefenseConfirm (EventHandler onConfirm, EventHandler onCancel = null)
 	{
 		characterConfirmConfirmLabel.localize.key = "gui_towndefense_confirm";
 		characterConfirmConfirmLabel.Localize();

@@ -37,6 +37,8 @@ public class Static : MonoBehaviour
 		{
 			instance=this;
 			DontDestroyOnLoad(this);
+			InitGameDB();
+			InitPlayerDB();
 			
 			LayersManager.Init();
 			// Pathfinding is enabled here, after this object exists, rather than left to start by
@@ -48,9 +50,9 @@ public class Static : MonoBehaviour
 		
 	}
 	
-	private void InitGameDB() {}
+	private void InitGameDB() { Item.Load(); }
 	
-	private void InitPlayerDB() {}
+	private void InitPlayerDB() { Resources.Load<PlayerProfile>(Player.defaultProfile).Apply(); }
 	
 	void Start()
 	{

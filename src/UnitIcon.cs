@@ -24,7 +24,7 @@ public class UnitIcon : GUIItem
     /// Inactive icons route presses to a warning unless alwaysClickable; with a custom format,
     /// negative amounts also show.
     /// </summary>
-    public void SetUnitIcon(int index, int amount, Sprite portraitSprite, CityMeleeData ut, EventHandler onUnitButtonPress, EventHandler infoButtonFunc, bool showInfoButton, bool active = true, string format = null, bool alwaysClickable = false)
+    public void SetUnitIcon(int index, int amount, Sprite portraitSprite, CityMeleeData ut = null, EventHandler onUnitButtonPress = null, EventHandler infoButtonFunc = null, bool showInfoButton = false, bool active = true, string format = null, bool alwaysClickable = false)
     {
         this.index = index;
 

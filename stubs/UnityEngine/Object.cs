@@ -44,7 +44,9 @@ namespace UnityEngine
 				if (type.IsAssignableFrom(typeof(GameObject))) found.Add(go);
 				foreach (Component c in go.components) if (type.IsInstanceOfType(c) && c) found.Add(c);
 			}
-			return found.ToArray();
+			Array typed = Array.CreateInstance(type, found.Count);
+			Array.Copy(found.ToArray(), typed, found.Count);
+			return (Object[])typed;
 		}
 		public static T FindObjectOfType<T>() where T : Object { return FindObjectsOfType<T>().FirstOrDefault(); }
 	}

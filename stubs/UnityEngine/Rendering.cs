@@ -136,7 +136,7 @@ namespace UnityEngine
 			if (time >= duration) { if (loop) time -= duration; else { time = duration; Stop(); } }
 		}
 		public bool isPlaying { get { return playing; } }
-		public void Play() { playing = true; stoppedAt = -1f; }
+		public void Play() { if (!playing) time = 0; playing = true; stoppedAt = -1f; }
 		public void Stop() { if (playing) { playing = false; stoppedAt = Time.time; } }
 		public void Clear(bool withChildren) { stoppedAt = -1f; }
 		public bool IsAlive(bool withChildren)

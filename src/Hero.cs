@@ -1,0 +1,106 @@
+using UnityEngine;
+using System.Collections.Generic;
+using Pathfinding;
+
+/// <summary>
+/// Explore-map hero: walks an A* path to a point, and its sidekick keeps up with it.
+/// </summary>
+public class Hero : Mover
+{
+	public Hero sidekick;
+	public bool moved;
+
+	const float followDistance = 0.8f;
+
+	List<Vector3> movePath = new List<Vector3>();
+	int curPoint;
+	Vector3 goal;
+	bool exactPoint;
+	bool alone;
+	float nextPathTime;
+	float nextFollowTime;
+
+	/// <summary>
+	/// instantPath: a new order, pathed at once (a held press asks every frame and is repathed a few
+	/// times a second). alone: the sidekick stays behind. exactPoint: the walk ends on the point
+	/// itself, not on the centre of its node.
+	/// </summary>
+	public void MoveToPoint(Vector3 point, bool instantPath = false, bool alone = false, bool exactPoint = false)
+	{
+		if (!instantPath && moved && Time.time < nextPathTime)
+			return;
+
+		nextPathTime = Time.time + 0.25f;
+		goal = point;
+		this.exactPoint = exactPoint;
+		this.alone = alone;
+
+		var path = ABPath.Construct(trans.position, point, OnPathCalc, false);
+		AstarPath.StartPath(path, instantPath);
+	}
+
+	private void OnPathCalc(Path p)
+	{
+		if (this == null)
+			return;
+
+		if (p.vectorPath.Count > 1)
+			Modify.Funnel(p);
+		movePath = p.vectorPath;
+
+		if (movePath.Count == 0)
+		{
+			Stay();
+			return;
+		}
+
+		if (exactPoint)
+			movePath[movePath.Count - 1] = goal;
+		// The first point is the start node, which the hero already stands on.
+		curPoint = movePath.Count > 1 ? 1 : 0;
+		moved = true;
+		CheckAnimDirection(movePath[curPoint]);
+	}
+
+	public void Stay()
+	{
+		moved = false;
+		changeAnim(anim.stay);
+	}
+
+	protected virtual void Update()
+	{
+		if (!moved)
+			return;
+
+		if (!alone && sidekick != null && Time.time >= nextFollowTime)
+			Follow();
+
+		if ((trans.position - movePath[curPoint]).sqrMagnitude > 0.0001f)
+			MoveTo(movePath[curPoint]);
+		else if (curPoint < movePath.Count - 1)
+		{
+			curPoint++;
+			CheckAnimDirection(movePath[curPoint]);
+		}
+		else
+		{
+			Stay();
+			if (!alone && sidekick != null)
+				Follow();
+		}
+	}
+
+	/// <summary>
+	/// Twice a second, and on arrival, a sidekick farther than followDistance walks to a spot that
+	/// far from the hero, on its own side.
+	/// </summary>
+	void Follow()
+	{
+		nextFollowTime = Time.time + 0.5f;
+		Vector3 offset = sidekick.transform.position - trans.position;
+		offset.y = 0f;
+		if (offset.sqrMagnitude > followDistance * followDistance)
+			sidekick.MoveToPoint(trans.position + offset.normalized * followDistance, true, false, true);
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Held by BattleSManager; it has no behaviour of its own.
+/// </summary>
+public class TileHandler : MonoBehaviour
+{
+}
