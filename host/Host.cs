@@ -38,8 +38,9 @@ public static class Host
 
 	static string FindResources()
 	{
-		for (string dir = AppContext.BaseDirectory; dir != null; dir = System.IO.Path.GetDirectoryName(dir))
-			if (Directory.Exists(System.IO.Path.Combine(dir, "src", "Resources"))) return System.IO.Path.Combine(dir, "src", "Resources");
+		foreach (string start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
+			for (string dir = start; dir != null; dir = System.IO.Path.GetDirectoryName(dir))
+				if (Directory.Exists(System.IO.Path.Combine(dir, "src", "Resources"))) return System.IO.Path.Combine(dir, "src", "Resources");
 		return System.IO.Path.Combine("src", "Resources");
 	}
 
