@@ -73,10 +73,11 @@ public static class Host
 				case "click": output = Click(string.Join(" ", a.Skip(1))); break;
 				case "drag": Drag(Ground(a, 1), Ground(a, 3)); break;
 				case "key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), a[1], true)); Engine.Run(settle); break;
+				case "wheel": Input.SetAxis("Mouse ScrollWheel", float.Parse(a[1], CultureInfo.InvariantCulture)); Engine.Run(settle); break;
 				case "wait": Engine.Run(float.Parse(a[1], CultureInfo.InvariantCulture)); break;
 				case "screen": output = Screen(); break;
 				case "quit": Engine.quitRequested = true; break;
-				default: output = "unknown command: " + a[0] + " (tap X Z, click NAME, drag X1 Z1 X2 Z2, key KEY, wait SECONDS, screen, quit)\n"; break;
+				default: output = "unknown command: " + a[0] + " (tap X Z, click NAME, drag X1 Z1 X2 Z2, key KEY, wheel AMOUNT, wait SECONDS, screen, quit)\n"; break;
 			}
 		}
 		catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentException)
@@ -153,7 +154,10 @@ public static class Host
 	public static string Screen()
 	{
 		var s = new StringBuilder();
-		s.AppendFormat("scene {0}, time {1:0.0}s\n", Application.loadedLevelName, Time.time);
+		s.AppendFormat("scene {0}, time {1:0.0}s{2}\n", Application.loadedLevelName, Time.time,
+			CloudsTransition.inst && CloudsTransition.inst.isPlaying ? (CloudsTransition.inst.isIntermStep ? ", clouds opening" : ", clouds closing") : "");
+		Camera cam = Camera.main;
+		s.AppendFormat(CultureInfo.InvariantCulture, "camera on {0}, size {1:0.0}\n", Flat(cam.transform.position + 50 * cam.transform.forward), cam.orthographicSize);
 		s.Append("resources:");
 		foreach (var r in PPlayer.resources)
 		{
@@ -162,7 +166,7 @@ public static class Host
 			if (Production.resourceLimits != null && Production.resourceLimits.TryGetValue(r.Key, out limit) && limit < int.MaxValue) s.Append("/" + limit);
 		}
 		s.Append("\ninterface:\n");
-		foreach (GameObject root in Object.FindObjectsOfType<GameObject>().Where(g => g.layer == LayersManager.guiLayer && (g.transform.parent == null || g.transform.parent.gameObject.layer != LayersManager.guiLayer)))
+		foreach (GameObject root in Object.FindObjectsOfType<GameObject>().Where(g => g.layer == LayersManager.guiLayer && !InGui(g.transform.parent)))
 			Gui(root.transform, 1, s);
 		if (Static.instance && Static.instance.uManager)
 		{
@@ -170,6 +174,10 @@ public static class Host
 			foreach (Unit u in Static.instance.uManager.getAllUnits().Where(u => u && u.gameObject.activeInHierarchy))
 				s.Append("  " + Describe(u) + "\n");
 		}
+		// What a battle leaves on the field: graves, ghosts, explosions, ruins (the pooled combat effects).
+		var effects = Object.FindObjectsOfType<SpawnPool>().Where(p => p.poolName == "Combat").SelectMany(p => p.transform.Cast<Transform>())
+			.Where(t => t.gameObject.activeSelf).GroupBy(t => t.name.Replace("(Clone)", "")).Select(g => g.Key + " x" + g.Count()).ToArray();
+		if (effects.Length > 0) s.Append("effects: " + string.Join(", ", effects) + "\n");
 		var taps = Object.FindObjectsOfType<Collider>().Where(c => c.gameObject.layer == LayersManager.clickableLayer && !c.GetComponent<Unit>()).ToArray();
 		if (taps.Length > 0)
 		{
@@ -179,17 +187,22 @@ public static class Host
 		return s.ToString();
 	}
 
+	static bool InGui(Transform t) { return t != null && (t.gameObject.layer == LayersManager.guiLayer || InGui(t.parent)); }
+
 	static string Flat(Vector3 p) { return string.Format(CultureInfo.InvariantCulture, "({0:0.#}, {1:0.#})", p.x, p.z); }
 
 	static void Gui(Transform t, int depth, StringBuilder s)
 	{
-		if (!t.gameObject.activeInHierarchy || t.localScale.x == 0) return;
+		// A panel faded out to nothing hides what it holds.
+		UIPanel panel = t.GetComponent<UIPanel>();
+		if (!t.gameObject.activeInHierarchy || t.localScale.x == 0 || panel != null && panel.alpha == 0) return;
 		UILabel label = t.GetComponent<UILabel>();
 		UIButton button = t.GetComponent<UIButton>();
 		UIToggle toggle = t.GetComponent<UIToggle>();
 		var parts = new List<string>();
-		if (button != null && button.isEnabled) parts.Add("[" + t.name + "]");
-		if (label != null && !string.IsNullOrEmpty(label.text)) parts.Add(t.name + " \"" + label.text.Replace("\n", " ") + "\"");
+		// A button the tutorial locked (moved off the interface layer) takes no clicks.
+		if (button != null && button.isEnabled && t.gameObject.layer == LayersManager.guiLayer) parts.Add("[" + t.name + "]");
+		if (label != null && label.enabled && !string.IsNullOrEmpty(label.text)) parts.Add(t.name + " \"" + label.text.Replace("\n", " ") + "\"");
 		if (toggle != null && toggle.value && button == null) parts.Add("(" + t.name + " on)");
 		if (parts.Count > 0) s.Append(new string(' ', depth * 2) + string.Join(" ", parts) + "\n");
 		foreach (Transform child in t) Gui(child, parts.Count > 0 ? depth + 1 : depth, s);

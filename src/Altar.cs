@@ -55,7 +55,7 @@ public class Altar : MonoBehaviour {
 	}
 
 	public void unlock(){
-		if(state == AltarState.unactive  ){
+		if(state == AltarState.empty  ){
 			state = AltarState.off;
 			anim.Play(state.ToString());
 			gemIcon.sprite = haveGem;

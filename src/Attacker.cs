@@ -270,6 +270,7 @@ public class Attacker : Mover
   		// The jump lands on the opposite side of the wall bounds; Update walks there until within
   		// 0.1.
   		movePath.Add(GeomUtil.RevertClosestPoint(trans.position, (Bounds)targetBounds));
+		curPoint = 0;
 		
 		startJumpPoint = trans.position;
 		

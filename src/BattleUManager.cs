@@ -156,7 +156,8 @@ public class BattleUManager : UnitManager
 				victims[unitStack.id]=0;
 			}
 			victims[unitStack.id]++;
-
+		}
+		if (unit.team == UnitTeam.Attackers) {
 			// Attackers lose only when no barrack stack has units left and no attacker is still
 			// alive on the field.
 			if(PItem.GetAll<PBarrack>().FindAll(delegate(PBarrack barrack) {

@@ -38,8 +38,8 @@ public class BorderClouds : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// The given altar ID counts as switched on even if its state has not changed yet, and the
-	/// ignore is cleared again afterwards.
+	/// The given altar ID counts as switched on even if its state has not changed yet (unless it
+	/// still waits for its key), and the ignore is cleared again afterwards.
 	/// </summary>
 	public void check(int dummy){
 		ignore = dummy;
@@ -54,7 +54,7 @@ public class BorderClouds : MonoBehaviour
 	public void check()
 	{
 		foreach(Altar a in alts){
-			if(a.state!=AltarState.on && a.ID!=ignore)
+			if(a.state!=AltarState.on && (a.ID!=ignore || a.state==AltarState.empty))
 				return;
 		}
 		foreach(MapEnemy e in enem){

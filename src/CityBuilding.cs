@@ -166,8 +166,11 @@ public class CityBuilding : UniqueUnit
 	{
 		if (!locked)
 		{
-			if (tutorialProgress != null)
-				tutorialProgress();
+			// One-shot, like onSelect: a later tap must not play the tutorial step again.
+			GUIManager.DialogEventHandler progress = tutorialProgress;
+			tutorialProgress = null;
+			if (progress != null)
+				progress();
 	
 			ActivateBuilding();
 		}

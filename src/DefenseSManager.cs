@@ -20,8 +20,8 @@ public class DefenseSManager : BattleSManager
 	/// <param name="victory">If enemy forces were neutralized.</param>
 	public override void BattleFinal(bool victory)
 	{
-		// The reward is granted on every call, whether or not the battle actually ends here.
-		generator.getReward();
+		// Each won wave pays its reward.
+		if (victory) generator.getReward();
 		
 		if (uManager == null)
 		{
@@ -39,7 +39,8 @@ public class DefenseSManager : BattleSManager
 			base.BattleFinal(victory);
 		} else {
 				// If waves remain and the player has not lost, the battle pauses and the combat
-				// menu is shown again for the next wave.
+				// menu is shown again for the next wave; this wave's timer stops.
+				StopAllCoroutines();
 				PauseCombat();
 				StartGame();
 		}

@@ -910,14 +910,14 @@ public class GUIInfoWindow : Window
         // earlier SetToBuildingUpgrade.
         UnsetBuildingUpgrade();
 
+        // The flag is cleared before the first RefreshPayWindow, so that call pays at once
+        // instead of returning early.
+        refreshPayWindowDone = false;
         RefreshPayWindow();
         // Removing before adding keeps a single tick handler. The handler reruns Pay every tick so
         // the quoted wait time stays current.
         Production.onTick -= RefreshPayWindow;
         Production.onTick += RefreshPayWindow;
-        // The flag is cleared after the first RefreshPayWindow has already run. Clearing it last
-        // keeps that first call from returning early.
-        refreshPayWindowDone = false;
     }
 
     public void SetToBuildingUpgrade(
@@ -933,10 +933,10 @@ public class GUIInfoWindow : Window
         mode = GUIInfoWindowMode.Building;
         Subscribe();
 
+        refreshPayWindowDone = false;
         RefreshPayWindow();
         Production.onTick -= RefreshPayWindow;
         Production.onTick += RefreshPayWindow;
-        refreshPayWindowDone = false;
     }
 
     public void UnsetBuildingUpgrade()

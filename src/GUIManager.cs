@@ -750,6 +750,7 @@ public class GUIManager : MonoBehaviour
 
 	void DefenseConfirm ()
 	{
+		HideSelectMenu();
 		var param = new SceneParam {sceneName = "DefenseScene"};
 		Static.instance.LoadScene(param);
 	}
@@ -793,7 +794,7 @@ public class GUIManager : MonoBehaviour
 			buildingInfoButton.transform.localPosition = Vector3.zero;
 	}
 
-	public void SelectBuilding( CityBuilding cityBuilding, bool showMenu = true )
+	public void SelectBuilding( CityBuilding cityBuilding, bool showMenu = false )
 	{
 		// if construction is in progress then try to cancel it and, if successful, replace it with selected one
 		if ( currentConstruction )
@@ -1440,8 +1441,8 @@ public class GUIManager : MonoBehaviour
 			int typeIndex = (int)pair.Key - 1;
 			if (typeIndex < cityResourceBars.Length)
 			{
-				cityResourceBars[typeIndex].NewValue(pair.Value);
 				cityResourceBars[typeIndex].SetLimit(Production.resourceLimits[pair.Key]);
+				cityResourceBars[typeIndex].NewValue(pair.Value);
 			}
 		}
 	}
@@ -2735,13 +2736,16 @@ public class GUIManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// After the tutorial callback runs, the whole GUI is unlocked again.
+	/// The tutorial callback runs once (a later press of a button that keeps the wrapper does
+	/// nothing); then the whole GUI is unlocked again.
 	/// </summary>
 	public void CallbackWrap()
 	{
 		if (call != null)
 		{
-			call();
+			DialogEventHandler once = call;
+			call = null;
+			once();
 		}
 		ToggleGUI(true, null);
 	}

@@ -17,6 +17,8 @@ public class Hero : Mover
 	Vector3 goal;
 	bool exactPoint;
 	bool alone;
+	// Walking on the hero's Follow, not on an order of its own (an altar for the enchantress).
+	bool following;
 	float nextPathTime;
 	float nextFollowTime;
 
@@ -31,6 +33,7 @@ public class Hero : Mover
 			return;
 
 		nextPathTime = Time.time + 0.25f;
+		following = false;
 		goal = point;
 		this.exactPoint = exactPoint;
 		this.alone = alone;
@@ -93,14 +96,19 @@ public class Hero : Mover
 
 	/// <summary>
 	/// Twice a second, and on arrival, a sidekick farther than followDistance walks to a spot that
-	/// far from the hero, on its own side.
+	/// far from the hero, on its own side, unless it is walking on an order of its own.
 	/// </summary>
 	void Follow()
 	{
 		nextFollowTime = Time.time + 0.5f;
+		if (sidekick.moved && !sidekick.following)
+			return;
 		Vector3 offset = sidekick.transform.position - trans.position;
 		offset.y = 0f;
 		if (offset.sqrMagnitude > followDistance * followDistance)
+		{
 			sidekick.MoveToPoint(trans.position + offset.normalized * followDistance, true, false, true);
+			sidekick.following = true;
+		}
 	}
 }

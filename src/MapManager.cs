@@ -174,14 +174,14 @@ public class MapManager : MonoBehaviour
 				aA.AddClip(rise, "up");
 				aA.Play("up");
 			}
-			// Each group rises, then after 0.4 s becomes walkable; after 0.1 s more, any group
-			// holding loot is made walkable only if that loot is looted.
+			// Each group rises, then after 0.4 s becomes walkable; after 0.1 s more, the area of
+			// each loot it holds is made walkable only if that loot is looted.
 			yield return new WaitForSeconds(0.4f);
 			Utils.ApplyNavArea(aG.collider.bounds, true, 0);
 			yield return new WaitForSeconds(0.1f);
 			foreach(Loot l in aG.GetComponentsInChildren<Loot>())
 			{
-				Utils.ApplyNavArea(aG.collider.bounds, l.isLooted, 0);
+				Utils.ApplyNavArea(l.GetBounds(), l.isLooted, 0);
 			}	
 		}
 	}

@@ -54,8 +54,13 @@ public class Production : MonoBehaviour
 	void Awake()
 	{
 		// A second Static copy removes itself; the first one keeps the instance.
-		if (instance == null)
-			instance = this;
+		if (instance != null)
+			return;
+		instance = this;
+		// A game that starts anew keeps no work of an earlier one.
+		upgrades.Clear();
+		tasks.Clear();
+		mineFractions.Clear();
 	}
 
 	void OnDestroy()
@@ -523,6 +528,10 @@ public class Production : MonoBehaviour
 		if (onResourceChange != null)
 			onResourceChange(type, value);
 		FloatingGUI.instance.SetMineWarnings(type);
+		// The storages of that resource show the new fill.
+		foreach (var store in Store.storeList)
+			if (store.type == type)
+				store.RefreshGoodAmount();
 	}
 
 	public static void AddToPlayer(int[] resources)

@@ -57,16 +57,16 @@ public class SceneBasic
 		{
 			foreach (var item in triggers)
 			{
-				// Only the trigger matching the finished building unsubscribes and clears the
-				// highlight.
+				// Only the trigger matching the finished building unsubscribes, clears the
+				// highlight and plays the step.
 				if (item.type == TriggerType.buildingBuild && (int)item.buildingID == dummy.data.getID())
 				{
 					Production.onBuildingUpgradeDone -= play;
 					GUIManager.BuildingToggleHighlight(ID.None);
+					play();
 				}
 			}
 		}
-		play();
 	}
 
 	public virtual void play()

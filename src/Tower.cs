@@ -27,6 +27,9 @@ public class Tower : BattleBuilding
 		float min = data.attackRange;
 		foreach (DamageDealer enemy in uManager.GetEnemies(team))
 		{
+			// Units stopped at the end of the battle (BattleUManager.stopAllUnits) are left alone.
+			if (!enemy.enabled)
+				continue;
 			float dist = Vector3.Distance(transform.position, enemy.transform.position);
 			if (dist <= min)
 			{

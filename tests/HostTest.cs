@@ -17,6 +17,12 @@ public abstract class HostTest : IDisposable
 		PlayerPrefs.Reload();
 		Debug.quiet = true;
 		Debug.errors.Clear();
+		// As in a fresh process, the game's static events (Production.onTick, onUnitPop...) start empty:
+		// the last test's destroyed windows must not hear this game.
+		foreach (var f in typeof(Production).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters)
+			.SelectMany(t => t.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+			.Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType) && !f.IsInitOnly && !f.IsLiteral))
+			f.SetValue(null, null);
 		Host.Start(Path.Combine(Path.GetDirectoryName(Source()), "..", "src", "Resources"));
 	}
 

@@ -167,17 +167,17 @@ namespace Pathfinding
 			return x < 0 || z < 0 || x >= width || z >= depth ? null : nodes[z * width + x];
 		}
 
-		// The walkable node nearest to p (its own cell's node when walkable); null if none.
-		public GridNode GetNearest(Vector3 p)
+		// The walkable node nearest to p (its own cell's node when walkable), of the given nodes only if any; null if none.
+		public GridNode GetNearest(Vector3 p, HashSet<GraphNode> within = null)
 		{
 			GridNode best = NodeAt(p);
-			if (best != null && best.Walkable) return best;
+			if (best != null && best.Walkable && (within == null || within.Contains(best))) return best;
 			best = null;
 			float bestDist = float.MaxValue;
 			if (nodes != null)
 				foreach (GridNode n in nodes)
 				{
-					if (!n.Walkable) continue;
+					if (!n.Walkable || within != null && !within.Contains(n)) continue;
 					Vector3 d = (Vector3)n.position - p;
 					float dist = d.x * d.x + d.z * d.z;
 					if (dist < bestDist) { bestDist = dist; best = n; }

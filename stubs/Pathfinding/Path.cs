@@ -23,8 +23,12 @@ namespace Pathfinding
 			error = true;
 			GridNode s = g.GetNearest(start);
 			if (s == null) return -1;
+			// As the library's default path constraint does, each end is the nearest node of the start's area.
+			var area = new HashSet<GraphNode> { s };
+			var todo = new Stack<GraphNode>(area);
+			while (todo.Count > 0) todo.Pop().GetConnections(o => { if (area.Add(o)) todo.Push(o); });
 			var targets = new GridNode[ends.Length];
-			for (int i = 0; i < ends.Length; i++) targets[i] = g.GetNearest(ends[i]);
+			for (int i = 0; i < ends.Length; i++) targets[i] = g.GetNearest(ends[i], area);
 			if (System.Array.TrueForAll(targets, t => t == null)) return -1;
 			long step = (long)System.Math.Round(g.nodeSize * 1000);
 			System.Func<GridNode, long> h = n => {

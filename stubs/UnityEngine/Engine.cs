@@ -61,7 +61,8 @@ namespace UnityEngine
 		/// <summary>Destroys every object and forgets all engine state (between tests).</summary>
 		public static void Reset()
 		{
-			foreach (GameObject go in objects.ToArray()) if (go.transform.parent == null) DestroyNow(go);
+			// The scene goes first, then what lives across scenes, as when a level unloads before the player quits.
+			foreach (GameObject go in objects.OrderBy(g => g.keepOnLoad).ToArray()) if (go.transform.parent == null) DestroyNow(go);
 			objects.Clear(); behaviours.Clear(); routines.Clear(); pendingDestroy.Clear();
 			pendingLevel = null; quitRequested = false;
 			Resources.cache.Clear();

@@ -137,7 +137,7 @@ namespace UnityEngine
 		}
 		public void StopCoroutine(string methodName) { Engine.StopCoroutines(this, methodName); }
 		public void StopCoroutine(IEnumerator routine) { Engine.StopCoroutines(this, routine); }
-		public void StopAllCoroutines() { Engine.StopCoroutines(this, null); }
+		public void StopAllCoroutines() { Engine.StopCoroutines(this, (string)null); }
 		public void Invoke(string methodName, float time) { Engine.StartCoroutine(this, Engine.InvokeLater(this, methodName, time), "Invoke:" + methodName); }
 		public void CancelInvoke(string methodName) { Engine.StopCoroutines(this, "Invoke:" + methodName); }
 		public static void print(object message) { Debug.Log(message); }

@@ -1,0 +1,262 @@
+using System.Globalization;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Jobs 32-37: a generated battle, opened from the city as a map enemy opens it
+/// (ExploreSManager.OpenBattle), played by typed commands.</summary>
+public class BattleJobsTests : HostTest
+{
+	static BattleUManager Units { get { return Static.instance.uManager as BattleUManager; } }
+
+	static DamageDealer[] Team(UnitTeam team) { return Units.getUnitsByTeam(team).Where(u => u).ToArray(); }
+
+	static Unit Find(string name) { return Units.getAllUnits().Find(u => u && u.name == name); }
+
+	/// <summary>The text of the label on the interface object at that "parent/object" path.</summary>
+	static string Label(string path)
+	{
+		return Object.FindObjectsOfType<UILabel>().First(l => l.transform.parent.parent.name + "/" + l.transform.parent.name == path).text;
+	}
+
+	static string Tap(Vector3 p) { return string.Format(CultureInfo.InvariantCulture, "tap {0} {1}", p.x, p.z); }
+
+	/// <summary>A tap on the water east of the defenders' camp, the given cells beyond its shore.</summary>
+	static string TapWater(float beyond = 1)
+	{
+		Vector3 p = Find("OrcCamp").transform.position;
+		RaycastHit hit;
+		while (Physics.Raycast(new Ray(p + Vector3.up * 10, Vector3.down), out hit, 20, LayersManager.groundMask)) p.x += 1;
+		return Tap(p + Vector3.right * beyond);
+	}
+
+	/// <summary>Opens the battle from the city; the seed, set once the scene has loaded, fixes the generated map.</summary>
+	string Battle(int seed)
+	{
+		Static.instance.LoadScene(new SceneParam { sceneName = "BattleNextGen" });
+		while (Application.loadedLevelName != "BattleNextGen") Engine.Frame();
+		Random.seed = seed;
+		return Do("wait 3", "screen");
+	}
+
+	/// <summary>Starts the combat and lands the barrack's troops, then the hero (beyond the first boat), by the camp.</summary>
+	string Attack()
+	{
+		Do("click StartButton", "click Barracks/CombatIcon 0/SelectButton", TapWater());
+		return Do("click Heroes/CombatIcon 0/SelectButton", TapWater(6), "screen");
+	}
+
+	string WaitForResult(int seconds = 100)
+	{
+		for (int i = 0; i < seconds && !GUIManager.inCombatFinal; i++) Do("wait 1");
+		return Screen();
+	}
+
+	[Fact]
+	public void BattleMapIsGeneratedWithIslandsDefendersTowersWallsAndLoot()
+	{
+		string s = Battle(2);
+		Assert.StartsWith("scene BattleNextGen", s);
+		foreach (string part in new[] { "[StartButton]", "[RetreatButton]", "OrcCamp level 1", "GoblinMelee level 1", "GoblinRanged level 1", "ArrowTower level 1", "Wall level 1", "MineWood level 1" })
+			Assert.Contains(part, s);
+		Assert.DoesNotContain("Attackers", s);
+		Assert.True(Team(UnitTeam.Defenders).Length > 20);
+		// The units stand on the generated islands, which the walkable grid covers.
+		Assert.True(Object.FindObjectsOfType<Collider>().Count(c => c.gameObject.layer == LayersManager.groundLayer) > 10);
+		foreach (DamageDealer d in Team(UnitTeam.Defenders))
+			Assert.True(AstarPath.active.astarData.gridGraph.GetNearest(d.transform.position).Walkable);
+		NoErrors();
+	}
+
+	[Fact]
+	public void TroopsOfTheBarrackAndTheHeroLandByBoat()
+	{
+		Battle(2);
+		string s = Do("click StartButton", "screen");
+		Assert.Contains("Timer \"3:00\"", s);
+		Assert.DoesNotContain("[StartButton]", s);
+		s = Do("click Barracks/CombatIcon 0/SelectButton", TapWater(), "screen");
+		Assert.Equal(8, Team(UnitTeam.Attackers).Length);
+		Assert.Equal(5, s.Split('\n').Count(l => l.Contains("Swordman level 1") && l.Contains("Attackers")));
+		Assert.Equal(3, s.Split('\n').Count(l => l.Contains("Crossbow level 1") && l.Contains("Attackers")));
+		// The barrack's button is spent: a second tap lands nobody.
+		s = Do("click Barracks/CombatIcon 0/SelectButton", TapWater(6), "screen");
+		Assert.Equal(8, Team(UnitTeam.Attackers).Length);
+		s = Do("click Heroes/CombatIcon 0/SelectButton", TapWater(6), "screen");
+		Assert.Contains("Champion level 1", s);
+		Assert.Equal(9, Team(UnitTeam.Attackers).Length);
+		NoErrors();
+	}
+
+	[Fact]
+	public void TwoSpellsAreCastWithManaAndEachCastCostsMore()
+	{
+		// The mage tower's second slot gets the fireball.
+		Do("tap 6.5 6.5", "click InteractButton", "click KnownSpells/KnownSpellIcon 1/AddSpellButton", "click CloseButton");
+		Battle(2);
+		Attack();
+		Assert.Equal("4", Label("Spells/CombatIcon 0"));
+		Assert.Equal("5", Label("Spells/CombatIcon 1"));
+		for (int i = 0; i < 40 && Units.mana < 15; i++) Do("wait 1");
+
+		// Mana spent, seen through the handler the combat menu listens with.
+		var spent = new System.Collections.Generic.List<int>();
+		int last = Units.mana;
+		BattleUManager.ManaEventHandler menu = Units.onManaChanged;
+		Units.onManaChanged = m => { if (m < last) spent.Add(last - m); last = m; menu(m); };
+		Vector3 hero = Find("Champion").transform.position;
+		Do("click Spells/CombatIcon 0/SelectButton", Tap(hero), Tap(hero));
+		Assert.Equal("8", Label("Spells/CombatIcon 0"));
+		string s = Do("click Spells/CombatIcon 1/SelectButton", Tap(Team(UnitTeam.Defenders).First(d => !(d is Wall)).transform.position), "screen");
+		Assert.Equal(new[] { 4, 6, 5 }, spent);
+		Assert.Equal("8", Label("Spells/CombatIcon 1"));
+		Assert.Contains("ManaLabel \"" + Units.mana + "\"", s);
+		Assert.Equal(3, s.Split('\n').Count(l => l.Contains("Spell level 1")));
+		NoErrors();
+	}
+
+	[Fact]
+	public void UnitsFindTargetsJumpTheirWallsAndLeaveGravesGhostsAndRuins()
+	{
+		// Seed 12: the goblins' camp stands behind a row of walls at x 7.5; the boats land beyond it.
+		Battle(12);
+		Attack();
+		Do("wait 2");
+		Assert.Contains(Object.FindObjectsOfType<Healthbar>(), h => h.GetComponent<UISlider>().value < 1);
+		bool ghosts = false, over = false;
+		for (int i = 0; i < 160 && !GUIManager.inCombatFinal; i++)
+		{
+			string s = Do("wait 0.5", "screen");
+			ghosts |= s.Contains("Ghost");
+			over |= Team(UnitTeam.Defenders).Any(d => d is Attacker && d.transform.position.x > 8);
+		}
+		// The defenders came out over their walls, which still stand whole.
+		Assert.True(over);
+		Assert.All(Team(UnitTeam.Defenders).Where(d => d is Wall), w => Assert.Equal(100, w.HP));
+		Assert.True(ghosts);
+		string end = Screen();
+		Assert.Contains("Grave x", end);
+		Assert.Contains("Ruins 3 x1", end);
+		Assert.DoesNotContain("OrcCamp", end);
+		NoErrors();
+	}
+
+	[Fact]
+	public void LootFromBuildingsAndManaFromKillsReachTheBars()
+	{
+		Battle(12);
+		var store = (LootableBuilding)Find("StoreGold");
+		int stored = store.amount;
+		DamageDealer[] defenders = Team(UnitTeam.Defenders);
+		Attack();
+		for (int i = 0; i < 60 && store.amount == stored; i++) Do("wait 1");
+		string s = Screen();
+		// The store gives up its gold as it is hit; the goblins drop theirs as they fall.
+		int gold = Units.resourcesLoot[ResourceType.Gold];
+		Assert.InRange(stored - store.amount, 1, gold);
+		Assert.Equal(gold.ToString(), Label("Loot/GoldLoot"));
+		Assert.Contains("Gold " + (500 + gold) + "/1000", s);
+		// A fallen building gives 3 mana, any other defender 1.
+		var fallen = defenders.Where(d => !d && !(d is Wall)).ToArray();
+		Assert.Equal(fallen.Count(d => d is Attacker) + 3 * fallen.Count(d => !(d is Attacker)), Units.mana);
+		Assert.Contains("ManaLabel \"" + Units.mana + "\"", s);
+		NoErrors();
+	}
+
+	[Fact]
+	public void VictoryShowsLootAndCasualtiesGivesTheHeroExperienceAndContinueGoesBack()
+	{
+		Battle(12);
+		Attack();
+		string s = WaitForResult();
+		Assert.Contains("Victory \"Victory\"", s);
+		var barrack = PItem.GetAll<PBarrack>()[0];
+		int lost = 8 - barrack.units.Sum(st => st.amount);
+		Assert.True(lost > 0);
+		Assert.Contains("Amount \"" + Units.victims[barrack.units[0].id] + "\"", s);
+		Assert.Contains("Label \"" + Units.resourcesLoot[ResourceType.Gold] + "\"", s);
+		Assert.True(PItem.GetAll<PHeroCamp>()[0].hero.curExp > 0);
+
+		s = Do("click ContinueButton", "wait 3", "screen");
+		Assert.StartsWith("scene NewCity", s);
+		Assert.Equal(8 - lost, s.Split('\n').Count(l => l.Contains("Swordman level") || l.Contains("Crossbow level")));
+		NoErrors();
+	}
+
+	[Fact]
+	public void DefeatWhenTheAttackersFallAndWhenTimeRunsOut()
+	{
+		Battle(1);
+		Attack();
+		string s = WaitForResult(60);
+		Assert.Contains("Defeat \"Defeat\"", s);
+		Assert.True(BattleSManager.combatTimeLeft > 60);
+		Assert.All(PItem.GetAll<PBarrack>()[0].units, st => Assert.Equal(0, st.amount));
+		// The fallen hero respawns at his camp.
+		Assert.True(Production.GetHeroRespawnTime(PItem.GetAll<PHeroCamp>()[0]) > 0);
+		Assert.StartsWith("scene NewCity", Do("click ContinueButton", "wait 3", "screen"));
+
+		Battle(2);
+		s = Do("click StartButton", "wait 170", "screen");
+		Assert.Contains("Timer \"0:1", s);
+		s = Do("wait 13", "screen");
+		Assert.Contains("Defeat \"Defeat\"", s);
+		Assert.Contains("NoCasualtiesLabel", s);
+		NoErrors();
+	}
+
+	[Fact]
+	public void RetreatLeavesBeforeTheFightAndSurrenderEndsItAsItStands()
+	{
+		Battle(2);
+		string s = Do("click RetreatButton", "wait 3", "screen");
+		Assert.StartsWith("scene NewCity", s);
+		Assert.Equal(8, s.Split('\n').Count(l => l.Contains("Swordman level") || l.Contains("Crossbow level")));
+
+		Battle(2);
+		Attack();
+		Do("wait 25");
+		s = Do("click SurrenderButton", "screen");
+		Assert.Contains("Defeat \"Defeat\"", s);
+		// The fight stops where it stood: no one walks, shoots or falls any more.
+		int[] hp = Team(UnitTeam.Attackers).Select(u => u.HP).ToArray();
+		s = Do("wait 5", "screen");
+		Assert.Equal(hp, Team(UnitTeam.Attackers).Select(u => u.HP).ToArray());
+		Assert.DoesNotContain(" walk\n", s);
+		Assert.StartsWith("scene NewCity", Do("click ContinueButton", "wait 3", "screen"));
+		NoErrors();
+	}
+
+	[Fact]
+	public void SpellWithoutManaAndBoatOnLandAreRefusedWithAWarning()
+	{
+		Battle(2);
+		Vector3 camp = Find("OrcCamp").transform.position;
+		string s = Do("click StartButton", "click Spells/CombatIcon 0/SelectButton", Tap(camp), "screen");
+		Assert.Contains("\"gui_warning_nomana\"", s);
+		Assert.Contains("ManaLabel \"0\"", s);
+		Assert.DoesNotContain("Spell level", s);
+		s = Do(TapWater(), "screen");
+		Assert.Contains("\"gui_warning_wrongplace\"", s);
+
+		s = Do("click Barracks/CombatIcon 0/SelectButton", Tap(camp), "screen");
+		Assert.Contains("\"gui_warning_wrongplace\"", s);
+		Assert.Empty(Team(UnitTeam.Attackers));
+		// The barrack stays chosen: its boat lands on the water.
+		Do(TapWater());
+		Assert.Equal(8, Team(UnitTeam.Attackers).Length);
+		NoErrors();
+	}
+
+	[Fact]
+	public void BattleIsLostWhenTheHeroFallsAfterTheTroops()
+	{
+		Battle(2);
+		Attack();
+		foreach (DamageDealer troop in Team(UnitTeam.Attackers).Where(u => u.pData is PUnitStack)) troop.TakeDamage(1000);
+		Assert.False(GUIManager.inCombatFinal, Do("wait 3", "screen"));
+		((DamageDealer)Find("Champion")).TakeDamage(1000);
+		Assert.Contains("Defeat \"Defeat\"", Do("wait 3", "screen"));
+		NoErrors();
+	}
+}

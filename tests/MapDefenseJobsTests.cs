@@ -1,0 +1,199 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Jobs 22 (episode map), 23 (start a town defence) and 38 (defend the city in waves).</summary>
+public class MapDefenseJobsTests : HostTest
+{
+	string OpenMap() { return Do("tap 6.5 -0.5", "click InteractButton", "screen"); }
+
+	/// <summary>Game time for the map's unlock clock, in long frames (nothing but the clock matters here).</summary>
+	void WaitLong(float seconds)
+	{
+		float frame = Engine.frameTime;
+		Engine.frameTime = 10;
+		try { Do("wait " + seconds); } finally { Engine.frameTime = frame; }
+	}
+
+	int Loot { get { return new[] { ResourceType.Wood, ResourceType.Stone, ResourceType.Gold }.Sum(r => PPlayer.resources[r]); } }
+
+	/// <summary>As the finished city tutorial leaves it: the defence line done, the portal offers the defence.</summary>
+	void EnterDefence()
+	{
+		// Fixed dice, so that the waves land the same way alone and in the full suite.
+		Random.seed = 21;
+		PPlayer.tutorialComplete[TutorialLines.defTutor] = true;
+		Do("tap 6.5 -0.5", "click DefenseButton", "click ConfirmButton", "wait 3");
+	}
+
+	/// <summary>Starts the next wave and plays until it is over: the combat menu (no timer) or the result is back.</summary>
+	string PlayWave()
+	{
+		Do("click StartButton");
+		string s;
+		do s = Do("wait 5", "screen"); while (s.Contains("Timer \"") && !s.Contains("(CombatFinal on)"));
+		return s;
+	}
+
+	[Fact]
+	public void PortalMapUnlocksANodeForTokensAndStartsIt()
+	{
+		string s = OpenMap();
+		Assert.Contains("Title \"episode_0\"", s);
+		Assert.Contains("[Level1]\n    Label \"2\"", s);
+		Assert.Contains("[LevelRandom]\n    Label \"100\"", s);
+		Assert.DoesNotContain("[Level0]", s);
+
+		s = Do("click Level1", "wait 1", "screen");
+		Assert.Contains("Token 3", s);
+		Assert.Contains("Navcoins \"3\"", s);
+		Assert.Matches("\\[Level1\\]\n    Label \"(1h 59m|2h 0m)\"", s);
+		NoErrors();
+
+		s = Do("click Level1", "screen");
+		Assert.Contains("clouds closing", s);
+		Assert.DoesNotContain("(MapMenu on)", s);
+		Assert.Equal(1, ExploreSManager.currentLevel);
+		Do("wait 2.5");
+		Assert.Equal("ExploreNextGen", Application.loadedLevelName);
+	}
+
+	[Fact]
+	public void LockedNodesChargeInsteadOfStartingAndLockAgainAfterTheirTime()
+	{
+		OpenMap();
+		string s = Do("click LevelRandom", "screen");
+		Assert.Contains("Gold 400/1000", s);
+		Assert.Matches("\\[LevelRandom\\]\n    Label \"(29m 59s|30m 0s)\"", s);
+		WaitLong(1800);
+		Assert.Contains("[LevelRandom]\n    Label \"100\"", Screen());
+
+		// A node whose unlock ran out takes its price again rather than starting.
+		Do("click Level1");
+		WaitLong(7200);
+		s = Do("click Level1", "screen");
+		Assert.StartsWith("scene NewCity", s);
+		Assert.DoesNotContain("clouds", s);
+		Assert.Contains("Token 1", s);
+		WaitLong(7200);
+
+		// Too few tokens: the shortage popup, nothing paid, the node stays locked.
+		s = Do("click Level1", "screen");
+		Assert.Contains("Token 1", s);
+		Assert.Contains("Title \"gui_resourceshortage_title_res\"", s);
+		s = Do("click ShortageCancelButton", "screen");
+		Assert.Contains("[Level1]\n    Label \"2\"", s);
+		Assert.Contains("Token 1", s);
+		NoErrors();
+	}
+
+	[Fact]
+	public void EpisodesBrowseUpToTheLastUnlocked()
+	{
+		// The third level won finishes episode 0 (Player.GainProgress).
+		PPlayer.episodeProgress[0] = 3;
+		string s = OpenMap();
+		Assert.Contains("[NextButton]", s);
+		Assert.DoesNotContain("[PrevButton]", s);
+		Assert.DoesNotContain("[Level1]", s);
+
+		s = Do("click NextButton", "screen");
+		Assert.Contains("Title \"episode_1\"", s);
+		Assert.Contains("[Level0]\n    Label \"1\"", s);
+		Assert.Contains("[PrevButton]", s);
+		Assert.DoesNotContain("[NextButton]", s);
+		Assert.Contains("Title \"episode_0\"", Do("click PrevButton", "screen"));
+		NoErrors();
+	}
+
+	[Fact]
+	public void AnUnlockedNodeWithNoArmyWarnsAndStays()
+	{
+		OpenMap();
+		Do("click Level1");
+		// The barrack's soldiers were lost in battle.
+		foreach (PBarrack b in PItem.GetAll<PBarrack>()) foreach (PUnitStack stack in b.units) stack.amount = 0;
+		string s = Do("click Level1", "screen");
+		Assert.Contains("\"gui_warning_noarmy\"", s);
+		Assert.Contains("(MapMenu on)", s);
+		Assert.DoesNotContain("clouds", s);
+		NoErrors();
+	}
+
+	[Fact]
+	public void PortalDefenceButtonAsksAndLoadsTheDefence()
+	{
+		// Before the city tutorial's defence line is done the portal has no defence button.
+		Assert.DoesNotContain("[DefenseButton]", Do("tap 6.5 -0.5", "screen"));
+		Do("tap 20 20");
+
+		PPlayer.tutorialComplete[TutorialLines.defTutor] = true;
+		string s = Do("tap 6.5 -0.5", "click DefenseButton", "screen");
+		Assert.Contains("Description \"gui_towndefense_description\"", s);
+		Assert.Contains("[ConfirmCancelButton]", s);
+		s = Do("click ConfirmButton", "wait 3", "screen");
+		Assert.StartsWith("scene DefenseScene", s);
+		Assert.Contains("Label \"gui_def_start\"", s);
+		Assert.DoesNotContain("[InteractButton]", s);
+		Assert.Contains("Barrack level 1", s);
+		Assert.Contains("Champion level 1", s);
+		NoErrors();
+	}
+
+	[Fact]
+	public void DefenceWinsThreeWavesEachPayingItsRewardAndReturnsWithTheLoot()
+	{
+		EnterDefence();
+		// The city's buildings stand in the defence.
+		Assert.Equal(10, Static.instance.uManager.getAllUnits().Count(u => u is BattleBuilding));
+		int loot = Loot;
+		string s = PlayWave();
+		Assert.Equal(loot + 50, Loot);
+		Assert.Contains("Label \"gui_def_continue\"", s);
+
+		// Waiting between waves past the first wave's 180 s does not lose the defence.
+		s = Do("wait 190", "screen");
+		Assert.DoesNotContain("(CombatFinal on)", s);
+		s = PlayWave();
+		Assert.Equal(loot + 125, Loot);
+		Assert.Equal(2, Object.FindObjectsOfType<BoatWave>().Length);
+
+		s = PlayWave();
+		Assert.Contains("Victory \"Victory\"", s);
+		var after = PPlayer.resources.ToDictionary(p => p.Key, p => p.Value);
+		Assert.True(Loot == loot + 225 || after[ResourceType.Gem] == 22 || after[ResourceType.Token] == 6);
+
+		s = Do("click ContinueButton", "wait 3", "screen");
+		Assert.StartsWith("scene NewCity", s);
+		Assert.Contains("Portal level 1", s);
+		Assert.Equal(after, PPlayer.resources);
+		NoErrors();
+	}
+
+	[Fact]
+	public void SurrenderIsADefeatWithoutReward()
+	{
+		EnterDefence();
+		var before = PPlayer.resources.ToDictionary(p => p.Key, p => p.Value);
+		string s = Do("click StartButton", "click SurrenderButton", "wait 3", "screen");
+		Assert.Contains("Defeat \"Defeat\"", s);
+		Assert.Equal(before, PPlayer.resources);
+		Assert.StartsWith("scene NewCity", Do("click ContinueButton", "wait 3", "screen"));
+	}
+
+	[Fact]
+	public void FirstDefenceEndsWithItsTutorialAsAVictory()
+	{
+		// The city tutorial's defence line ends by loading the defence, its line not yet done.
+		PPlayer.tutorialComplete[TutorialLines.defTutor] = false;
+		Static.instance.LoadScene(new SceneParam { sceneName = "DefenseScene" });
+		Do("wait 3");
+		string s = PlayWave();
+		Assert.Contains("Text \"tutor_defwave_0\"", s);
+		s = Do("click DialogBackground", "wait 1", "click DialogBackground", "wait 3", "screen");
+		Assert.Contains("Victory \"Victory\"", s);
+		Do("click ContinueButton", "wait 3");
+		Assert.Contains("[DefenseButton]", Do("tap 6.5 -0.5", "screen"));
+		NoErrors();
+	}
+}

@@ -1,0 +1,91 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Units and the generators' base: damage routing, a hero's path, a generated battle map.</summary>
+public class UnitsTests : HostTest
+{
+	static T Battle<T>() where T : Unit { return Static.instance.uManager.getAllUnits().OfType<T>().First(u => u && !(u is Archer)); }
+
+	static void MeleeHit(Attacker attacker, DamageDealer target)
+	{
+		attacker.target = target;
+		attacker.isAttacking = true;
+		attacker.doAttack();
+	}
+
+	[Fact]
+	public void MeleeHitsReachTheWallsAndLootBuildingsOwnRulesAndADeathIsReportedOnce()
+	{
+		Application.LoadLevel("BattleNextGen");
+		Engine.Run(1);
+		Attacker goblin = Battle<Attacker>();
+		Wall wall = Battle<Wall>();
+		LootableBuilding store = Battle<LootableBuilding>();
+
+		// A wall's path penalty follows its hit points.
+		MeleeHit(goblin, wall);
+		Assert.Equal(94, wall.HP);
+		Assert.Equal(940u, AstarPath.active.astarData.gridGraph.GetNearest(wall.transform.position).Penalty);
+
+		// A lootable building hands its resources out as it loses hit points.
+		int before = PPlayer.resources[store.resourceType], amount = store.amount;
+		for (int i = 0; i < 5; i++) MeleeHit(goblin, store);
+		Assert.True(store.amount < amount);
+		Assert.Equal(before + amount - store.amount, PPlayer.resources[store.resourceType]);
+
+		int deaths = 0;
+		wall.onHpRanOut += u => deaths++;
+		MeleeHit(goblin, wall);
+		wall.TakeDamage(1000, goblin);
+		wall.TakeDamage(1000, goblin);
+		Assert.True(wall.dead);
+		Assert.Equal(1, deaths);
+	}
+
+	[Fact]
+	public void TheHeroWalksAroundAnObstacleToTheTappedPoint()
+	{
+		Application.LoadLevel("ExploreNextGen");
+		Engine.Run(2);
+		Hero hero = ((ExploreSManager)Static.instance.sManager).champion;
+		Assert.InRange(Vector3.Distance(new Vector3(1.5f, 0, 1.5f), hero.transform.position), 0, 0.01f);
+		// A row of three blocked cells across the start island, open at x 3-4 only.
+		var row = new Bounds(new Vector3(1.5f, 0, 2.5f), new Vector3(2.9f, 1, 0.9f));
+		Utils.ApplyNavArea(row, false);
+		Do("tap 1.5 3.5");
+		for (int i = 0; i < 200; i++)
+		{
+			Engine.Frame();
+			Vector3 p = hero.transform.position;
+			Assert.False(p.x < 2.95f && p.z > 2.05f && p.z < 2.95f, "in the obstacle at " + p);
+		}
+		Assert.InRange(Vector3.Distance(new Vector3(1.5f, 0, 3.5f), hero.transform.position), 0, 0.01f);
+	}
+
+	[Fact]
+	public void TheBattleGeneratorLaysOutJoinedTilesThatNeverOverlap()
+	{
+		Application.LoadLevel("BattleNextGen");
+		Engine.Run(1);
+		var generator = Object.FindObjectOfType<CombatGenerator>();
+		for (int seed = 1; seed <= 10; seed++)
+		{
+			Random.seed = seed;
+			generator.generateMap();
+			var tiles = new List<Bounds>();
+			foreach (Transform t in generator.map.transform)
+			{
+				Bounds b = t.collider.bounds;
+				Assert.DoesNotContain(tiles, o => Overlap(o, b, 0) > 0.01f && Overlap(o, b, 2) > 0.01f);
+				// Each tile is laid against the land before it: they share an edge.
+				Assert.True(tiles.Count == 0 || tiles.Exists(o => Overlap(o, b, 0) > -0.01f && Overlap(o, b, 2) > -0.01f && Overlap(o, b, 0) + Overlap(o, b, 2) > 0.99f), "seed " + seed + ": " + t.name + " apart");
+				tiles.Add(b);
+			}
+			Assert.True(tiles.Count > 10);
+		}
+	}
+
+	static float Overlap(Bounds a, Bounds b, int axis) { return Mathf.Min(a.max[axis], b.max[axis]) - Mathf.Max(a.min[axis], b.min[axis]); }
+}
