@@ -212,7 +212,7 @@ public static class Host
 	{
 		string d = string.Format("{0} level {1} at {2}", u.name, u.level, Flat(u.transform.position));
 		var dd = u as DamageDealer;
-		if (dd != null) d += string.Format(" hp {0} {1}", dd.HP, dd.dead ? "dead" : dd.team.ToString());
+		if (dd != null && dd.data != null) d += string.Format(" hp {0} {1}", dd.HP, dd.dead ? "dead" : dd.team.ToString());
 		var pb = u.pData as PBuilding;
 		if (pb != null && Production.BuildingInConstruction(pb)) d += string.Format(" constructing, {0:0}s left", Production.GetBuildingUpgradeTime(pb));
 		else if (pb != null && Production.BuildingIsCurrentlyUpgrading(pb)) d += string.Format(" upgrading, {0:0}s left", Production.GetBuildingUpgradeTime(pb));

@@ -88,6 +88,7 @@ public class CityArmyJobsTests : HostTest
 		Assert.Contains("Message0 \"gui_warning_noavailableslots\"", s);
 		s = Do("click SpellSlots/AvailableSpellIcon 0/Available/RemoveSpellButton", "screen");
 		Assert.Contains("AvailableSpells \"Spells 1/2\"", s);
+		Assert.Equal(1, s.Split("[RemoveSpellButton]").Length - 1);
 		s = Do("click KnownSpellIcon 2/AddSpellButton", "screen");
 		Assert.Contains("AvailableSpells \"Spells 2/2\"", s);
 		Assert.Equal(new[] { 23, 21 }, Production.mageTower.availableSpells.Take(2));

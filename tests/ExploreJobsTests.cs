@@ -33,7 +33,7 @@ public class ExploreJobsTests : HostTest
 	/// <summary>Runs frames until done (at most the given game time) and returns the screen of that moment.</summary>
 	string Until(Func<bool> done, float seconds = 40)
 	{
-		for (float t = 0; t < seconds && !done(); t += Engine.frameTime) Engine.Frame();
+		for (float t = 0; t < seconds && !done(); t += 0.1f) Engine.Run(0.1f);
 		Assert.True(done());
 		return Screen();
 	}

@@ -18,11 +18,31 @@ namespace UnityEngine
 		public string functionName;
 	}
 
+	/// <summary>A curve on a property of an object below the animated one; only a game object's active
+	/// state (m_IsActive) is animated here.</summary>
+	[Serializable]
+	public sealed class AnimationCurveBinding
+	{
+		public string path;
+		public string propertyName = "m_IsActive";
+		public AnimationCurve curve;
+	}
+
 	public sealed class AnimationClip : Object
 	{
 		public float length = 1f;
 		public WrapMode wrapMode;
 		public AnimationEvent[] events = new AnimationEvent[0];
+		public AnimationCurveBinding[] curves = new AnimationCurveBinding[0];
+
+		internal void Sample(GameObject target, float time)
+		{
+			foreach (AnimationCurveBinding b in curves)
+			{
+				Transform t = b.path == "" ? target.transform : target.transform.Find(b.path);
+				if (t != null && b.propertyName == "m_IsActive") t.gameObject.SetActive(b.curve.Evaluate(time) > 0.5f);
+			}
+		}
 	}
 
 	public sealed class AnimationState
@@ -50,6 +70,7 @@ namespace UnityEngine
 			}
 			fresh = false;
 			bool ended = speed >= 0 ? time >= length : time <= 0;
+			clip.Sample(target, Mathf.Clamp(time, 0, length));
 			if (!ended) return;
 			if (mode == WrapMode.Loop) { time = speed >= 0 ? time - length : time + length; fresh = true; }
 			else if (mode == WrapMode.ClampForever) time = Mathf.Clamp(time, 0, length);
