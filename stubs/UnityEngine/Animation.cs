@@ -148,7 +148,6 @@ namespace UnityEngine
 			Play(stateName);
 			if (current != null) current.normalizedTime = normalizedTime;
 		}
-		public bool IsInState(string stateName) { return current != null && current.name == stateName; }
 		void Update() { if (current != null && current.enabled) current.Advance(Time.deltaTime, gameObject); }
 	}
 }

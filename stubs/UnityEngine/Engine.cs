@@ -299,7 +299,6 @@ namespace UnityEngine
 		public Vector2 position { get; private set; }
 		public Vector2 deltaPosition { get; private set; }
 		public TouchPhase phase { get; private set; }
-		public Touch(Vector2 position, Vector2 deltaPosition, TouchPhase phase) : this() { this.position = position; this.deltaPosition = deltaPosition; this.phase = phase; }
 	}
 
 	public enum KeyCode
@@ -319,7 +318,6 @@ namespace UnityEngine
 		public static void SetMouse(Vector3 screenPosition, bool buttonHeld) { mouse = screenPosition; held = buttonHeld; }
 		public static void PressKey(KeyCode key) { pressed.Add(key); }
 		public static void SetAxis(string name, float value) { axes[name] = value; }
-		public static void SetTouches(params Touch[] touches) { _touches = touches; }
 
 		internal static void BeginFrame()
 		{

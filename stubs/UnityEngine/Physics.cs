@@ -89,7 +89,6 @@ namespace UnityEngine
 		int mask;
 		public int value { get { return mask; } set { mask = value; } }
 		public static int NameToLayer(string layerName) { return System.Array.IndexOf(names, layerName); }
-		public static string LayerToName(int layer) { return layer >= 0 && layer < names.Length ? names[layer] ?? "" : ""; }
 		public static implicit operator int(LayerMask m) { return m.mask; }
 		public static implicit operator LayerMask(int v) { return new LayerMask { mask = v }; }
 	}
