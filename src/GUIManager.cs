@@ -1175,11 +1175,14 @@ public class GUIManager : MonoBehaviour
 			return;
 		}
 		Transform thisSpace = LayersManager.IsInLayerMask(currentBuilding.transform.parent.gameObject, LayersManager.groundMask) ? currentBuilding.transform.parent : currentBuilding.transform;
-		// The pathfinding graph is rescanned only when the building really moved to an allowed
-		// spot. In every other case the transform snaps back to where the drag started, so a
-		// rejected drop leaves nothing behind.
+		// The pathfinding graph is rescanned and the new place saved only when the building really
+		// moved to an allowed spot. In every other case the transform snaps back to where the drag
+		// started, so a rejected drop leaves nothing behind.
 		if(allow && thisSpace.position != buildingTransformOrigin)
+		{
 			AstarPath.active.Scan();
+			currentBuilding.saveProfile();
+		}
 		else
 			thisSpace.position = buildingTransformOrigin;
 	}

@@ -409,13 +409,13 @@ public class GameCamera : MonoBehaviour
     {
         float dragFailTime = Time.time + holdInteractTime;
         m_DragFailed = false;
-        while((Input.mousePosition - dragStartScreenPoint).sqrMagnitude < fuseDistance)
+        while(Input.GetMouseButton(0) && (Input.mousePosition - dragStartScreenPoint).sqrMagnitude < fuseDistance)
         {
             if(Time.time >= dragFailTime)
             {
                 m_DragFailed = true;
                 // After the timeout the routine does not stop; it goes on yielding until the
-                // pointer moves away.
+                // pointer moves away or the finger lifts.
                 yield return false;
             }
             yield return null;

@@ -249,7 +249,10 @@ public class Production : MonoBehaviour
 		cb.OnUpgradeCanceled();
 		FloatingGUI.instance.HideBuildingProgress(b);
 		if (b.level == 0)
+		{
+			GUIManager.instance.DeselectCurrentBuilding();
 			GUIManager.instance.CleanUp(cb);
+		}
 	}
 
 	static void FinishUpgrade(PBuilding b)
@@ -266,7 +269,10 @@ public class Production : MonoBehaviour
 			FloatingGUI.instance.RefreshBuildingTitle(cb);
 		}
 		if (b is PStore)
+		{
 			GUIManager.instance.RefreshResourceBarsLimits();
+			FloatingGUI.instance.SetMineWarnings((b as PStore).type);
+		}
 		if (onBuildingUpgradeDone != null)
 			onBuildingUpgradeDone(b);
 	}

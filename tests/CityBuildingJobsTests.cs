@@ -73,6 +73,18 @@ public class CityBuildingJobsTests : HostTest
 	}
 
 	[Fact]
+	public void ANewConstructionIsSelectedByATapAndCancelledWithItsTitle()
+	{
+		string s = Play("click ShopButton|click EconomyTab|click BuildingCard 2/Background|click ConfirmBuildButton|tap 3.5 -0.5");
+		Assert.Contains("Title \"Mine_Gold_name\"", s);
+		Assert.Contains("[CancelButton]", s);
+		s = Play("click CancelButton");
+		Assert.DoesNotContain("MINE_GOLD_NAME", s);
+		Assert.Contains("Wood 500/1000", s);
+		NoErrors();
+	}
+
+	[Fact]
 	public void AnUpgradeIsCancelledWithARefundThenFinishedNowWithGems()
 	{
 		string s = Play("tap -0.5 -7.5|click InfoButton|click UpgradeButton|click CloseButton|tap -0.5 -7.5");
@@ -102,6 +114,15 @@ public class CityBuildingJobsTests : HostTest
 	}
 
 	[Fact]
+	public void AMovedBuildingStaysWhereItWasPutAfterATripToAnIsland()
+	{
+		string s = Play("tap -0.5 -7.5|drag -0.5 -7.5 4 -7.5|tap 6.5 -0.5|click InteractButton|click Level1|click Level1|wait 4|click GoHomeButton|wait 5");
+		Assert.StartsWith("scene NewCity", s);
+		Assert.Contains("MineGold level 1 at (3.5, -7.5)", s);
+		NoErrors();
+	}
+
+	[Fact]
 	public void AMinesResourcesAreCollectedUpToTheStorageLimit()
 	{
 		Assert.Contains("Gold 510/1000", Play("wait 61|tap -0.5 -7.5"));
@@ -112,6 +133,9 @@ public class CityBuildingJobsTests : HostTest
 		// The mine's notification stays, turned red: the storage is full.
 		var note = Object.FindObjectsOfType<FloatingNotification>().First(n => n.bindedObject.name == "MineGold");
 		Assert.Equal(0f, note.GetComponent<UI2DSprite>().color.g, 2);
+		// A bigger store turns it back as soon as its upgrade is done.
+		Play(upgradeStoreGold + "|tap -7.5 -7.5|click FinishButton|click BuyButton");
+		Assert.Equal(1f, note.GetComponent<UI2DSprite>().color.g, 2);
 		NoErrors();
 	}
 

@@ -55,6 +55,13 @@ public class EverywhereJobsTests : HostTest
 	}
 
 	[Fact]
+	public void ADragAfterATapOnEmptyGroundPansTheCamera()
+	{
+		Assert.Contains("camera on (6, 0)", Do("tap 3 -4", "drag 3 -4 -3 -4", "screen"));
+		NoErrors();
+	}
+
+	[Fact]
 	public void ZoomSlidesBackInsideItsLimitsAndAShakeLeavesTheCameraWhereItWas()
 	{
 		// The wheel reaches zoom 0 (size 3), and the zoom slides back to 0.2 (size 4.2).
