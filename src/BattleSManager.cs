@@ -118,6 +118,8 @@ public class BattleSManager : SceneManager
         this.param = new SceneParam();
 		this.param.sceneName = "NewCity";
         finalBattle = false;
+        // The guard that won stays unbeaten: a later victory (a town defence) is not its.
+        Static.instance.Player.lastBattleID = -1;
         Static.instance.LoadScene(param);
     }
 

@@ -29,8 +29,9 @@ public class DefenseSManager : BattleSManager
 		}
 		
 		// The tutorial shows only once; when it finishes, winNow ends the battle as a victory
-		// whatever the outcome was.
+		// whatever the outcome was. This wave's timer stops.
 		if (PPlayer.tutorialComplete[TutorialLines.defTutor] == false) {
+				StopAllCoroutines();
 				PauseCombat();
 				PPlayer.tutorialComplete[TutorialLines.defTutor] = true;
 				tutorial.subsceneEnd = winNow;

@@ -47,6 +47,14 @@ public class CityArmyJobsTests : HostTest
 	}
 
 	[Fact]
+	public void AQueueFinishedAtOnceLeavesNoTickingIconBehind()
+	{
+		Do("tap -7.5 -0.5", "click InteractButton", "click Units/UnitIcon 0/Portrait", "click Units/UnitIcon 0/Portrait",
+			"click FinishQueueButton", "click BuyButton", "click CloseButton", "tap 6.5 -0.5", "wait 3");
+		NoErrors();
+	}
+
+	[Fact]
 	public void BrowsingBarracksShowsEachBarracksOwnUnits()
 	{
 		// A second barrack needs castle level 2; it is bought in the shop and built.

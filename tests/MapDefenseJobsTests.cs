@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
@@ -171,6 +172,20 @@ public class MapDefenseJobsTests : HostTest
 	}
 
 	[Fact]
+	public void AWonDefenceLeavesAGuardThatWonItsBattleStanding()
+	{
+		string island = Do("tap 6.5 -0.5", "click InteractButton", "click Level1", "click Level1", "wait 4", "screen");
+		Match guard = Regex.Match(island, @"  Enemy at \(([-\d.]+), ([-\d.]+)\)");
+		Do("tap " + guard.Groups[1].Value + " " + guard.Groups[2].Value, "wait 5", "click StartButton", "click SurrenderButton", "wait 3", "click ContinueButton", "wait 3");
+		EnterDefence();
+		PlayWave(); PlayWave();
+		Assert.Contains("Victory \"Victory\"", PlayWave());
+		string back = Do("click ContinueButton", "wait 3", "tap 6.5 -0.5", "click InteractButton", "click Level1", "wait 4", "screen");
+		Assert.Contains(guard.Value, back);
+		NoErrors();
+	}
+
+	[Fact]
 	public void SurrenderIsADefeatWithoutReward()
 	{
 		EnterDefence();
@@ -190,7 +205,8 @@ public class MapDefenseJobsTests : HostTest
 		Do("wait 3");
 		string s = PlayWave();
 		Assert.Contains("Text \"tutor_defwave_0\"", s);
-		s = Do("click DialogBackground", "wait 1", "click DialogBackground", "wait 3", "screen");
+		// However long the dialog is read, the wave's timer does not end the defence.
+		s = Do("wait 200", "click DialogBackground", "wait 1", "click DialogBackground", "wait 3", "screen");
 		Assert.Contains("Victory \"Victory\"", s);
 		Do("click ContinueButton", "wait 3");
 		Assert.Contains("[DefenseButton]", Do("tap 6.5 -0.5", "screen"));
