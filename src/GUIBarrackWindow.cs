@@ -254,7 +254,9 @@ public class GUIBarrackWindow : Window
 	{
 		// The bar is bound one frame end later, after the icons set up above have been processed.
 		yield return new WaitForEndOfFrame();
-		tui.SetProgressBar(Window.currentBuilding.pData as PBarrack);
+		// An icon hidden meanwhile (the queue emptied in the same frame) has already unsubscribed.
+		if(tui.gameObject.activeInHierarchy)
+			tui.SetProgressBar(Window.currentBuilding.pData as PBarrack);
 	}
 	
 	public void ShowNextBarrack()
