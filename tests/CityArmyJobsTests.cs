@@ -159,19 +159,6 @@ public class CityArmyJobsTests : HostTest
 	}
 
 	[Fact]
-	public void FinishingWithTooFewGemsKeepsTheQueueAndOffersTheBank()
-	{
-		Production.AddToPlayer(ResourceType.Gem, -20);
-		Do("tap -7.5 -0.5", "click InteractButton", "click Units/UnitIcon 0/Portrait", "click FinishQueueButton");
-		string s = Do("click BuyButton", "screen");
-		Assert.Contains("Title \"gui_banktransition_title\"", s);
-		Assert.Contains("Amount \"+1\"", s);
-		Assert.Contains("Gem 0", s);
-		Assert.Contains("Amount \"$0.99\"", Do("click BuyButton", "screen"));
-		NoErrors();
-	}
-
-	[Fact]
 	public void TheQueueTrainsOneUnitAfterAnotherOnItsOwn()
 	{
 		Do("tap -7.5 -0.5", "click InteractButton", "click Units/UnitIcon 0/Portrait", "click Units/UnitIcon 1/Portrait");

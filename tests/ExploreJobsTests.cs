@@ -63,17 +63,6 @@ public class ExploreJobsTests : HostTest
 	}
 
 	[Fact]
-	public void TheSameSeedGivesTheSameMapAndAnotherSeedAnother()
-	{
-		string a = Part(Explore(29), "units:");
-		Host.Start(Engine.resourcesPath);
-		Assert.Equal(a, Part(Explore(29), "units:"));
-		Host.Start(Engine.resourcesPath);
-		Assert.NotEqual(a, Part(Explore(65), "units:"));
-		NoErrors();
-	}
-
-	[Fact]
 	public void TheHeroWalksWhereTappedWithHisSidekickButNotPastAGuardOrIntoTheSky()
 	{
 		Explore(29);

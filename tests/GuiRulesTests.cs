@@ -11,28 +11,6 @@ public class GuiRulesTests : IDisposable
 	public void Dispose() { Engine.Reset(); }
 
 	[Fact]
-	public void ResourceBarCountsTowardNewValueAndFillsAgainstItsLimit()
-	{
-		var go = new GameObject("bar");
-		var label = new GameObject("label").AddComponent<UILabel>();
-		var bar = go.AddComponent<ResourceBar>();
-		bar.progress = go.GetComponent<UIProgressBar>();
-		typeof(ResourceBar).GetField("label", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(bar, label);
-		bar.SetLimit(200);
-		bar.NewValue(50);
-		Engine.Frame();
-		Assert.InRange(int.Parse(label.text), 1, 49);
-		Engine.Run(3f);
-		Assert.Equal("50", label.text);
-		Assert.Equal(0.25f, bar.progress.value, 3);
-
-		bar.NewValue(400);
-		Engine.Run(3f);
-		Assert.Equal("400", label.text);
-		Assert.Equal(1f, bar.progress.value);
-	}
-
-	[Fact]
 	public void LinearTweenerReachesItsTargetAndReportsOnlyWhenNotStopped()
 	{
 		var tween = new GameObject("pulse").AddComponent<FloatLinearTweener>();

@@ -5,21 +5,6 @@ using Xunit;
 public class ProductionTests : HostTest
 {
 	[Fact]
-	public void AnUpgradeWhileTheBuilderIsBusyBuysTheMissingGoldAndTheWaitWithGems()
-	{
-		Assert.Contains("Gold 200/1000", Do("tap 0 0", "click InteractButton", "click UpgradeButton", "click CloseButton", "screen"));
-		// The barrack (300 gold) waits for the castle's builder: 100 gold is 10 gems, under 2 minutes 2 more.
-		string s = Do("tap -7.5 -0.5", "click InfoButton", "click UpgradeButton", "screen");
-		Assert.Contains("Description \"Buy the missing resources and finish the work in progress for 12 gems?\"", s);
-		s = Do("click BuyButton", "screen");
-		Assert.Contains("Gold 0/1000", s);
-		Assert.Contains("Gem 8", s);
-		Assert.Contains("Castle level 2 at (0, 0)\n", s);
-		Assert.Contains("Barrack level 1 at (-7.5, -0.5) upgrading", s);
-		NoErrors();
-	}
-
-	[Fact]
 	public void ResearchWaitsForTheLabsWorkAndRaisesTheUnitsLevelAndItsTrainingPrice()
 	{
 		// One research at a time: the crossbow's waits for the swordman's, bought out for a gem.

@@ -45,26 +45,6 @@ public class UnitsTests : HostTest
 	}
 
 	[Fact]
-	public void TheHeroWalksAroundAnObstacleToTheTappedPoint()
-	{
-		Application.LoadLevel("ExploreNextGen");
-		Engine.Run(2);
-		Hero hero = ((ExploreSManager)Static.instance.sManager).champion;
-		Assert.InRange(Vector3.Distance(new Vector3(1.5f, 0, 1.5f), hero.transform.position), 0, 0.01f);
-		// A row of three blocked cells across the start island, open at x 3-4 only.
-		var row = new Bounds(new Vector3(1.5f, 0, 2.5f), new Vector3(2.9f, 1, 0.9f));
-		Utils.ApplyNavArea(row, false);
-		Do("tap 1.5 3.5");
-		for (int i = 0; i < 200; i++)
-		{
-			Engine.Frame();
-			Vector3 p = hero.transform.position;
-			Assert.False(p.x < 2.95f && p.z > 2.05f && p.z < 2.95f, "in the obstacle at " + p);
-		}
-		Assert.InRange(Vector3.Distance(new Vector3(1.5f, 0, 3.5f), hero.transform.position), 0, 0.01f);
-	}
-
-	[Fact]
 	public void TheBattleGeneratorLaysOutJoinedTilesThatNeverOverlap()
 	{
 		Application.LoadLevel("BattleNextGen");

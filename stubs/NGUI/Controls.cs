@@ -99,19 +99,16 @@ public class UIGrid : UIWidgetContainer
 	public Arrangement arrangement;
 	public float cellWidth = 200f;
 	public float cellHeight = 200f;
-	// Cells per row (Horizontal) or per column (Vertical); 0 = a single line.
-	public int maxPerLine;
 
-	// Places the active children in cells, in child order, rows going down.
+	// Places the active children in cells, in child order, on one line.
 	public void Reposition()
 	{
 		int i = 0;
 		foreach (Transform t in transform)
 		{
 			if (!t.gameObject.activeSelf) continue;
-			int line = maxPerLine > 0 ? i / maxPerLine : 0, cell = maxPerLine > 0 ? i % maxPerLine : i;
 			bool horizontal = arrangement == Arrangement.Horizontal;
-			t.localPosition = new Vector3((horizontal ? cell : line) * cellWidth, -(horizontal ? line : cell) * cellHeight, t.localPosition.z);
+			t.localPosition = new Vector3(horizontal ? i * cellWidth : 0, horizontal ? 0 : -i * cellHeight, t.localPosition.z);
 			i++;
 		}
 	}

@@ -4,11 +4,8 @@ using UnityEngine;
 
 public abstract class UITweener : MonoBehaviour
 {
-	public enum Style { Once, Loop, PingPong }
-
 	public float duration = 1f;
 	public float delay;
-	public Style style;
 	public List<EventDelegate> onFinished = new List<EventDelegate>();
 	[SerializeField] float mFactor;
 	int mDirection = 1;
@@ -48,14 +45,7 @@ public abstract class UITweener : MonoBehaviour
 		}
 		if (Time.time < mStartTime) return;
 		mFactor += mDirection * (duration > 0f ? Time.deltaTime / duration : 1f);
-		if (style == Style.Loop && (mFactor > 1f || mFactor < 0f))
-			mFactor -= (float)System.Math.Floor(mFactor);
-		else if (style == Style.PingPong && (mFactor > 1f || mFactor < 0f))
-		{
-			mFactor = mFactor > 1f ? 2f - mFactor : -mFactor;
-			mDirection = -mDirection;
-		}
-		if (style == Style.Once && (mFactor >= 1f || mFactor <= 0f))
+		if (mFactor >= 1f || mFactor <= 0f)
 		{
 			mFactor = Mathf.Clamp01(mFactor);
 			OnUpdate(mFactor);

@@ -102,7 +102,6 @@ namespace UnityEngine
 
 		public AnimationState this[string name] { get { return States.FirstOrDefault(s => s.name == name); } }
 		public bool isPlaying { get { return States.Any(s => s.enabled); } }
-		public bool IsPlaying(string name) { AnimationState s = this[name]; return s != null && s.enabled; }
 		public IEnumerator GetEnumerator() { return States.ToList().GetEnumerator(); }
 
 		public bool Play() { return clip != null && Play(clip.name); }

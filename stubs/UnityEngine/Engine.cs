@@ -366,7 +366,6 @@ namespace UnityEngine
 		public static List<string> errors = new List<string>();
 		public static bool quiet;
 		public static void Log(object message) { if (!quiet) Console.Error.WriteLine(message); }
-		public static void LogWarning(object message) { Log(message); }
 		public static void LogError(object message) { errors.Add("" + message); Console.Error.WriteLine("ERROR: " + message); }
 		public static void LogException(Exception e) { errors.Add(e.ToString()); Console.Error.WriteLine("EXCEPTION: " + e); }
 	}
