@@ -57,12 +57,17 @@ public class BasicGenerator : MonoBehaviour
 	}
 
 	/// <summary>
-	/// A connector tile of 2 or 3 off the side, kept a cell away from its ends.
+	/// A connector tile of 2 or 3 off the side, kept a cell away from its ends, where the side
+	/// reaches farthest out.
 	/// </summary>
 	protected Vector3 makeEntrance(Dictionary<int, int> shore, Vector2 range)
 	{
 		int size = Random.Range(2, 4);
-		return getActualPoint(shore, Random.Range((int)range.x + 1, (int)range.y - size), size);
+		Vector3 best = getActualPoint(shore, (int)range.x + 1, size);
+		for (int p = (int)range.x + 2; p < (int)range.y - size; p++)
+			if (getActualPoint(shore, p, size).x > best.x)
+				best = getActualPoint(shore, p, size);
+		return best;
 	}
 
 	/// <summary>

@@ -252,12 +252,12 @@ public class MapGenerator : BasicGenerator
 				if (traveled <= enterLim.x)
 				{
 					while ((int)(alignment + logOffset) > 0 == enterLim.y > 0 && Mathf.Abs(alignment + logOffset) > Mathf.Abs(enterLim.y)) if (enterLim.y > 0) logOffset --; else logOffset ++;
-					alignment -= logOffset;
+					alignment += logOffset;
 				}
 				if (lenght - traveled - tileSize <= exitLim.x)
 				{
 					while((int)(exitAlignment + logOffset) > 0 == exitLim.y > 0 && Mathf.Abs(exitAlignment + logOffset) > Mathf.Abs(exitLim.y)) if (exitLim.y > 0) logOffset --; else logOffset ++;
-					exitAlignment -= logOffset;
+					exitAlignment += logOffset;
 				}
 
 				if ((int)nextSide <= 1) spawnPoint.z += logOffset;

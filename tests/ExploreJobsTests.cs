@@ -1,11 +1,13 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 25-31: explore an island map. A seed stands for a map the player saved (maps of seed 29 and 65 hold
-/// what the jobs need: two piles on the first road, a key on the first island); they rest on the generator's data.</summary>
+/// <summary>Jobs 25-31: explore an island map. A seed stands for a map the player saved (maps of seed 214 and 24 hold
+/// what the jobs need: two piles on the first road; a key on the first island and a clear first road); they rest on
+/// the generator's data.</summary>
 public class ExploreJobsTests : HostTest
 {
 	const string scenario = "Explore_0_1";
@@ -29,6 +31,7 @@ public class ExploreJobsTests : HostTest
 	/// <summary>Where the screen lists the n-th tappable of that name: "(x, z)".</summary>
 	static string At(string screen, string name, int n = 0) { return Regex.Matches(screen, "  " + Regex.Escape(name) + " at (\\(.*\\))")[n].Groups[1].Value; }
 	string Tap(string at) { return Do("tap " + at.Trim('(', ')').Replace(",", "")); }
+	static Vector3 Point(string at) { string[] v = at.Trim('(', ')').Split(','); return new Vector3(float.Parse(v[0], CultureInfo.InvariantCulture), 0, float.Parse(v[1], CultureInfo.InvariantCulture)); }
 
 	/// <summary>Runs frames until done (at most the given game time) and returns the screen of that moment.</summary>
 	string Until(Func<bool> done, float seconds = 40)
@@ -65,18 +68,18 @@ public class ExploreJobsTests : HostTest
 	[Fact]
 	public void TheSameSeedGivesTheSameMapAndAnotherSeedAnother()
 	{
-		string a = Part(Explore(29), "units:");
+		string a = Part(Explore(214), "units:");
 		Host.Start(Engine.resourcesPath);
-		Assert.Equal(a, Part(Explore(29), "units:"));
+		Assert.Equal(a, Part(Explore(214), "units:"));
 		Host.Start(Engine.resourcesPath);
-		Assert.NotEqual(a, Part(Explore(65), "units:"));
+		Assert.NotEqual(a, Part(Explore(24), "units:"));
 		NoErrors();
 	}
 
 	[Fact]
 	public void TheHeroWalksWhereTappedWithHisSidekickButNotPastAGuardOrIntoTheSky()
 	{
-		Explore(29);
+		Explore(24);
 		Assert.Matches("Champion level 1 at .* walk", Do("tap 5.5 1.5", "screen"));
 		Until(() => Vector3.Distance(Champion.transform.position, new Vector3(5.5f, 0, 1.5f)) < 0.01f);
 		Do("wait 2");
@@ -86,8 +89,22 @@ public class ExploreJobsTests : HostTest
 		Do("tap -3 -5", "wait 2");
 		Assert.InRange(Vector3.Distance(Champion.transform.position, new Vector3(5.5f, 0, 1.5f)), 0, 0.01f);
 		// The first island, behind its unbeaten guard: the hero gets no farther than the guard.
-		Do("tap 10.5 -12.5", "wait 10");
-		Assert.InRange(Champion.transform.position.z, -10, -7);
+		Do("tap -15.5 8.5");
+		Until(() => !Champion.moved);
+		Assert.InRange(Champion.transform.position.z, 3, 5);
+		NoErrors();
+	}
+
+	[Fact]
+	public void NoRoadRunsOntoAnIslandBesideItsGuard()
+	{
+		// A map whose first road ran into the first island beside its guard: tapped beside that island's altar,
+		// the hero gets no farther than the guard.
+		string s = Explore(-1058484041);
+		Vector3 guard = Point(At(s, "Enemy")), altar = Point(At(s, "Altar"));
+		Do(FormattableString.Invariant($"tap {altar.x + 0.6f} {altar.z - 0.6f}"));
+		Until(() => !Champion.moved);
+		Assert.InRange(Vector3.Distance(Champion.transform.position, guard), 0, 2.5f);
 		NoErrors();
 	}
 
@@ -95,7 +112,7 @@ public class ExploreJobsTests : HostTest
 	public void CollectingTwoPilesAndAChestGivesTheirResourcesWithAFloatingNumber()
 	{
 		// The first guard beaten: its chest lies on the island behind it.
-		string s = Explore(29, true);
+		string s = Explore(214, true);
 		Assert.Equal(2, Count(s, "Bush(Clone) at"));
 		Tap(At(s, "Bush(Clone)", 0));
 		Assert.Equal(2, Count(Until(() => PPlayer.resources[ResourceType.Wood] == 520), "Label \"20\""));
@@ -112,7 +129,7 @@ public class ExploreJobsTests : HostTest
 	[Fact]
 	public void AKeyUnlocksItsAltarWhoseRoadRisesAndTheIslandsCloudsClear()
 	{
-		string s = Explore(65, true);
+		string s = Explore(24, true);
 		string key = At(s, "Chest", 0), altar = At(s, "Altar", 0);
 		Assert.DoesNotContain("Bush", s);
 
@@ -136,15 +153,15 @@ public class ExploreJobsTests : HostTest
 		// Once its pile is collected, the whole road tile of the pile is walkable.
 		Tap(At(s, "Bush(Clone)"));
 		Until(() => PPlayer.resources[ResourceType.Wood] == 520);
-		Do("tap 32.5 7.5");
-		Until(() => Vector3.Distance(Champion.transform.position, new Vector3(32.5f, 0, 7.5f)) < 0.01f);
+		Do("tap -17.5 17.5");
+		Until(() => Vector3.Distance(Champion.transform.position, new Vector3(-17.5f, 0, 17.5f)) < 0.01f);
 		NoErrors();
 	}
 
 	[Fact]
 	public void ABridgeIsPaidAndBuiltByAWorkerAndCannotBeBuiltWithoutTheWood()
 	{
-		Explore(29);
+		Explore(214);
 		// Before the bridge stands, the islet in the lagoon is out of the hero's reach.
 		Do("tap 9 8", "wait 12");
 		Assert.True(Vector3.Distance(Champion.transform.position, new Vector3(9, 0, 8)) > 3);
@@ -173,7 +190,7 @@ public class ExploreJobsTests : HostTest
 	[Fact]
 	public void AMapEnemyIsFoughtInABattleAndShowsBeatenAfterAWinAndTheFinalWinRecordsProgress()
 	{
-		string s = Explore(29);
+		string s = Explore(214);
 		string first = At(s, "Enemy", 0), second = At(s, "Enemy", 1);
 		Tap(first);
 		Assert.IsType<PExploreScenario>(PPlayer.savedScenarios[scenario]);
@@ -202,7 +219,7 @@ public class ExploreJobsTests : HostTest
 	[Fact]
 	public void GoingHomeSavesTheMapButNotBeforeTheCombatTutorial()
 	{
-		Explore(29);
+		Explore(214);
 		Do("tap 5.5 1.5", "wait 4");
 		PPlayer.episodeProgress[0] = 0;
 		Assert.StartsWith("scene ExploreNextGen", Do("click GoHomeButton", "wait 3", "screen"));
