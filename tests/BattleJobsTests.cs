@@ -1,17 +1,14 @@
-using System.Globalization;
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 32-37: a generated battle, opened from the city as a map enemy opens it
-/// (ExploreSManager.OpenBattle), played by typed commands.</summary>
+/// <summary>Jobs 32-37: a generated battle, opened from the next island's guard, played by typed commands.</summary>
 public class BattleJobsTests : HostTest
 {
 	static BattleUManager Units { get { return Static.instance.uManager as BattleUManager; } }
 
 	static DamageDealer[] Team(UnitTeam team) { return Units.getUnitsByTeam(team).Where(u => u).ToArray(); }
-
-	static Unit Find(string name) { return Units.getAllUnits().Find(u => u && u.name == name); }
 
 	/// <summary>The text of the label on the interface object at that "parent/object" path.</summary>
 	static string Label(string path)
@@ -19,37 +16,11 @@ public class BattleJobsTests : HostTest
 		return Object.FindObjectsOfType<UILabel>().First(l => l.transform.parent.parent.name + "/" + l.transform.parent.name == path).text;
 	}
 
-	static string Tap(Vector3 p) { return string.Format(CultureInfo.InvariantCulture, "tap {0} {1}", p.x, p.z); }
-
-	/// <summary>A tap on the water east of the defenders' camp, the given cells beyond its shore.</summary>
-	static string TapWater(float beyond = 1)
-	{
-		Vector3 p = Find("OrcCamp").transform.position;
-		RaycastHit hit;
-		while (Physics.Raycast(new Ray(p + Vector3.up * 10, Vector3.down), out hit, 20, LayersManager.groundMask)) p.x += 1;
-		return Tap(p + Vector3.right * beyond);
-	}
-
-	/// <summary>Opens the battle from the city; the seed, set once the scene has loaded, fixes the generated map.</summary>
+	/// <summary>Opens the battle as a player does, from the next island's guard; the seed fixes its generated map.</summary>
 	string Battle(int seed)
 	{
-		Static.instance.LoadScene(new SceneParam { sceneName = "BattleNextGen" });
-		while (Application.loadedLevelName != "BattleNextGen") Engine.Frame();
-		Random.seed = seed;
-		return Do("wait 3", "screen");
-	}
-
-	/// <summary>Starts the combat and lands the barrack's troops, then the hero (beyond the first boat), by the camp.</summary>
-	string Attack()
-	{
-		Do("click StartButton", "click Barracks/CombatIcon 0/SelectButton", TapWater());
-		return Do("click Heroes/CombatIcon 0/SelectButton", TapWater(6), "screen");
-	}
-
-	string WaitForResult(int seconds = 100)
-	{
-		for (int i = 0; i < seconds && !GUIManager.inCombatFinal; i++) Do("wait 1");
-		return Screen();
+		if (Application.loadedLevelName != "ExploreNextGen") ToIsland();
+		return ToBattle(seed);
 	}
 
 	[Fact]
@@ -104,7 +75,7 @@ public class BattleJobsTests : HostTest
 		int last = Units.mana;
 		BattleUManager.ManaEventHandler menu = Units.onManaChanged;
 		Units.onManaChanged = m => { if (m < last) spent.Add(last - m); last = m; menu(m); };
-		Vector3 hero = Find("Champion").transform.position;
+		Vector3 hero = FindUnit("Champion").transform.position;
 		Do("click Spells/CombatIcon 0/SelectButton", Tap(hero), Tap(hero));
 		Assert.Equal("8", Label("Spells/CombatIcon 0"));
 		string s = Do("click Spells/CombatIcon 1/SelectButton", Tap(Team(UnitTeam.Defenders).First(d => !(d is Wall)).transform.position), "screen");
@@ -145,7 +116,7 @@ public class BattleJobsTests : HostTest
 	public void LootFromBuildingsAndManaFromKillsReachTheBars()
 	{
 		Battle(12);
-		var store = (LootableBuilding)Find("StoreGold");
+		var store = (LootableBuilding)FindUnit("StoreGold");
 		int stored = store.amount;
 		DamageDealer[] defenders = Team(UnitTeam.Defenders);
 		Attack();
@@ -177,8 +148,11 @@ public class BattleJobsTests : HostTest
 		Assert.Contains("Label \"" + Units.resourcesLoot[ResourceType.Gold] + "\"", s);
 		Assert.True(PItem.GetAll<PHeroCamp>()[0].hero.curExp > 0);
 
-		s = Do("click ContinueButton", "wait 3", "screen");
-		Assert.StartsWith("scene NewCity", s);
+		// Back on the island, the beaten guard has left a chest; the survivors are home.
+		s = Do("click ContinueButton", "wait 4", "screen");
+		Assert.StartsWith("scene ExploreNextGen", s);
+		Assert.Single(Regex.Matches(s, "  Enemy at"));
+		s = Do("click GoHomeButton", "wait 4", "screen");
 		Assert.Equal(8 - lost, s.Split('\n').Count(l => l.Contains("Swordman level") || l.Contains("Crossbow level")));
 		NoErrors();
 	}
@@ -186,22 +160,23 @@ public class BattleJobsTests : HostTest
 	[Fact]
 	public void DefeatWhenTheAttackersFallAndWhenTimeRunsOut()
 	{
+		Battle(2);
+		string s = Do("click StartButton", "wait 170", "screen");
+		Assert.Contains("Timer \"0:1", s);
+		s = Do("wait 13", "screen");
+		Assert.Contains("Defeat \"Defeat\"", s);
+		Assert.Contains("NoCasualtiesLabel", s);
+		Assert.StartsWith("scene NewCity", Do("click ContinueButton", "wait 3", "screen"));
+
 		Battle(1);
 		Attack();
-		string s = WaitForResult(60);
+		s = WaitForResult(60);
 		Assert.Contains("Defeat \"Defeat\"", s);
 		Assert.True(BattleSManager.combatTimeLeft > 60);
 		Assert.All(PItem.GetAll<PBarrack>()[0].units, st => Assert.Equal(0, st.amount));
 		// The fallen hero respawns at his camp.
 		Assert.True(Production.GetHeroRespawnTime(PItem.GetAll<PHeroCamp>()[0]) > 0);
 		Assert.StartsWith("scene NewCity", Do("click ContinueButton", "wait 3", "screen"));
-
-		Battle(2);
-		s = Do("click StartButton", "wait 170", "screen");
-		Assert.Contains("Timer \"0:1", s);
-		s = Do("wait 13", "screen");
-		Assert.Contains("Defeat \"Defeat\"", s);
-		Assert.Contains("NoCasualtiesLabel", s);
 		NoErrors();
 	}
 
@@ -209,9 +184,10 @@ public class BattleJobsTests : HostTest
 	public void RetreatLeavesBeforeTheFightAndSurrenderEndsItAsItStands()
 	{
 		Battle(2);
-		string s = Do("click RetreatButton", "wait 3", "screen");
-		Assert.StartsWith("scene NewCity", s);
-		Assert.Equal(8, s.Split('\n').Count(l => l.Contains("Swordman level") || l.Contains("Crossbow level")));
+		// Retreat goes back to the island, the army whole.
+		string s = Do("click RetreatButton", "wait 4", "screen");
+		Assert.StartsWith("scene ExploreNextGen", s);
+		Assert.Equal(8, PItem.GetAll<PBarrack>()[0].units.Sum(st => st.amount));
 
 		Battle(2);
 		Attack();
@@ -231,7 +207,7 @@ public class BattleJobsTests : HostTest
 	public void SpellWithoutManaAndBoatOnLandAreRefusedWithAWarning()
 	{
 		Battle(2);
-		Vector3 camp = Find("OrcCamp").transform.position;
+		Vector3 camp = FindUnit("OrcCamp").transform.position;
 		string s = Do("click StartButton", "click Spells/CombatIcon 0/SelectButton", Tap(camp), "screen");
 		Assert.Contains("\"gui_warning_nomana\"", s);
 		Assert.Contains("ManaLabel \"0\"", s);
@@ -255,7 +231,7 @@ public class BattleJobsTests : HostTest
 		Attack();
 		foreach (DamageDealer troop in Team(UnitTeam.Attackers).Where(u => u.pData is PUnitStack)) troop.TakeDamage(1000);
 		Assert.False(GUIManager.inCombatFinal, Do("wait 3", "screen"));
-		((DamageDealer)Find("Champion")).TakeDamage(1000);
+		((DamageDealer)FindUnit("Champion")).TakeDamage(1000);
 		Assert.Contains("Defeat \"Defeat\"", Do("wait 3", "screen"));
 		NoErrors();
 	}
