@@ -121,16 +121,18 @@ public class CityArmyJobsTests : HostTest
 		Assert.Contains("Title \"Champion, level 1\"", Do("tap -0.5 6.5", "click InteractButton", "screen"));
 
 		// The hero falls in a lost battle: the battle starts its respawn, and the city opens again.
-		Production.instance.HeroRespawn(PItem.GetAll<PHeroCamp>()[0].hero);
-		Static.instance.LoadScene(new SceneParam { sceneName = "NewCity" });
-		Assert.Matches("\n  Label \"5\\ds\"", Do("wait 5", "screen"));
+		ToIsland();
+		ToBattle(1);
+		Attack();
+		WaitForResult(60);
+		Assert.Matches("\n  Label \"\\d+s\"", Do("click ContinueButton", "wait 3", "screen"));
 		string s = Do("tap -0.5 6.5", "screen");
 		Assert.Contains("BoostLabel \"1\"", s);
 		s = Do("click FinishButton", "screen");
 		Assert.Contains("Description \"Finish now for 1 gems?\"", s);
 		s = Do("click BuyButton", "screen");
 		Assert.Contains("Gem 19", s);
-		Assert.DoesNotMatch("\n  Label \"5\\ds\"", s);
+		Assert.DoesNotMatch("\n  Label \"\\d+s\"", s);
 		Assert.Equal(0, Production.GetHeroRespawnTime(PItem.GetAll<PHeroCamp>()[0]));
 		NoErrors();
 	}

@@ -6,7 +6,7 @@ using Xunit;
 /// <summary>Jobs 2-8 and 24: scene changes, saved scenarios, camera, taps, settings, quit, dialogs and the city tutorial.</summary>
 public class EverywhereJobsTests : HostTest
 {
-	static readonly string[] toExplore = { "tap 6.5 -0.5", "click InteractButton", "click Level1", "click Level1" };
+	static readonly string[] toExplore = { tapPortal, "click InteractButton", "click Level1", "click Level1" };
 
 	static string Tappable(string screen) { return screen.Substring(screen.IndexOf("tappable:")); }
 
@@ -35,7 +35,7 @@ public class EverywhereJobsTests : HostTest
 		string before = Tappable(Do("wait 4", "screen"));
 		Do("click GoHomeButton", "wait 4");
 		Assert.True(PPlayer.savedScenarios["Explore_0_1"] is PExploreScenario);
-		string after = Do("tap 6.5 -0.5", "click InteractButton", "click Level1", "wait 4", "screen");
+		string after = ToIsland();
 		Assert.StartsWith("scene ExploreNextGen", after);
 		Assert.Equal(before, Tappable(after));
 		NoErrors();
@@ -104,22 +104,12 @@ public class EverywhereJobsTests : HostTest
 		NoErrors();
 	}
 
-	/// <summary>Episode progress the city tutorial waits for (0, 2): the player visits the next island,
-	/// wins its final battle (as Player.ApplyVictory records it) and goes home.</summary>
-	void WinTheNextIslandAndGoHome()
-	{
-		Do(toExplore);
-		Do("wait 4");
-		Player.GainProgress(ExploreSManager.currentEpisode, ExploreSManager.currentLevel);
-		Do("click GoHomeButton", "wait 4");
-	}
-
 	static string Speaker(string side) { return Object.FindObjectsOfType<UI2DSprite>().First(s => s.name == side + "Character").sprite2D.name; }
 
 	[Fact]
 	public void DialogsOfTwoSpeakersAHighlightThatLocksTheInterfaceAndACinematicWalk()
 	{
-		WinTheNextIslandAndGoHome();
+		WinTheNextIsland();
 		Assert.Contains("Text \"tutor_hire_0\"", Screen());
 		Assert.Equal("Champion", Speaker("Left"));
 		Assert.Equal("Enchantress", Speaker("Right"));
@@ -129,7 +119,7 @@ public class EverywhereJobsTests : HostTest
 		Assert.Contains("Text \"tutor_hire_1\"", Do("wait 1", "screen"));
 		// The barrack is pointed at: only it takes a tap.
 		Assert.DoesNotContain("Title \"", Do("click DialogBackground", "tap 0 0", "screen"));
-		Assert.Contains("Text \"tutor_hi", Do("tap -7.5 -0.5", "screen"));
+		Assert.Contains("Text \"tutor_hi", Do(tapBarrack, "screen"));
 		// Its interact button is highlighted: the rest of the interface is locked until it is pressed.
 		string locked = Do("wait 1", "click DialogBackground", "screen");
 		Assert.Contains("[InteractButton]", locked);
@@ -155,13 +145,13 @@ public class EverywhereJobsTests : HostTest
 		Assert.DoesNotContain("DialogBackground", Screen());
 		Assert.Contains("(ShopMenu on)", Do("click ShopButton", "screen"));
 		Do("click CloseButton");
-		WinTheNextIslandAndGoHome();
-		Do("wait 1", "click DialogBackground", "click DialogBackground", "tap -7.5 -0.5", "wait 1", "click DialogBackground",
+		WinTheNextIsland();
+		Do("wait 1", "click DialogBackground", "click DialogBackground", tapBarrack, "wait 1", "click DialogBackground",
 			"click InteractButton", "wait 1", "click DialogBackground", "click Portrait", "wait 1", "click DialogBackground");
 		Assert.True(PPlayer.tutorialComplete[TutorialLines.hireUnits]);
 		Assert.Contains("Text \"tutor_def_0\"", Screen());
 		// The first line's barrack tap and buttons no longer play its steps.
-		Assert.Contains("Text \"tutor_def_0\"", Do("tap -7.5 -0.5", "click InteractButton", "click Portrait", "screen"));
+		Assert.Contains("Text \"tutor_def_0\"", Do(tapBarrack, "click InteractButton", "click Portrait", "screen"));
 		Do("click CloseButton", "click DialogBackground", "wait 4", "click DialogBackground", "wait 4");
 		Assert.StartsWith("scene DefenseScene", Screen());
 		Assert.False(PPlayer.tutorialComplete[TutorialLines.defTutor]);
@@ -178,12 +168,9 @@ public class EverywhereJobsTests : HostTest
 		scenario.acts.Add(new SceneAction { actor = marker, action = CinematicAction.spawn, focusIt = false,
 			triggers = new System.Collections.Generic.List<ScenarioTrigger> { new ScenarioTrigger { type = TriggerType.buildingBuild, buildingID = ID.Store_Gold } } });
 		scenario.loadScene();
-		PBuilding castle = PItem.GetAll<PBuilding>().Find(b => b.id == (int)ID.Castle), store = PItem.GetAll<PStore>()[0];
-		Production.UpgradeBuilding(castle);
-		Production.CompleteBuildingUpgrade(castle);
+		Do("tap 0 0", "click InteractButton", "click UpgradeButton", "click FinishNowButton", "click BuyButton", "click CloseButton");
 		Assert.False(marker.activeSelf);
-		Production.UpgradeBuilding(store);
-		Production.CompleteBuildingUpgrade(store);
+		Do("tap -7.5 -7.5", "click InfoButton", "click UpgradeButton", "click FinishNowButton", "click BuyButton");
 		Assert.True(marker.activeSelf);
 	}
 

@@ -18,6 +18,12 @@ public abstract class HostTest : IDisposable
 		PlayerPrefs.path = prefs;
 		PlayerPrefs.Reload();
 		Debug.quiet = true;
+		NewGame();
+	}
+
+	/// <summary>Starts a new game, as a fresh process does.</summary>
+	protected void NewGame()
+	{
 		Debug.errors.Clear();
 		// As in a fresh process, the game's static events (Production.onTick, onUnitPop...) start empty:
 		// the last test's destroyed windows must not hear this game.
@@ -40,24 +46,26 @@ public abstract class HostTest : IDisposable
 
 	protected string Screen() { return Host.Run("screen"); }
 
-	/// <summary>A tap on the portal, where the default city has it.</summary>
-	protected const string tapPortal = "tap 6.5 -0.5";
+	/// <summary>Taps on the portal and the barrack, where the default city has them.</summary>
+	protected const string tapPortal = "tap 6.5 -0.5", tapBarrack = "tap -7.5 -0.5";
 
 	protected static string Tap(Vector3 p) { return string.Format(CultureInfo.InvariantCulture, "tap {0} {1}", p.x, p.z); }
 
-	/// <summary>Where the screen lists the n-th tappable of that name: "tap x z".</summary>
-	protected static string TapOn(string screen, string name, int n = 0)
+	/// <summary>Where the screen lists the n-th tappable of that name.</summary>
+	protected static Vector3 PointOf(string screen, string name, int n = 0)
 	{
 		Match at = Regex.Matches(screen, "  " + Regex.Escape(name) + @" at \(([-\d.]+), ([-\d.]+)\)")[n];
-		return "tap " + at.Groups[1].Value + " " + at.Groups[2].Value;
+		return new Vector3(float.Parse(at.Groups[1].Value, CultureInfo.InvariantCulture), 0, float.Parse(at.Groups[2].Value, CultureInfo.InvariantCulture));
 	}
+
+	protected static string TapOn(string screen, string name, int n = 0) { return Tap(PointOf(screen, name, n)); }
 
 	/// <summary>From the city through the portal's episode map to the next island (its node unlocked for
 	/// tokens on the first visit); a new island's map is made from the clock.</summary>
-	protected string ToIsland()
+	protected string ToIsland(int level = 1)
 	{
-		Do(tapPortal, "click InteractButton", "click Level1");
-		if (Application.loadedLevelName == "NewCity" && !(CloudsTransition.inst && CloudsTransition.inst.isPlaying)) Do("click Level1");
+		Do(tapPortal, "click InteractButton", "click Level" + level);
+		if (!CloudsTransition.inst.isPlaying) Do("click Level" + level);
 		return Do("wait 4", "screen");
 	}
 
@@ -66,7 +74,8 @@ public abstract class HostTest : IDisposable
 	protected string ToBattle(int seed, string enemy = "Enemy", int n = 0)
 	{
 		Do(TapOn(Screen(), enemy, n));
-		while (Application.loadedLevelName != "BattleNextGen") Engine.Frame();
+		for (int i = 0; i < 1000 && Application.loadedLevelName != "BattleNextGen"; i++) Engine.Frame();
+		Assert.Equal("BattleNextGen", Application.loadedLevelName);
 		UnityEngine.Random.seed = seed;
 		return Do("wait 3", "screen");
 	}
@@ -93,6 +102,45 @@ public abstract class HostTest : IDisposable
 	{
 		for (int i = 0; i < seconds && !GUIManager.inCombatFinal; i++) Do("wait 1");
 		return Screen();
+	}
+
+	/// <summary>Wins the next island's final battle (its boss takes a tap from anywhere on the island) and
+	/// comes home with the episode's progress: the city tutorial's next lines start.</summary>
+	protected void WinTheNextIsland()
+	{
+		// A tap reaches the boss only in front of the camera: a new game makes a new first island until it is.
+		for (int i = 0; i < 20 && Camera.main.WorldToScreenPoint(PointOf(ToIsland(), "Boss")).z <= 0; i++) NewGame();
+		ToBattle(12, "Boss");
+		Attack();
+		Assert.Contains("Victory \"Victory\"", WaitForResult());
+		Do("click ContinueButton", "wait 4");
+	}
+
+	/// <summary>After the first island, the city tutorial's lines (hire a unit, then the defence) lead into the
+	/// first town defence.</summary>
+	protected void ToTheFirstDefence()
+	{
+		WinTheNextIsland();
+		Do("wait 1", "click DialogBackground", "click DialogBackground", tapBarrack, "wait 1", "click DialogBackground",
+			"click InteractButton", "wait 1", "click DialogBackground", "click Portrait", "wait 1", "click DialogBackground",
+			"click CloseButton", "click DialogBackground", "wait 4", "click DialogBackground", "wait 4");
+	}
+
+	/// <summary>Starts the next wave and plays until it is over: the combat menu (no timer) or the result is back.</summary>
+	protected string PlayWave()
+	{
+		Do("click StartButton");
+		string s;
+		do s = Do("wait 5", "screen"); while (s.Contains("Timer \"") && !s.Contains("(CombatFinal on)"));
+		return s;
+	}
+
+	/// <summary>Wins the first defence, its tutorial read: back home, the portal offers the defence.</summary>
+	protected void WinTheFirstDefence()
+	{
+		ToTheFirstDefence();
+		PlayWave();
+		Do("click DialogBackground", "wait 1", "click DialogBackground", "wait 3", "click ContinueButton", "wait 3");
 	}
 
 	protected void NoErrors() { Assert.Empty(Debug.errors); }

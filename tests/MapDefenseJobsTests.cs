@@ -1,12 +1,11 @@
 using System.Linq;
-using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
 /// <summary>Jobs 22 (episode map), 23 (start a town defence) and 38 (defend the city in waves).</summary>
 public class MapDefenseJobsTests : HostTest
 {
-	string OpenMap() { return Do("tap 6.5 -0.5", "click InteractButton", "screen"); }
+	string OpenMap() { return Do(tapPortal, "click InteractButton", "screen"); }
 
 	/// <summary>Game time for the map's unlock clock, in long frames (nothing but the clock matters here).</summary>
 	void WaitLong(float seconds)
@@ -18,22 +17,12 @@ public class MapDefenseJobsTests : HostTest
 
 	int Loot { get { return new[] { ResourceType.Wood, ResourceType.Stone, ResourceType.Gold }.Sum(r => PPlayer.resources[r]); } }
 
-	/// <summary>As the finished city tutorial leaves it: the defence line done, the portal offers the defence.</summary>
+	/// <summary>From the portal's defence button, offered once the first defence is won.</summary>
 	void EnterDefence()
 	{
 		// Fixed dice, so that the waves land the same way alone and in the full suite.
 		Random.seed = 21;
-		PPlayer.tutorialComplete[TutorialLines.defTutor] = true;
-		Do("tap 6.5 -0.5", "click DefenseButton", "click ConfirmButton", "wait 3");
-	}
-
-	/// <summary>Starts the next wave and plays until it is over: the combat menu (no timer) or the result is back.</summary>
-	string PlayWave()
-	{
-		Do("click StartButton");
-		string s;
-		do s = Do("wait 5", "screen"); while (s.Contains("Timer \"") && !s.Contains("(CombatFinal on)"));
-		return s;
+		Do(tapPortal, "click DefenseButton", "click ConfirmButton", "wait 3");
 	}
 
 	[Fact]
@@ -110,10 +99,12 @@ public class MapDefenseJobsTests : HostTest
 	[Fact]
 	public void AnUnlockedNodeWithNoArmyWarnsAndStays()
 	{
+		// The barrack's soldiers fall in a lost battle.
+		ToIsland();
+		ToBattle(1);
+		Attack();
+		Do("wait 60", "click ContinueButton", "wait 3");
 		OpenMap();
-		Do("click Level1");
-		// The barrack's soldiers were lost in battle.
-		foreach (PBarrack b in PItem.GetAll<PBarrack>()) foreach (PUnitStack stack in b.units) stack.amount = 0;
 		string s = Do("click Level1", "screen");
 		Assert.Contains("\"gui_warning_noarmy\"", s);
 		Assert.Contains("(MapMenu on)", s);
@@ -125,11 +116,11 @@ public class MapDefenseJobsTests : HostTest
 	public void PortalDefenceButtonAsksAndLoadsTheDefence()
 	{
 		// Before the city tutorial's defence line is done the portal has no defence button.
-		Assert.DoesNotContain("[DefenseButton]", Do("tap 6.5 -0.5", "screen"));
+		Assert.DoesNotContain("[DefenseButton]", Do(tapPortal, "screen"));
 		Do("tap 20 20");
 
-		PPlayer.tutorialComplete[TutorialLines.defTutor] = true;
-		string s = Do("tap 6.5 -0.5", "click DefenseButton", "screen");
+		WinTheFirstDefence();
+		string s = Do(tapPortal, "click DefenseButton", "screen");
 		Assert.Contains("Description \"gui_towndefense_description\"", s);
 		Assert.Contains("[ConfirmCancelButton]", s);
 		s = Do("click ConfirmButton", "wait 3", "screen");
@@ -144,10 +135,11 @@ public class MapDefenseJobsTests : HostTest
 	[Fact]
 	public void DefenceWinsThreeWavesEachPayingItsRewardAndReturnsWithTheLoot()
 	{
+		WinTheFirstDefence();
 		EnterDefence();
 		// The city's buildings stand in the defence.
 		Assert.Equal(10, Static.instance.uManager.getAllUnits().Count(u => u is BattleBuilding));
-		int loot = Loot;
+		int loot = Loot, gems = PPlayer.resources[ResourceType.Gem], tokens = PPlayer.resources[ResourceType.Token];
 		string s = PlayWave();
 		Assert.Equal(loot + 50, Loot);
 		Assert.Contains("Label \"gui_def_continue\"", s);
@@ -162,7 +154,7 @@ public class MapDefenseJobsTests : HostTest
 		s = PlayWave();
 		Assert.Contains("Victory \"Victory\"", s);
 		var after = PPlayer.resources.ToDictionary(p => p.Key, p => p.Value);
-		Assert.True(Loot == loot + 225 || after[ResourceType.Gem] == 22 || after[ResourceType.Token] == 6);
+		Assert.True(Loot == loot + 225 || after[ResourceType.Gem] == gems + 2 || after[ResourceType.Token] == tokens + 1);
 
 		s = Do("click ContinueButton", "wait 3", "screen");
 		Assert.StartsWith("scene NewCity", s);
@@ -174,20 +166,23 @@ public class MapDefenseJobsTests : HostTest
 	[Fact]
 	public void AWonDefenceLeavesAGuardThatWonItsBattleStanding()
 	{
-		string island = Do("tap 6.5 -0.5", "click InteractButton", "click Level1", "click Level1", "wait 4", "screen");
-		Match guard = Regex.Match(island, @"  Enemy at \(([-\d.]+), ([-\d.]+)\)");
-		Do("tap " + guard.Groups[1].Value + " " + guard.Groups[2].Value, "wait 5", "click StartButton", "click SurrenderButton", "wait 3", "click ContinueButton", "wait 3");
+		WinTheFirstDefence();
+		// The next island's guard wins its battle.
+		Vector3 guard = PointOf(ToIsland(2), "Enemy");
+		ToBattle(2);
+		Do("click StartButton", "click SurrenderButton", "wait 3", "click ContinueButton", "wait 3");
 		EnterDefence();
 		PlayWave(); PlayWave();
 		Assert.Contains("Victory \"Victory\"", PlayWave());
-		string back = Do("click ContinueButton", "wait 3", "tap 6.5 -0.5", "click InteractButton", "click Level1", "wait 4", "screen");
-		Assert.Contains(guard.Value, back);
+		Do("click ContinueButton", "wait 3");
+		Assert.Equal(guard, PointOf(ToIsland(2), "Enemy"));
 		NoErrors();
 	}
 
 	[Fact]
 	public void SurrenderIsADefeatWithoutReward()
 	{
+		WinTheFirstDefence();
 		EnterDefence();
 		var before = PPlayer.resources.ToDictionary(p => p.Key, p => p.Value);
 		string s = Do("click StartButton", "click SurrenderButton", "wait 3", "screen");
@@ -200,16 +195,14 @@ public class MapDefenseJobsTests : HostTest
 	public void FirstDefenceEndsWithItsTutorialAsAVictory()
 	{
 		// The city tutorial's defence line ends by loading the defence, its line not yet done.
-		PPlayer.tutorialComplete[TutorialLines.defTutor] = false;
-		Static.instance.LoadScene(new SceneParam { sceneName = "DefenseScene" });
-		Do("wait 3");
+		ToTheFirstDefence();
 		string s = PlayWave();
 		Assert.Contains("Text \"tutor_defwave_0\"", s);
 		// However long the dialog is read, the wave's timer does not end the defence.
 		s = Do("wait 200", "click DialogBackground", "wait 1", "click DialogBackground", "wait 3", "screen");
 		Assert.Contains("Victory \"Victory\"", s);
 		Do("click ContinueButton", "wait 3");
-		Assert.Contains("[DefenseButton]", Do("tap 6.5 -0.5", "screen"));
+		Assert.Contains("[DefenseButton]", Do(tapPortal, "screen"));
 		NoErrors();
 	}
 }
