@@ -126,10 +126,10 @@ public class CityBuildingJobsTests : HostTest
 	public void AMinesResourcesAreCollectedUpToTheStorageLimit()
 	{
 		Assert.Contains("Gold 510/1000", Play("wait 61|tap -0.5 -7.5"));
-		Production.AddToPlayer(ResourceType.Gold, 485);
-		string s = Play("wait 61|click InteractButton|wait 1");
+		WaitLong(3000);
+		string s = Play("click InteractButton|wait 1");
 		Assert.Contains("Gold 1000/1000", s);
-		Assert.Contains("ResCount \"5\"", s);
+		Assert.Contains("ResCount \"10\"", s);
 		// The mine's notification stays, turned red: the storage is full.
 		var note = Object.FindObjectsOfType<FloatingNotification>().First(n => n.bindedObject.name == "MineGold");
 		Assert.Equal(0f, note.GetComponent<UI2DSprite>().color.g, 2);

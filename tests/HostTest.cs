@@ -46,6 +46,14 @@ public abstract class HostTest : IDisposable
 
 	protected string Screen() { return Host.Run("screen"); }
 
+	/// <summary>Game time for the clocks, in long frames (nothing but the clocks matters then).</summary>
+	protected void WaitLong(float seconds)
+	{
+		float frame = Engine.frameTime;
+		Engine.frameTime = 10;
+		try { Do("wait " + seconds); } finally { Engine.frameTime = frame; }
+	}
+
 	/// <summary>Taps on the portal and the barrack, where the default city has them.</summary>
 	protected const string tapPortal = "tap 6.5 -0.5", tapBarrack = "tap -7.5 -0.5";
 

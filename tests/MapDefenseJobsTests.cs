@@ -7,14 +7,6 @@ public class MapDefenseJobsTests : HostTest
 {
 	string OpenMap() { return Do(tapPortal, "click InteractButton", "screen"); }
 
-	/// <summary>Game time for the map's unlock clock, in long frames (nothing but the clock matters here).</summary>
-	void WaitLong(float seconds)
-	{
-		float frame = Engine.frameTime;
-		Engine.frameTime = 10;
-		try { Do("wait " + seconds); } finally { Engine.frameTime = frame; }
-	}
-
 	int Loot { get { return new[] { ResourceType.Wood, ResourceType.Stone, ResourceType.Gold }.Sum(r => PPlayer.resources[r]); } }
 
 	/// <summary>From the portal's defence button, offered once the first defence is won.</summary>
