@@ -133,13 +133,14 @@ public class BasicGenerator : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Local x/z corner of a tile laid against a side. sized: on a negative side the corner lies the
-	/// tile's size beyond the shore (without it, the point on the shore itself). shift moves it
-	/// along the side by whole cells.
+	/// Local x/z corner of a tile laid against a side: on a negative side the corner lies the tile's
+	/// size (spawnPoint.z) beyond the shore, so the tile stands off the land on every side. shift
+	/// moves it along the side by whole cells. The flag is the callers' own (false for the cloud
+	/// corners, of size 0, and the wave's boat); it moves nothing.
 	/// </summary>
-	public static Vector3 coordsFromSpawn(Vector3 spawnPoint, AttachSide side, bool sized = true, int shift = 0)
+	public static Vector3 coordsFromSpawn(Vector3 spawnPoint, AttachSide side, bool flag = true, int shift = 0)
 	{
-		float depth = (int)side % 2 == 1 ? spawnPoint.x : -spawnPoint.x - (sized ? spawnPoint.z : 0f);
+		float depth = (int)side % 2 == 1 ? spawnPoint.x : -spawnPoint.x - spawnPoint.z;
 		float along = spawnPoint.y + shift;
 		return (int)side < 2 ? new Vector3(depth, 0f, along) : new Vector3(along, 0f, depth);
 	}

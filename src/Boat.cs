@@ -41,12 +41,14 @@ public class Boat : MonoBehaviour
 	{
 		var unit = Static.instance.uManager.spawn(data, level) as DamageDealer;
 		unit.team = team;
-		unit.transform.position = shore + new Vector3(Random.Range(-0.3f, 0.3f), 0f, Random.Range(-0.3f, 0.3f));
+		// Spread within the shore node (0.5 wide), so that all stand on land.
+		unit.transform.position = shore + new Vector3(Random.Range(-0.2f, 0.2f), 0f, Random.Range(-0.2f, 0.2f));
 		return unit;
 	}
 
 	/// <summary>
-	/// Centre of the walkable navigation node nearest to the point.
+	/// Centre of the open walkable navigation node nearest to the point (a wall's nodes are walkable
+	/// for the wall jumps, but nobody lands on a wall).
 	/// </summary>
 	public static Vector3 Shore(Vector3 point)
 	{
@@ -54,7 +56,7 @@ public class Boat : MonoBehaviour
 		float min = float.MaxValue;
 		foreach (GraphNode node in AstarPath.active.astarData.gridGraph.nodes)
 		{
-			if (!node.Walkable)
+			if (!node.Walkable || node.unit as Wall)
 				continue;
 			float dist = ((Vector3)node.position - point).sqrMagnitude;
 			if (dist < min)

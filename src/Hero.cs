@@ -14,7 +14,6 @@ public class Hero : Mover
 
 	List<Vector3> movePath = new List<Vector3>();
 	int curPoint;
-	Vector3 goal;
 	bool exactPoint;
 	bool alone;
 	// Walking on the hero's Follow, not on an order of its own (an altar for the enchantress).
@@ -24,8 +23,8 @@ public class Hero : Mover
 
 	/// <summary>
 	/// instantPath: a new order, pathed at once (a held press asks every frame and is repathed a few
-	/// times a second). alone: the sidekick stays behind. exactPoint: the walk ends on the point
-	/// itself, not on the centre of its node.
+	/// times a second). alone: the sidekick stays behind. exactPoint: the walk ends on the path's
+	/// end point (the point itself where reachable), not on the centre of its node.
 	/// </summary>
 	public void MoveToPoint(Vector3 point, bool instantPath = false, bool alone = false, bool exactPoint = false)
 	{
@@ -34,7 +33,6 @@ public class Hero : Mover
 
 		nextPathTime = Time.time + 0.25f;
 		following = false;
-		goal = point;
 		this.exactPoint = exactPoint;
 		this.alone = alone;
 
@@ -58,7 +56,7 @@ public class Hero : Mover
 		}
 
 		if (exactPoint)
-			movePath[movePath.Count - 1] = goal;
+			movePath[movePath.Count - 1] = ((ABPath)p).endPoint;
 		// The first point is the start node, which the hero already stands on.
 		curPoint = movePath.Count > 1 ? 1 : 0;
 		moved = true;

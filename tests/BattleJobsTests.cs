@@ -23,6 +23,14 @@ public class BattleJobsTests : HostTest
 		return ToBattle(seed);
 	}
 
+	/// <summary>Land under the point or within 0.2 of it (a foot on the shore).</summary>
+	static bool OnLand(Vector3 p)
+	{
+		RaycastHit hit;
+		return new[] { Vector3.zero, Vector3.right, -Vector3.right, Vector3.forward, -Vector3.forward }
+			.Any(d => Physics.Raycast(new Ray(p + d * 0.2f + Vector3.up * 10, Vector3.down), out hit, 20, LayersManager.groundMask));
+	}
+
 	[Fact]
 	public void BattleMapIsGeneratedWithIslandsDefendersTowersWallsAndLoot()
 	{
@@ -63,7 +71,7 @@ public class BattleJobsTests : HostTest
 	public void TwoSpellsAreCastWithManaAndEachCastCostsMore()
 	{
 		// The mage tower's second slot gets the fireball.
-		Do("tap 6.5 6.5", "click InteractButton", "click KnownSpells/KnownSpellIcon 1/AddSpellButton", "click CloseButton");
+		Do("tap -0.5 3.5", "click InteractButton", "click KnownSpells/KnownSpellIcon 1/AddSpellButton", "click CloseButton");
 		Battle(2);
 		Attack();
 		Assert.Equal("4", Label("Spells/CombatIcon 0"));
@@ -89,8 +97,8 @@ public class BattleJobsTests : HostTest
 	[Fact]
 	public void UnitsFindTargetsJumpTheirWallsAndLeaveGravesGhostsAndRuins()
 	{
-		// Seed 12: the goblins' camp stands behind a row of walls at x 7.5; the boats land beyond it.
-		Battle(12);
+		// Seed 40: the goblins' camp stands behind a row of walls at x 7.5; the boats land beyond it.
+		Battle(40);
 		Attack();
 		Do("wait 2");
 		Assert.Contains(Object.FindObjectsOfType<Healthbar>(), h => h.GetComponent<UISlider>().value < 1);
@@ -115,7 +123,7 @@ public class BattleJobsTests : HostTest
 	[Fact]
 	public void LootFromBuildingsAndManaFromKillsReachTheBars()
 	{
-		Battle(12);
+		Battle(17);
 		var store = (LootableBuilding)FindUnit("StoreGold");
 		int stored = store.amount;
 		DamageDealer[] defenders = Team(UnitTeam.Defenders);
@@ -137,7 +145,7 @@ public class BattleJobsTests : HostTest
 	[Fact]
 	public void VictoryShowsLootAndCasualtiesGivesTheHeroExperienceAndContinueGoesBack()
 	{
-		Battle(12);
+		Battle(17);
 		Attack();
 		string s = WaitForResult();
 		Assert.Contains("Victory \"Victory\"", s);
@@ -233,6 +241,31 @@ public class BattleJobsTests : HostTest
 		Assert.False(GUIManager.inCombatFinal, Do("wait 3", "screen"));
 		((DamageDealer)FindUnit("Champion")).TakeDamage(1000);
 		Assert.Contains("Defeat \"Defeat\"", Do("wait 3", "screen"));
+		NoErrors();
+	}
+
+	[Fact]
+	public void UnitsInABattleWalkOnlyOnTheIslands()
+	{
+		// Seed 193: the boats land east of the camp; the troops meet the goblins by the shore.
+		Battle(193);
+		Attack();
+		for (int i = 0; i < 40 && !GUIManager.inCombatFinal; i++)
+			foreach (Vector3 p in Positions(Do("wait 0.5", "screen"), "Swordman|Crossbow|Champion|GoblinMelee|GoblinRanged"))
+				Assert.True(OnLand(p), p.ToString());
+		NoErrors();
+	}
+
+	[Fact]
+	public void TroopsLandOnTheShoreNotOnAWall()
+	{
+		// Seed 27: walls stand on the shore nearest to the boat.
+		Battle(27);
+		string s = Do("click StartButton", "click Barracks/CombatIcon 0/SelectButton", TapWater(), "screen");
+		Vector3[] troops = Positions(s, "Swordman|Crossbow"), walls = Positions(s, "Wall");
+		Assert.Equal(8, troops.Length);
+		foreach (Vector3 t in troops)
+			Assert.All(walls, w => Assert.True(Mathf.Max(Mathf.Abs(t.x - w.x), Mathf.Abs(t.z - w.z)) > 0.5f, t + " on the wall at " + w));
 		NoErrors();
 	}
 }

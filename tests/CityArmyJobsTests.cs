@@ -13,7 +13,7 @@ public class CityArmyJobsTests : HostTest
 	[Fact]
 	public void BarrackTrainsTwoKindsCancelsOneWithRefundAndFinishesTheQueueWithGems()
 	{
-		Do("tap -7.5 -0.5", "click InteractButton");
+		Do("tap -3.5 -0.5", "click InteractButton");
 		Assert.Contains("Capacity \"8/10\"", Screen());
 		string s = Do("click Units/UnitIcon 0/Portrait", "click Units/UnitIcon 1/Portrait", "click Units/UnitIcon 1/Portrait", "screen");
 		Assert.Contains("Message0 \"gui_warning_nobarrackcapacity\"", s);
@@ -42,15 +42,15 @@ public class CityArmyJobsTests : HostTest
 		Vector3 before = recruit.transform.position;
 		Do("wait 5");
 		Assert.NotEqual(before, recruit.transform.position);
-		Assert.InRange(Vector3.Distance(recruit.transform.position, new Vector3(-7.5f, 0, -0.5f)), 0, 4);
+		Assert.InRange(Vector3.Distance(recruit.transform.position, new Vector3(-3.5f, 0, -0.5f)), 0, 4);
 		NoErrors();
 	}
 
 	[Fact]
 	public void AQueueFinishedAtOnceLeavesNoTickingIconBehind()
 	{
-		Do("tap -7.5 -0.5", "click InteractButton", "click Units/UnitIcon 0/Portrait", "click Units/UnitIcon 0/Portrait",
-			"click FinishQueueButton", "click BuyButton", "click CloseButton", "tap 6.5 -0.5", "wait 3");
+		Do("tap -3.5 -0.5", "click InteractButton", "click Units/UnitIcon 0/Portrait", "click Units/UnitIcon 0/Portrait",
+			"click FinishQueueButton", "click BuyButton", "click CloseButton", tapPortal, "wait 3");
 		NoErrors();
 	}
 
@@ -60,7 +60,7 @@ public class CityArmyJobsTests : HostTest
 		// A second barrack needs castle level 2; it is bought in the shop and built.
 		Do("tap 0 0", "click InteractButton", "click UpgradeButton", "wait 1", "click FinishNowButton", "click BuyButton", "click CloseButton",
 			"click ShopButton", "click BuildingCard 0/Background", "click ConfirmBuildButton", "wait 61");
-		Do("tap -7.5 -0.5", "click InteractButton");
+		Do("tap -3.5 -0.5", "click InteractButton");
 		string s = Do("click NextButton", "screen");
 		Assert.Contains("Title \"Barrack 2\"", s);
 		Assert.Contains("Capacity \"0/10\"", s);
@@ -73,7 +73,7 @@ public class CityArmyJobsTests : HostTest
 	[Fact]
 	public void LabResearchUpgradesAUnitAndFinishesNow()
 	{
-		Do("tap -7.5 6.5", "click InteractButton", "click LabUnits/UnitIcon 0/Portrait");
+		Do("tap -3.5 6.5", "click InteractButton", "click LabUnits/UnitIcon 0/Portrait");
 		string s = Do("click UpgradeButton", "wait 1", "screen");
 		Assert.Contains("Gold 400/1000", s);
 		Assert.Matches("WaitingTime \"(5\\ds|1m 0s)\"", s);
@@ -89,7 +89,7 @@ public class CityArmyJobsTests : HostTest
 	[Fact]
 	public void MageTowerFillsAndClearsSpellSlotsAndUpgradesASpell()
 	{
-		Do("tap 6.5 6.5", "click InteractButton");
+		Do("tap -0.5 3.5", "click InteractButton");
 		Assert.Contains("AvailableSpells \"Spells 1/2\"", Screen());
 		string s = Do("click KnownSpellIcon 1/AddSpellButton", "click KnownSpellIcon 2/AddSpellButton", "screen");
 		Assert.Contains("AvailableSpells \"Spells 2/2\"", s);
@@ -163,7 +163,7 @@ public class CityArmyJobsTests : HostTest
 	[Fact]
 	public void TheQueueTrainsOneUnitAfterAnotherOnItsOwn()
 	{
-		Do("tap -7.5 -0.5", "click InteractButton", "click Units/UnitIcon 0/Portrait", "click Units/UnitIcon 1/Portrait");
+		Do("tap -3.5 -0.5", "click InteractButton", "click Units/UnitIcon 0/Portrait", "click Units/UnitIcon 1/Portrait");
 		string s = Do("wait 61", "screen");
 		Assert.Contains("Capacity \"10/10\"", s);
 		Assert.Equal(1, Count(s, "Amount \"+1\""));

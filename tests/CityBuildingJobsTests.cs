@@ -5,7 +5,7 @@ using Xunit;
 /// <summary>Jobs 9-15 and 20: the city's buildings, played from the start; then the rules they rest on.</summary>
 public class CityBuildingJobsTests : HostTest
 {
-	const string upgradeStoreGold = "tap -7.5 -7.5|click InfoButton|click UpgradeButton|click CloseButton";
+	const string upgradeStoreGold = "tap -6.5 -0.5|click InfoButton|click UpgradeButton|click CloseButton";
 
 	string Play(string commands) { return Do(commands.Split('|').Concat(new[] { "screen" }).ToArray()); }
 
@@ -38,7 +38,7 @@ public class CityBuildingJobsTests : HostTest
 	[Fact]
 	public void TappingABuildingSelectsItAndEmptyGroundDeselects()
 	{
-		string s = Play("tap -7.5 -0.5");
+		string s = Play("tap -3.5 -0.5");
 		Assert.Contains("Title \"HumanCamp_name, level 1\"", s);
 		Assert.Contains("[InteractButton]", s);
 		Assert.Contains("[InfoButton]", s);
@@ -66,7 +66,7 @@ public class CityBuildingJobsTests : HostTest
 		Assert.Contains("Worker level 1", s);
 		s = Play("wait 61|click ShopButton|click EconomyTab|click BuildingCard 3/Background|click ConfirmBuildButton|wait 61");
 		Assert.Contains("MineGold level 1 at (3.5, -0.5)", s);
-		Assert.Contains("MineWood level 1 at (3.5, 3.5)", s);
+		Assert.Contains("MineWood level 1 at (2.5, 3.5)", s);
 		Assert.Contains("Gold 450/1000", s);
 		Assert.DoesNotContain("Worker", s);
 		NoErrors();
@@ -87,15 +87,15 @@ public class CityBuildingJobsTests : HostTest
 	[Fact]
 	public void AnUpgradeIsCancelledWithARefundThenFinishedNowWithGems()
 	{
-		string s = Play("tap -0.5 -7.5|click InfoButton|click UpgradeButton|click CloseButton|tap -0.5 -7.5");
+		string s = Play("tap -0.5 -6.5|click InfoButton|click UpgradeButton|click CloseButton|tap -0.5 -6.5");
 		Assert.Contains("Wood 400/1000", s);
-		Assert.Matches(@"MineGold level 1 at \(-0.5, -7.5\) upgrading, 1\d\ds left", s);
+		Assert.Matches(@"MineGold level 1 at \(-0.5, -6.5\) upgrading, 1\d\ds left", s);
 		Assert.Matches("Label \"(1m 5\\d|2m 0)s\"", s);
 		Assert.Contains("BoostLabel \"2\"", s);
 		s = Play("click CancelButton");
 		Assert.Contains("Wood 500/1000", s);
 		Assert.DoesNotContain("upgrading", s);
-		s = Play("click InfoButton|click UpgradeButton|click CloseButton|tap -0.5 -7.5|click FinishButton");
+		s = Play("click InfoButton|click UpgradeButton|click CloseButton|tap -0.5 -6.5|click FinishButton");
 		Assert.Contains("Description \"Finish now for 2 gems?\"", s);
 		s = Play("click BuyButton");
 		Assert.Contains("MineGold level 2", s);
@@ -107,25 +107,27 @@ public class CityBuildingJobsTests : HostTest
 	[Fact]
 	public void ASelectedBuildingIsDraggedToAFreePlaceButNotOntoAnother()
 	{
-		Assert.Contains("MineGold level 1 at (3.5, -7.5)", Play("tap -0.5 -7.5|drag -0.5 -7.5 4 -7.5"));
+		Assert.Contains("MineGold level 1 at (3.5, -0.5)", Play("tap -0.5 -6.5|drag -0.5 -6.5 3.6 -0.6"));
 		// Over the castle's island the drop is refused and the mine goes back.
-		Assert.Contains("MineGold level 1 at (3.5, -7.5)", Play("drag 3.5 -7.5 0.5 -2.5"));
+		Assert.Contains("MineGold level 1 at (3.5, -0.5)", Play("drag 3.5 -0.5 0.6 -0.6"));
 		NoErrors();
 	}
 
 	[Fact]
 	public void AMovedBuildingStaysWhereItWasPutAfterATripToAnIsland()
 	{
-		string s = Play("tap -0.5 -7.5|drag -0.5 -7.5 4 -7.5|tap 6.5 -0.5|click InteractButton|click Level1|click Level1|wait 4|click GoHomeButton|wait 5");
+		Play("tap -0.5 -6.5|drag -0.5 -6.5 3.6 -0.6");
+		ToIsland();
+		string s = Play("click GoHomeButton|wait 5");
 		Assert.StartsWith("scene NewCity", s);
-		Assert.Contains("MineGold level 1 at (3.5, -7.5)", s);
+		Assert.Contains("MineGold level 1 at (3.5, -0.5)", s);
 		NoErrors();
 	}
 
 	[Fact]
 	public void AMinesResourcesAreCollectedUpToTheStorageLimit()
 	{
-		Assert.Contains("Gold 510/1000", Play("wait 61|tap -0.5 -7.5"));
+		Assert.Contains("Gold 510/1000", Play("wait 61|tap -0.5 -6.5"));
 		WaitLong(3000);
 		string s = Play("click InteractButton|wait 1");
 		Assert.Contains("Gold 1000/1000", s);
@@ -134,7 +136,7 @@ public class CityBuildingJobsTests : HostTest
 		var note = Object.FindObjectsOfType<FloatingNotification>().First(n => n.bindedObject.name == "MineGold");
 		Assert.Equal(0f, note.GetComponent<UI2DSprite>().color.g, 2);
 		// A bigger store turns it back as soon as its upgrade is done.
-		Play(upgradeStoreGold + "|tap -7.5 -7.5|click FinishButton|click BuyButton");
+		Play(upgradeStoreGold + "|tap -6.5 -0.5|click FinishButton|click BuyButton");
 		Assert.Equal(1f, note.GetComponent<UI2DSprite>().color.g, 2);
 		NoErrors();
 	}
@@ -196,11 +198,11 @@ public class CityBuildingJobsTests : HostTest
 	[Fact]
 	public void ASecondUpgradeFinishesTheBuildersWorkForGems()
 	{
-		string s = Play("tap -0.5 -7.5|click InfoButton|click UpgradeButton|click CloseButton|" + upgradeStoreGold.Replace("|click CloseButton", ""));
+		string s = Play("tap -0.5 -6.5|click InfoButton|click UpgradeButton|click CloseButton|" + upgradeStoreGold.Replace("|click CloseButton", ""));
 		Assert.Contains("Description \"Finish the work in progress now for 2 gems?\"", s);
 		s = Play("click BuyButton");
 		Assert.Contains("MineGold level 2", s);
-		Assert.Contains("StoreGold level 1 at (-7.5, -7.5) upgrading", s);
+		Assert.Contains("StoreGold level 1 at (-6.5, -0.5) upgrading", s);
 		Assert.Contains("Wood 200/1000 Stone 150", s);
 		Assert.Contains("Gem 18", s);
 		NoErrors();

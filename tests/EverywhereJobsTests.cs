@@ -47,17 +47,17 @@ public class EverywhereJobsTests : HostTest
 		Assert.Contains("camera on (0, 0), size 6.0", Screen());
 		Assert.Contains("camera on (6, 0)", Do("drag 3 -4 -3 -4", "screen"));
 		Assert.Contains("size 4.", Do("wheel 0.3", "screen"));
-		Assert.Contains("camera on (-0.5, -7.5)", Do("tap -0.5 -7.5", "screen"));
-		// Dragged far off, the camera eases back to the corner of the bounds (grid 58 x 58 around the islands).
+		Assert.Contains("camera on (-0.5, -6.5)", Do("tap -0.5 -6.5", "screen"));
+		// Dragged far off, the camera eases back to the corner of the bounds (half the grid of 58 x 58 nodes around the islands).
 		Do("drag 10 -10 -30 30", "wait 8");
-		Assert.Contains("camera on (17.5, -15)", Screen());
+		Assert.Contains("camera on (14, -14.5)", Screen());
 		NoErrors();
 	}
 
 	[Fact]
 	public void ADragAfterATapOnEmptyGroundPansTheCamera()
 	{
-		Assert.Contains("camera on (6, 0)", Do("tap 3 -4", "drag 3 -4 -3 -4", "screen"));
+		Assert.Contains("camera on (6, 0)", Do("tap 6 2", "drag 6 2 0 2", "screen"));
 		NoErrors();
 	}
 
@@ -78,10 +78,10 @@ public class EverywhereJobsTests : HostTest
 	[Fact]
 	public void ATapReachesOnlyTheBuildingUnderItAndATapOnNothingDeselects()
 	{
-		string mine = Do("tap -0.5 -7.5", "screen");
+		string mine = Do("tap -0.5 -6.5", "screen");
 		Assert.Contains("Title \"Mine_Gold_name, level 1\"", mine);
 		Assert.Single(Regex.Matches(mine, "_name, level"));
-		Assert.DoesNotContain("_name, level", Do("tap 3 -4", "screen"));
+		Assert.DoesNotContain("_name, level", Do("tap 6 2", "screen"));
 		NoErrors();
 	}
 
@@ -170,7 +170,7 @@ public class EverywhereJobsTests : HostTest
 		scenario.loadScene();
 		Do("tap 0 0", "click InteractButton", "click UpgradeButton", "click FinishNowButton", "click BuyButton", "click CloseButton");
 		Assert.False(marker.activeSelf);
-		Do("tap -7.5 -7.5", "click InfoButton", "click UpgradeButton", "click FinishNowButton", "click BuyButton");
+		Do("tap -6.5 -0.5", "click InfoButton", "click UpgradeButton", "click FinishNowButton", "click BuyButton");
 		Assert.True(marker.activeSelf);
 	}
 

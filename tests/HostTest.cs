@@ -55,7 +55,7 @@ public abstract class HostTest : IDisposable
 	}
 
 	/// <summary>Taps on the portal and the barrack, where the default city has them.</summary>
-	protected const string tapPortal = "tap 6.5 -0.5", tapBarrack = "tap -7.5 -0.5";
+	protected const string tapPortal = "tap -0.5 -3.5", tapBarrack = "tap -3.5 -0.5";
 
 	protected static string Tap(Vector3 p) { return string.Format(CultureInfo.InvariantCulture, "tap {0} {1}", p.x, p.z); }
 
@@ -67,6 +67,13 @@ public abstract class HostTest : IDisposable
 	}
 
 	protected static string TapOn(string screen, string name, int n = 0) { return Tap(PointOf(screen, name, n)); }
+
+	/// <summary>Where the screen lists the units whose names match: (x, 0, z) each.</summary>
+	protected static Vector3[] Positions(string screen, string names)
+	{
+		return Regex.Matches(screen, "^  (" + names + ") level \\d+ at \\(([-\\d.]+), ([-\\d.]+)\\)", RegexOptions.Multiline).Cast<Match>()
+			.Select(m => new Vector3(float.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture), 0, float.Parse(m.Groups[3].Value, CultureInfo.InvariantCulture))).ToArray();
+	}
 
 	/// <summary>From the city through the portal's episode map to the next island (its node unlocked for
 	/// tokens on the first visit); a new island's map is made from the clock.</summary>

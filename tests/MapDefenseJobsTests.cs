@@ -197,4 +197,19 @@ public class MapDefenseJobsTests : HostTest
 		Assert.Contains("[DefenseButton]", Do(tapPortal, "screen"));
 		NoErrors();
 	}
+
+	[Fact]
+	public void AWaveComesAshoreBesideItsOwnBoat()
+	{
+		ToTheFirstDefence();
+		// Seed 1: the wave's boat comes from the west.
+		Random.seed = 1;
+		string s = Do("click StartButton", "screen");
+		Vector3 boat = Object.FindObjectsOfType<BoatWave>().Single().transform.position + new Vector3(2, 0, 2);
+		Vector3[] goblins = Positions(s, "GoblinMelee|GoblinRanged");
+		Assert.NotEmpty(goblins);
+		// On land just off the boat's 4 x 4 square.
+		foreach (Vector3 g in goblins)
+			Assert.InRange(Mathf.Max(Mathf.Abs(g.x - boat.x), Mathf.Abs(g.z - boat.z)) - 2, 0.01f, 1.5f);
+	}
 }

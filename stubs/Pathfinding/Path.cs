@@ -68,19 +68,28 @@ namespace Pathfinding
 			}
 			return -1;
 		}
+
+		// The point of the reached node's square nearest to p, at the node's height (the library's clamped end point).
+		protected static Vector3 Clamp(GridGraph g, Vector3 p, GraphNode n)
+		{
+			Vector3 c = (Vector3)n.position;
+			float r = g.nodeSize * .5f;
+			return new Vector3(Mathf.Clamp(p.x, c.x - r, c.x + r), c.y, Mathf.Clamp(p.z, c.z - r, c.z + r));
+		}
 	}
 
 	public class ABPath : Path
 	{
 		public Vector3 startPoint, endPoint;
 
-		// The 4th flag is the game's copy's own; its only caller passes false (a plain path that fails when the end is unreachable).
+		// The 4th flag is the game's copy's own; its only caller passes false (a plain path).
 		public static ABPath Construct(Vector3 start, Vector3 end, OnPathDelegate callback, bool flag)
 		{
 			return new ABPath { startPoint = start, endPoint = end, callback = callback };
 		}
 
-		internal override void Calculate(GridGraph g) { Search(g, startPoint, new[] { endPoint }); }
+		// endPoint becomes the end clamped into the node reached (the nearest one of the start's area).
+		internal override void Calculate(GridGraph g) { if (Search(g, startPoint, new[] { endPoint }) >= 0) endPoint = Clamp(g, endPoint, path[path.Count - 1]); }
 	}
 
 	public class MultiTargetPath : ABPath
@@ -99,7 +108,7 @@ namespace Pathfinding
 		internal override void Calculate(GridGraph g)
 		{
 			chosenTarget = Search(g, startPoint, targetPoints);
-			if (chosenTarget >= 0) endPoint = targetPoints[chosenTarget];
+			if (chosenTarget >= 0) endPoint = Clamp(g, targetPoints[chosenTarget], path[path.Count - 1]);
 		}
 	}
 
