@@ -188,10 +188,10 @@ public class MapDefenseJobsTests : HostTest
 	{
 		// The city tutorial's defence line ends by loading the defence, its line not yet done.
 		ToTheFirstDefence();
-		string s = PlayWave();
-		Assert.Contains("Text \"tutor_defwave_0\"", s);
+		PlayWave();
+		Assert.Contains("Text \"tutor_defwave_0\"", Do("wait 1", "screen"));
 		// However long the dialog is read, the wave's timer does not end the defence.
-		s = Do("wait 200", "click DialogBackground", "wait 1", "click DialogBackground", "wait 3", "screen");
+		string s = Do("wait 200", "click DialogBackground", "wait 1", "click DialogBackground", "wait 3", "screen");
 		Assert.Contains("Victory \"Victory\"", s);
 		Do("click ContinueButton", "wait 3");
 		Assert.Contains("[DefenseButton]", Do(tapPortal, "screen"));
