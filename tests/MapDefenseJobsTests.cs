@@ -211,5 +211,6 @@ public class MapDefenseJobsTests : HostTest
 		// On land just off the boat's 4 x 4 square.
 		foreach (Vector3 g in goblins)
 			Assert.InRange(Mathf.Max(Mathf.Abs(g.x - boat.x), Mathf.Abs(g.z - boat.z)) - 2, 0.01f, 1.5f);
+		NoErrors();
 	}
 }
