@@ -77,6 +77,20 @@ public abstract class HostTest : IDisposable
 		return Do("wait 4", "screen");
 	}
 
+	/// <summary>Whether a tap reaches the tappable on that ground point: only what lies in front of the camera (the
+	/// whole of a tappable's box, past the near plane) takes taps.</summary>
+	protected static bool InFront(Vector3 p) { return Camera.main.WorldToScreenPoint(p).z > 2; }
+
+	/// <summary>The next island, whose map is made from the clock: a new game makes a new first island until its
+	/// map (its screen) fits.</summary>
+	protected string ToIslandWhere(Func<string, bool> fits)
+	{
+		string s = ToIsland();
+		for (int i = 0; i < 100 && !fits(s); i++) { NewGame(); s = ToIsland(); }
+		Assert.True(fits(s));
+		return s;
+	}
+
 	/// <summary>Taps the island's enemy of that name (n-th guard, or the boss); once its battle's scene is
 	/// there, fixes the dice that its map is made with.</summary>
 	protected string ToBattle(int seed, string enemy = "Enemy", int n = 0)
@@ -116,8 +130,7 @@ public abstract class HostTest : IDisposable
 	/// comes home with the episode's progress: the city tutorial's next lines start.</summary>
 	protected void WinTheNextIsland()
 	{
-		// A tap reaches the boss only in front of the camera: a new game makes a new first island until it is.
-		for (int i = 0; i < 20 && Camera.main.WorldToScreenPoint(PointOf(ToIsland(), "Boss")).z <= 0; i++) NewGame();
+		ToIslandWhere(s => InFront(PointOf(s, "Boss")));
 		ToBattle(12, "Boss");
 		Attack();
 		Assert.Contains("Victory \"Victory\"", WaitForResult());

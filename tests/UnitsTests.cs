@@ -18,8 +18,8 @@ public class UnitsTests : HostTest
 	[Fact]
 	public void MeleeHitsReachTheWallsAndLootBuildingsOwnRulesAndADeathIsReportedOnce()
 	{
-		Application.LoadLevel("BattleNextGen");
-		Engine.Run(1);
+		ToIsland();
+		ToBattle(2);
 		Attacker goblin = Battle<Attacker>();
 		Wall wall = Battle<Wall>();
 		LootableBuilding store = Battle<LootableBuilding>();
@@ -47,8 +47,8 @@ public class UnitsTests : HostTest
 	[Fact]
 	public void TheBattleGeneratorLaysOutJoinedTilesThatNeverOverlap()
 	{
-		Application.LoadLevel("BattleNextGen");
-		Engine.Run(1);
+		ToIsland();
+		ToBattle(2);
 		var generator = Object.FindObjectOfType<CombatGenerator>();
 		for (int seed = 1; seed <= 10; seed++)
 		{
