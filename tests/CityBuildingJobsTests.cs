@@ -169,18 +169,18 @@ public class CityBuildingJobsTests : HostTest
 	[Fact]
 	public void BuyingWithoutEnoughResourcesOrGemsBuildsNothing()
 	{
-		Production.AddToPlayer(ResourceType.Wood, -480);
-		Production.AddToPlayer(ResourceType.Gem, -18);
-		string s = Play("click ShopButton|click EconomyTab|click BuildingCard 2/Background|click ConfirmBuildButton");
-		Assert.Contains("Description \"Buy the missing resources for 3 gems?\"", s);
-		Assert.Contains("Label \"30\"", s);
-		// Two gems cannot buy it: the bank is offered and the construction goes.
+		// The castle, the barrack (its missing gold bought) and the gold store upgraded one after another spend the gold and 14 gems.
+		string s = Play("tap 0 0|click InteractButton|click UpgradeButton|click CloseButton|tap -3.5 -0.5|click InfoButton|click UpgradeButton|click BuyButton|click CloseButton|"
+			+ "tap -6.5 -0.5|click InfoButton|click UpgradeButton|click BuyButton|click CloseButton|click ShopButton|click EconomyTab|click BuildingCard 3/Background|click ConfirmBuildButton");
+		Assert.Contains("Description \"Buy the missing resources and finish the work in progress for 7 gems?\"", s);
+		Assert.Contains("Label \"50\"", s);
+		// Six gems cannot buy it: the bank is offered and the construction goes.
 		s = Play("click BuyButton");
 		Assert.Contains("Title \"gui_banktransition_title\"", s);
 		Assert.DoesNotContain("[ConfirmBuildButton]", s);
-		Assert.Single(CityBuilding.buildingList, b => b.name == "MineGold");
-		Assert.Contains("Wood 20/1000", s);
-		Assert.Contains("Gem 2", s);
+		Assert.Single(CityBuilding.buildingList, b => b.name == "MineWood");
+		Assert.Contains("Gold 0/1000", s);
+		Assert.Contains("Gem 6", s);
 		NoErrors();
 	}
 

@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
@@ -30,7 +29,6 @@ public class ExploreJobsTests : HostTest
 
 	/// <summary>Where the screen lists the n-th tappable of that name: "(x, z)".</summary>
 	static string At(string screen, string name, int n = 0) { return Regex.Matches(screen, "  " + Regex.Escape(name) + " at (\\(.*\\))")[n].Groups[1].Value; }
-	static Vector3 Point(string at) { string[] v = at.Trim('(', ')').Split(','); return new Vector3(float.Parse(v[0], CultureInfo.InvariantCulture), 0, float.Parse(v[1], CultureInfo.InvariantCulture)); }
 
 	/// <summary>Runs frames until done (at most the given game time) and returns the screen of that moment.</summary>
 	string Until(Func<bool> done, float seconds = 40)
@@ -102,7 +100,7 @@ public class ExploreJobsTests : HostTest
 		// A map whose first road ran into the first island beside its guard: tapped beside that island's altar,
 		// the hero gets no farther than the guard.
 		string s = Explore(-1058484041);
-		Vector3 guard = Point(At(s, "Enemy")), altar = Point(At(s, "Altar"));
+		Vector3 guard = PointOf(s, "Enemy"), altar = PointOf(s, "Altar");
 		Do(FormattableString.Invariant($"tap {altar.x + 0.6f} {altar.z - 0.6f}"));
 		Until(() => !Champion.moved);
 		Assert.InRange(Vector3.Distance(Champion.transform.position, guard), 0, 2.5f);
@@ -122,12 +120,12 @@ public class ExploreJobsTests : HostTest
 		Do(TapOn(s, "Bush(Clone)"));
 		Until(() => Vector3.Distance(Champion.transform.position, PointOf(s, "Bush(Clone)")) < 0.01f);
 
-		string guard = At(s, "Enemy");
+		string guard = At(s, "Enemy"), tapGuard = TapOn(s, "Enemy");
 		s = WinTheFirstGuard();
 		Assert.DoesNotContain("Enemy at " + guard, s);
 		Assert.Contains("Chest at " + guard, s);
 		int gold = PPlayer.resources[ResourceType.Gold];
-		Do(Tap(Point(guard)));
+		Do(tapGuard);
 		s = Until(() => PPlayer.resources[ResourceType.Gold] == gold + 75);
 		Assert.Contains("Label \"75\"", s);
 		Assert.DoesNotContain("Chest at " + guard, s);
@@ -142,25 +140,26 @@ public class ExploreJobsTests : HostTest
 		string s = ToIslandWhere(m => Map.roads[1].needKey && Map.transform.Find("Isle0").GetComponentsInChildren<ExploreBuilding>(true).Length == 0
 			&& Map.roads[1].road.GetComponentsInChildren<Loot>(true).Length > 0 && InFront(PointOf(m, "Enemy")) && InFront(PointOf(m, "Chest")) && InFront(PointOf(m, "Altar")));
 		string key = At(s, "Chest"), altar = At(s, "Altar"), guard = At(s, "Enemy");
+		string tapKey = TapOn(s, "Chest"), tapAltar = TapOn(s, "Altar"), tapGuard = TapOn(s, "Enemy");
 		// The way onto the island: the piles on the road, the guard, the chest that the guard leaves.
 		CollectThePiles(s);
 		WinTheFirstGuard();
-		Do(Tap(Point(guard)));
+		Do(tapGuard);
 		Until(() => !Screen().Contains("Chest at " + guard));
 
 		// Without its key the altar only shows the key (the enchantress goes there, the hero stays).
 		string hero = Regex.Match(Screen(), "Champion level 1 at (\\(.*?\\))").Groups[1].Value;
-		Do(Tap(Point(altar)));
+		Do(tapAltar);
 		Until(() => Screen().Contains("camera on " + key));
 		s = Until(() => Screen().Contains("camera on " + hero));
 		Assert.Contains("Altar at " + altar, s);
 		Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<BorderClouds>().Length);
 
 		int gold = PPlayer.resources[ResourceType.Gold];
-		Do(Tap(Point(key)));
+		Do(tapKey);
 		Until(() => !Screen().Contains("Chest at " + key));
 		Assert.Equal(gold, PPlayer.resources[ResourceType.Gold]);
-		Do(Tap(Point(altar)));
+		Do(tapAltar);
 		// The enchantress casts: the road rises with the pile on it; the first island's clouds fade.
 		s = Until(() => Screen().Contains("Bush(Clone) at"));
 		Assert.DoesNotContain("Altar at " + altar, s);

@@ -88,12 +88,13 @@ public abstract class HostTest : IDisposable
 	/// whole of a tappable's box, past the near plane) takes taps.</summary>
 	protected static bool InFront(Vector3 p) { return Camera.main.WorldToScreenPoint(p).z > 2; }
 
-	/// <summary>The next island, whose map is made from the clock: a new game makes a new first island until its
-	/// map (its screen) fits.</summary>
-	protected string ToIslandWhere(Func<string, bool> fits)
+	/// <summary>The next island (or the one that the given way from the start reaches), whose map is made from the
+	/// clock: a new game makes a new island until its map (its screen) fits.</summary>
+	protected string ToIslandWhere(Func<string, bool> fits, Func<string> way = null)
 	{
-		string s = ToIsland();
-		for (int i = 0; i < 100 && !fits(s); i++) { NewGame(); s = ToIsland(); }
+		way = way ?? (() => ToIsland());
+		string s = way();
+		for (int i = 0; i < 100 && !fits(s); i++) { NewGame(); s = way(); }
 		Assert.True(fits(s));
 		return s;
 	}

@@ -72,19 +72,34 @@ public class MapDefenseJobsTests : HostTest
 	[Fact]
 	public void EpisodesBrowseUpToTheLastUnlocked()
 	{
-		// The third level won finishes episode 0 (Player.GainProgress).
-		PPlayer.episodeProgress[0] = 3;
-		string s = OpenMap();
-		Assert.Contains("[NextButton]", s);
-		Assert.DoesNotContain("[PrevButton]", s);
-		Assert.DoesNotContain("[Level1]", s);
+		// The third level's boss, fought with a full barrack, finishes episode 0 (Player.GainProgress).
+		ToIslandWhere(s => InFront(PointOf(s, "Boss")), () =>
+		{
+			WinTheFirstDefence();
+			Do(tapBarrack, "click InteractButton");
+			for (int i = 0; i < 7; i++) Do("click Units/UnitIcon " + i % 2 + "/Portrait");
+			Do("click CloseButton");
+			WaitLong(600);
+			return ToIsland(2);
+		});
+		ToBattle(7, "Boss");
+		Attack();
+		Assert.Contains("Victory \"Victory\"", WaitForResult());
+		Do("click ContinueButton", "wait 4");
 
-		s = Do("click NextButton", "screen");
+		// The map opens on the last episode unlocked.
+		string s = OpenMap();
 		Assert.Contains("Title \"episode_1\"", s);
 		Assert.Contains("[Level0]\n    Label \"1\"", s);
 		Assert.Contains("[PrevButton]", s);
 		Assert.DoesNotContain("[NextButton]", s);
-		Assert.Contains("Title \"episode_0\"", Do("click PrevButton", "screen"));
+
+		s = Do("click PrevButton", "screen");
+		Assert.Contains("Title \"episode_0\"", s);
+		Assert.Contains("[NextButton]", s);
+		Assert.DoesNotContain("[PrevButton]", s);
+		Assert.DoesNotContain("[Level1]", s);
+		Assert.Contains("Title \"episode_1\"", Do("click NextButton", "screen"));
 		NoErrors();
 	}
 
