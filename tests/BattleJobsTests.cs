@@ -97,10 +97,10 @@ public class BattleJobsTests : HostTest
 	[Fact]
 	public void UnitsFindTargetsJumpTheirWallsAndLeaveGravesGhostsAndRuins()
 	{
-		// Seed 40: the goblins' camp stands behind a row of walls at x 7.5; the boats land beyond it.
-		Battle(40);
+		// Seed 54: the goblins' camp stands behind a row of walls at x 6.5; the boats land beyond it.
+		Battle(54);
 		Attack();
-		Do("wait 2");
+		Do("wait 3");
 		Assert.Contains(Object.FindObjectsOfType<Healthbar>(), h => h.GetComponent<UISlider>().value < 1);
 		bool ghosts = false, over = false;
 		for (int i = 0; i < 160 && !GUIManager.inCombatFinal; i++)
@@ -129,6 +129,8 @@ public class BattleJobsTests : HostTest
 		DamageDealer[] defenders = Team(UnitTeam.Defenders);
 		Attack();
 		for (int i = 0; i < 60 && store.amount == stored; i++) Do("wait 1");
+		// The bar counts up to the loot over a few frames.
+		for (int i = 0; i < 20 && Label("Loot/GoldLoot") != Units.resourcesLoot[ResourceType.Gold].ToString(); i++) Engine.Frame();
 		string s = Screen();
 		// The store gives up its gold as it is hit; the goblins drop theirs as they fall.
 		int gold = Units.resourcesLoot[ResourceType.Gold];

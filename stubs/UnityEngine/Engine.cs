@@ -15,7 +15,9 @@ namespace UnityEngine
 	{
 		public static string resourcesPath = "Resources";
 		public static Action<string> sceneBuilder;
-		public static float frameTime = 0.05f;
+		// A binary fraction of a second, so that Time.time and the game's float sums of it stay exact: a seeded
+		// battle then plays the same whenever it starts.
+		public static float frameTime = 1f / 16;
 		public static bool quitRequested;
 
 		internal static List<GameObject> objects = new List<GameObject>();
