@@ -58,16 +58,32 @@ public class BasicGenerator : MonoBehaviour
 
 	/// <summary>
 	/// A connector tile of 2 or 3 off the side, kept a cell away from its ends, where the side
-	/// reaches farthest out.
+	/// reaches farthest out; of those places, the one that touches most cells of that outermost
+	/// land (a corner wall alone there would shut it off).
 	/// </summary>
 	protected Vector3 makeEntrance(Dictionary<int, int> shore, Vector2 range)
 	{
 		int size = Random.Range(2, 4);
 		Vector3 best = getActualPoint(shore, (int)range.x + 1, size);
 		for (int p = (int)range.x + 2; p < (int)range.y - size; p++)
-			if (getActualPoint(shore, p, size).x > best.x)
-				best = getActualPoint(shore, p, size);
+		{
+			Vector3 point = getActualPoint(shore, p, size);
+			if (point.x > best.x || point.x == best.x && touching(shore, point) > touching(shore, best))
+				best = point;
+		}
 		return best;
+	}
+
+	/// <summary>
+	/// How many cells under a spawn point reach out to its depth.
+	/// </summary>
+	static int touching(Dictionary<int, int> shore, Vector3 spawnPoint)
+	{
+		int cells = 0;
+		for (int p = (int)spawnPoint.y; p < spawnPoint.y + spawnPoint.z; p++)
+			if (shore.ContainsKey(p) && shore[p] == (int)spawnPoint.x)
+				cells++;
+		return cells;
 	}
 
 	/// <summary>

@@ -45,6 +45,9 @@ public class Hero : Mover
 		if (this == null)
 			return;
 
+		// The exact end point goes in before the funnel, so the last straight step is checked too.
+		if (exactPoint && p.vectorPath.Count > 0)
+			p.vectorPath[p.vectorPath.Count - 1] = ((ABPath)p).endPoint;
 		if (p.vectorPath.Count > 1)
 			Modify.Funnel(p);
 		movePath = p.vectorPath;
@@ -55,8 +58,6 @@ public class Hero : Mover
 			return;
 		}
 
-		if (exactPoint)
-			movePath[movePath.Count - 1] = ((ABPath)p).endPoint;
 		// The first point is the start node, which the hero already stands on.
 		curPoint = movePath.Count > 1 ? 1 : 0;
 		moved = true;

@@ -256,7 +256,7 @@ public class MapGenerator : BasicGenerator
 				}
 				if (lenght - traveled - tileSize <= exitLim.x)
 				{
-					while((int)(exitAlignment + logOffset) > 0 == exitLim.y > 0 && Mathf.Abs(exitAlignment + logOffset) > Mathf.Abs(exitLim.y)) if (exitLim.y > 0) logOffset --; else logOffset ++;
+					while((int)(exitAlignment + logOffset) > 0 == exitLim.y < 0 && Mathf.Abs(exitAlignment + logOffset) > Mathf.Abs(exitLim.y)) if (exitLim.y < 0) logOffset --; else logOffset ++;
 					exitAlignment += logOffset;
 				}
 

@@ -11,13 +11,16 @@ public class ExploreJobsTests : HostTest
 {
 	const string scenario = "Explore_0_1";
 
-	/// <summary>Only for the generator's rule test: enters the map of episode 0, level 1 as the player's saved map of
-	/// that seed (no portal path can fix an island's map).</summary>
-	string Explore(int seed)
+	/// <summary>Only for the generator's rule tests: enters the map of episode 0, level 1 as the player's saved map of
+	/// that seed (no portal path can fix an island's map); with a point, the first guard is beaten and the hero and his
+	/// sidekick stand there.</summary>
+	string Explore(int seed, Vector3? at = null)
 	{
 		ExploreSManager.currentEpisode = 0;
 		ExploreSManager.currentLevel = 1;
-		PPlayer.savedScenarios[scenario] = new PExploreScenario { seed = seed, genStep = 1, playerPos = new Vector3(1.5f, 0, 1.5f), sidekickPos = new Vector3(2.5f, 0, 1.5f) };
+		var saved = new PExploreScenario { seed = seed, genStep = 1, playerPos = at ?? new Vector3(1.5f, 0, 1.5f), sidekickPos = at ?? new Vector3(2.5f, 0, 1.5f) };
+		if (at != null) saved.enemies.Add(true);
+		PPlayer.savedScenarios[scenario] = saved;
 		Static.instance.LoadScene(new SceneParam { sceneName = "ExploreNextGen" });
 		return Do("wait 3", "screen");
 	}
@@ -91,19 +94,42 @@ public class ExploreJobsTests : HostTest
 		// Nothing to walk on: the start island's lagoon.
 		Do("tap 6 5", "wait 2");
 		Assert.InRange(Vector3.Distance(Champion.transform.position, new Vector3(5.5f, 0, 1.5f)), 0, 0.01f);
+
+		// Round the lagoon's corner the sidekick keeps to the land, its last straight step too.
+		Do("tap 6.1 1.6", "wait 5", "tap 3.8 6.6");
+		RaycastHit ground;
+		for (int frame = 0; frame < 100; frame++, Engine.Frame())
+			Assert.True(Physics.Raycast(new Ray(Champion.sidekick.transform.position + Vector3.up * 10, Vector3.down), out ground, 20, LayersManager.groundMask));
+		NoErrors();
+	}
+
+	[Theory]
+	// Maps whose first road ran into the first island beside its guard: with the guard's connector set at random,
+	[InlineData(-1058484041)]
+	// and with the road's last stretch bounded on the side away from the island.
+	[InlineData(-1627292777)]
+	public void NoRoadRunsOntoAnIslandBesideItsGuard(int seed)
+	{
+		// Tapped beside that island's altar, the hero walks but stays off the island: its guard's tile is the only way on.
+		Vector3 beside = PointOf(Explore(seed), "Altar") + new Vector3(0.6f, 0, -0.6f);
+		Do(Tap(beside));
+		Assert.True(Champion.moved);
+		Until(() => !Champion.moved);
+		Assert.True(Vector3.Distance(Champion.transform.position, beside) > 1);
 		NoErrors();
 	}
 
 	[Fact]
-	public void NoRoadRunsOntoAnIslandBesideItsGuard()
+	public void ABeatenGuardsTileLeadsOntoItsIslandAndOnToItsAltar()
 	{
-		// A map whose first road ran into the first island beside its guard: tapped beside that island's altar,
-		// the hero gets no farther than the guard.
-		string s = Explore(-1058484041);
-		Vector3 guard = PointOf(s, "Enemy"), altar = PointOf(s, "Altar");
-		Do(FormattableString.Invariant($"tap {altar.x + 0.6f} {altar.z - 0.6f}"));
-		Until(() => !Champion.moved);
-		Assert.InRange(Vector3.Distance(Champion.transform.position, guard), 0, 2.5f);
+		// A map whose first guard's connector touched its island only at a corner wall (walls block after 3 s).
+		Vector3 guard = PointOf(Explore(1988180179), "Enemy");
+		NewGame();
+		string s = Explore(1988180179, guard);
+		Vector3 altar = PointOf(s, "Altar");
+		Do("wait 5", Tap(altar));
+		Hero enchantress = ((ExploreSManager)Static.instance.sManager).enchantress;
+		Until(() => Vector3.Distance(enchantress.transform.position, altar) <= 1.5f);
 		NoErrors();
 	}
 
