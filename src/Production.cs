@@ -250,6 +250,7 @@ public class Production : MonoBehaviour
 		FloatingGUI.instance.HideBuildingProgress(b);
 		if (b.level == 0)
 		{
+			PItem.all.Remove(b);
 			GUIManager.instance.DeselectCurrentBuilding();
 			GUIManager.instance.CleanUp(cb);
 		}

@@ -81,6 +81,11 @@ public class CityBuildingJobsTests : HostTest
 		s = Play("click CancelButton");
 		Assert.DoesNotContain("MINE_GOLD_NAME", s);
 		Assert.Contains("Wood 500/1000", s);
+		// The mine leaves the profile too: the shop counts one again, and it doesn't come back after a trip.
+		Assert.Contains("Name \"Mine_Gold_name\"\n  Limit \"1/2\"", Play("click ShopButton|click EconomyTab"));
+		Do("click CloseButton");
+		ToIsland();
+		Assert.DoesNotContain("(3.5, -0.5)", Do("click GoHomeButton", "wait 6", "screen"));
 		NoErrors();
 	}
 

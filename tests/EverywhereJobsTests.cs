@@ -57,7 +57,8 @@ public class EverywhereJobsTests : HostTest
 	[Fact]
 	public void ADragAfterATapOnEmptyGroundPansTheCamera()
 	{
-		Assert.Contains("camera on (6, 0)", Do("tap 6 2", "drag 6 2 0 2", "screen"));
+		// The finger rests a frame between them, so a hold routine that outlived the tap would still run.
+		Assert.Contains("camera on (6, 0)", Do("tap 6 2", "wait 0.0625", "drag 6 2 0 2", "screen"));
 		NoErrors();
 	}
 

@@ -214,6 +214,14 @@ public class MapDefenseJobsTests : HostTest
 	}
 
 	[Fact]
+	public void ASpellIsChosenInADefenceWave()
+	{
+		ToTheFirstDefence();
+		Assert.Equal("", Do("click StartButton", "click Spells/CombatIcon 0/SelectButton"));
+		NoErrors();
+	}
+
+	[Fact]
 	public void AWaveComesAshoreBesideItsOwnBoat()
 	{
 		ToTheFirstDefence();
