@@ -26,9 +26,7 @@ public class BattleJobsTests : HostTest
 	/// <summary>Land under the point or within 0.2 of it (a foot on the shore).</summary>
 	static bool OnLand(Vector3 p)
 	{
-		RaycastHit hit;
-		return new[] { Vector3.zero, Vector3.right, -Vector3.right, Vector3.forward, -Vector3.forward }
-			.Any(d => Physics.Raycast(new Ray(p + d * 0.2f + Vector3.up * 10, Vector3.down), out hit, 20, LayersManager.groundMask));
+		return new[] { Vector3.zero, Vector3.right, -Vector3.right, Vector3.forward, -Vector3.forward }.Any(d => HasGround(p + d * 0.2f));
 	}
 
 	[Fact]

@@ -97,9 +97,8 @@ public class ExploreJobsTests : HostTest
 
 		// Round the lagoon's corner the sidekick keeps to the land, its last straight step too.
 		Do("tap 6.1 1.6", "wait 5", "tap 3.8 6.6");
-		RaycastHit ground;
 		for (int frame = 0; frame < 100; frame++, Engine.Frame())
-			Assert.True(Physics.Raycast(new Ray(Champion.sidekick.transform.position + Vector3.up * 10, Vector3.down), out ground, 20, LayersManager.groundMask));
+			Assert.True(HasGround(Champion.sidekick.transform.position));
 		NoErrors();
 	}
 
@@ -128,8 +127,7 @@ public class ExploreJobsTests : HostTest
 		string s = Explore(1988180179, guard);
 		Vector3 altar = PointOf(s, "Altar");
 		Do("wait 5", Tap(altar));
-		Hero enchantress = ((ExploreSManager)Static.instance.sManager).enchantress;
-		Until(() => Vector3.Distance(enchantress.transform.position, altar) <= 1.5f);
+		Until(() => Vector3.Distance(Champion.sidekick.transform.position, altar) <= 1.5f);
 		NoErrors();
 	}
 

@@ -112,12 +112,18 @@ public abstract class HostTest : IDisposable
 
 	protected static Unit FindUnit(string name) { return Static.instance.uManager.getAllUnits().Find(u => u && u.name == name); }
 
+	/// <summary>Whether ground lies under the point.</summary>
+	protected static bool HasGround(Vector3 p)
+	{
+		RaycastHit hit;
+		return Physics.Raycast(new Ray(p + Vector3.up * 10, Vector3.down), out hit, 20, LayersManager.groundMask);
+	}
+
 	/// <summary>A tap on the battle's water east of the defenders' camp, the given cells beyond its shore.</summary>
 	protected static string TapWater(float beyond = 1)
 	{
 		Vector3 p = FindUnit("OrcCamp").transform.position;
-		RaycastHit hit;
-		while (Physics.Raycast(new Ray(p + Vector3.up * 10, Vector3.down), out hit, 20, LayersManager.groundMask)) p.x += 1;
+		while (HasGround(p)) p.x += 1;
 		return Tap(p + Vector3.right * beyond);
 	}
 
