@@ -135,9 +135,9 @@ public class Attacker : Mover
 
         for (int i = 1; i < lastPoint; i++)
         {
-            // A wall on the path that is farther than attack range from the target becomes the new
-            // target, so the unit breaks through.
-            if (p.path[i].unit as Wall && Vector3.Distance(p.path[i].unit.transform.position, targetTrans.position) > data.attackRange)
+            // A wall on the path that is farther than attack range from the target (or any wall, on
+            // a walk with no target) becomes the new target, so the unit breaks through.
+            if (p.path[i].unit as Wall && (target == null || Vector3.Distance(p.path[i].unit.transform.position, targetTrans.position) > data.attackRange))
             {
                 SetTarget(p.path[i].unit as DamageDealer);
                 break;

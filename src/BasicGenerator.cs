@@ -134,7 +134,7 @@ public class BasicGenerator : MonoBehaviour
 					piece = (Instantiate(ruins[0]) as GameObject).transform;
 				else
 				{
-					Unit wall = Static.instance.uManager.spawn(wallData, 1, false, false);
+					Unit wall = (Static.instance != null ? Static.instance.uManager : FindObjectOfType<UnitManager>()).spawn(wallData, 1, false, false);
 					// In a battle the wall is a defender's; on the explore map it is only a building.
 					DamageDealer defender = wall as DamageDealer;
 					if (defender != null)

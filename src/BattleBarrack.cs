@@ -5,8 +5,9 @@ using UnityEngine;
 /// </summary>
 public class BattleBarrack : BattleBuilding
 {
-    void Start()
+    protected override void Start()
     {
+        base.Start();
         InitialPopulate();
     }
 

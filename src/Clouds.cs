@@ -21,6 +21,7 @@ public class Clouds : MonoBehaviour
 		hMin = -hMax;
 		vMax = vertikalShift.y * 0.5f;
 		vMin = -vMax;
+		prevPos = transform.position;
 
 		CreateClouds();
 

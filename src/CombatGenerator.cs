@@ -86,9 +86,9 @@ public class CombatGenerator : BasicGenerator
 		lims.x = new Vector2(0,startSize);
 		lims.z = new Vector2(0,startSize);
 
-		// Static.instance is read here without a null check, so this method needs a running
-		// instance even though the filters above allow it to be missing.
-		UnitManager manager = Static.instance.uManager;
+		// With no Static instance, which the filters above allow, the scene's own unit manager
+		// spawns.
+		UnitManager manager = Static.instance != null ? Static.instance.uManager : FindObjectOfType<UnitManager>();
 		// The loop runs until every budget is spent; a branch that never lowers its budget keeps
 		// the loop going.
 		while(spaceLeft>0 || thrt>0 || loot>0)

@@ -149,7 +149,8 @@ public class CombatIcon : GUIItem
     public void Deselect()
     {
         highlight.gameObject.SetActive(false);
-        selectedCombatIcon = null;
+        if (selectedCombatIcon == this)
+            selectedCombatIcon = null;
         Spawner.onBarracksSpawn -= Done;
     }
 

@@ -18,7 +18,8 @@ public class DistanceTrigger : TriggerBase
 		if(Vector3.Distance(walker.position, transform.position) <= distance)
 		{
             //if object waits for this event
-            walkerInRadius();
+            if (walkerInRadius != null)
+                walkerInRadius();
             //we do not need thin trigger anymore
             Destroy(this);
 		}

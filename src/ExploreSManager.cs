@@ -248,7 +248,7 @@ public class ExploreSManager : SceneManager
     public void ShowScene()
     {
         mover.enabled = true;
-        transform.parent = transform.root;
+        transform.parent = null;
         gameObject.SetActive(true);
     }
 

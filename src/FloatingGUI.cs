@@ -378,6 +378,9 @@ public class FloatingGUI : MonoBehaviour
 		} else if (b is PLab) 
 		{
 			Production.UpdateLabProgress();
+		} else if (b is PHeroCamp && Production.GetHeroRespawnTime(b as PHeroCamp) > 0) 
+		{
+			RefreshProductionProgress(b);
 		}
 	}
 	

@@ -416,14 +416,14 @@ public class GUIInfoWindow : Window
             showBottomPanel = maxedOut || !requiermentCompleted;
             if (!requiermentCompleted && !isBusy && !maxedOut)
                 hintMessage = string.Format(Localization.Get("gui_info_hint_castlereq"), 
-                    (buildingData.data as CityBuildingData).levelReq[nextLevel]);
+                    (cityUnitData as CityBuildingData).levelReq[nextLevel]);
         }
         else if (mode == GUIInfoWindowMode.Spell)
         {
             CitySpellData spellData = cityUnitData as CitySpellData;
             var progressMet = Player.SpellIsAvailable(spellData);
-            // The mage tower is read without a null check here, unlike the lab in the unit branch.
             requiermentCompleted = progressMet
+                && Production.mageTower != null
                 && spellData.levelReq[nextLevel] <= Production.mageTower.level;
 
             isBusy = Production.mageTower != null
@@ -931,6 +931,7 @@ public class GUIInfoWindow : Window
         customConfirmFunc = confirmFunc;
         customCancelFunc = cancelFunc;
         mode = GUIInfoWindowMode.Building;
+        Unsubscribe();
         Subscribe();
 
         refreshPayWindowDone = false;
@@ -1156,6 +1157,7 @@ public class GUIInfoWindow : Window
         }
 
         unit = u;
+        Unsubscribe();
         Subscribe();
 
         RefreshPayTimeWindow();
@@ -1181,8 +1183,9 @@ public class GUIInfoWindow : Window
 
     public void CompleteRefresh(int id)
     {
-        // Upgrades of other units or spells do not refresh the window.
-        if (id != cityUnitData.ID)
+        // Upgrades of other units or spells do not refresh the window, nor does any upgrade while
+        // it has shown none.
+        if (cityUnitData == null || id != cityUnitData.ID)
             return;
 
         RefreshLabels();

@@ -756,12 +756,13 @@ public class GUIManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Each call adds both handlers to onBuildingUpgradeDone again, so repeated upgrades subscribe
-	/// more than once.
+	/// The handlers are removed before they are added, so repeated upgrades subscribe them once.
 	/// </summary>
 	private void BuildingUpgrade()
 	{
 		Production.UpgradeBuilding(currentBuilding.pData);
+		Production.onBuildingUpgradeDone -= this.RefreshCurrentWindow;
+		Production.onBuildingUpgradeDone -= this.RefreshBuildingMenu;
 		Production.onBuildingUpgradeDone += this.RefreshCurrentWindow;
 		Production.onBuildingUpgradeDone += this.RefreshBuildingMenu;
 		RefreshBuildingMenu();
@@ -1947,7 +1948,7 @@ public class GUIManager : MonoBehaviour
 
 	public void HideCombatFinalMenu()
 	{
-		mapMenuToggle.value = true;
+		combatFinalToggle.value = false;
 	}
 
 	private void RefreshCombatFinalLabels()
@@ -2773,10 +2774,10 @@ public class GUIManager : MonoBehaviour
 
 		if (currentTargetButton != null)
 		{
-			// This removes the wrapper from the new button before adding it again, so it is never
-			// added twice. The wrapper is not removed from the previously targeted button.
-			if (button.onClick != null && button.onClick.Contains(callbackDelegate))
-				button.onClick.Remove(callbackDelegate);
+			// This removes the wrapper from the previously targeted button before adding it to the
+			// new one, so only the current target carries it, and never twice.
+			if (currentTargetButton.onClick != null && currentTargetButton.onClick.Contains(callbackDelegate))
+				currentTargetButton.onClick.Remove(callbackDelegate);
 		}
 
 		instance.ToggleGUI(false, new UIButton []{button});

@@ -259,8 +259,8 @@ public class GameCamera : MonoBehaviour
         Vector3 dragOffset = draggedObject.gameObject.transform.position - dragPoint;
         // The cast to int truncates toward zero, so negative coordinates snap toward the origin
         // rather than down.
-        int px = (int)((draggedObject.position + dragOffset).x / gridSize);
-        int py = (int)((draggedObject.position + dragOffset).z / gridSize);
+        int px = (int)((dragPoint + dragOffset).x / gridSize);
+        int py = (int)((dragPoint + dragOffset).z / gridSize);
         SpriteRenderer[] spriteRenderers = draggedObject.gameObject.GetComponentsInChildren<SpriteRenderer>();
         dragging = true;
 
@@ -414,9 +414,8 @@ public class GameCamera : MonoBehaviour
             if(Time.time >= dragFailTime)
             {
                 m_DragFailed = true;
-                // After the timeout the routine does not stop; it goes on yielding until the
-                // pointer moves away or the finger lifts.
-                yield return false;
+                // The routine ends with the failed hold, so it cannot fail a later press.
+                yield break;
             }
             yield return null;
         }

@@ -193,7 +193,7 @@ public class Bullet : SpawnableProp
 
 	protected void Update3DRotation()
 	{
-		var dQuat = Quaternion.LookRotation(destination, Vector3.up);
+		var dQuat = Quaternion.LookRotation(destination - transform.position, Vector3.up);
 		transform.rotation = Quaternion.Lerp(transform.rotation, dQuat, Time.deltaTime * 5f);
 	}
 

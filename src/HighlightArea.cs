@@ -203,6 +203,8 @@ public class HighlightArea : MonoBehaviour
 
 		yield return null;
 
+		// Cleared first, so the old triangles never point past a shorter new vertex list.
+		m_Mesh.Clear();
 		m_Mesh.vertices = vertices.ToArray();
 		m_Mesh.uv = uvs.ToArray();
 		m_Mesh.SetTriangles(triangles.ToArray(), 0);
@@ -232,7 +234,8 @@ public class HighlightArea : MonoBehaviour
 			}
 			if (!breakcycles)
 				break;
-			for (int i = x; i < x + planeSize; i++)
+			// The new row runs one cell further, to take in the corner cell as well.
+			for (int i = x; i <= x + planeSize; i++)
 			{
 				if (!highlight[i, y + planeSize] || done[i, y + planeSize])
 				{

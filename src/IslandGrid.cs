@@ -214,6 +214,8 @@ public class IslandGrid : MonoBehaviour
 						}
 						logged = true;
 						currHLoc = currHVal;
+						// The next peak is measured from this dip on.
+						currHVal = sideDic[i];
 						minVal = sideDic[i];
 					}
 					heightLogger = !heightLogger;

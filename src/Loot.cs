@@ -82,7 +82,8 @@ public class Loot : MonoBehaviour
         champion.Stay();
         champion.CheckAnimDirection(GetBounds().center);
         champion.changeAnim(Mover.anim.hit);
-        StartCoroutine(castRoutine(champion));
+        // Runs on the champion, so hiding the looted pile does not stop it before he stands again.
+        champion.StartCoroutine(castRoutine(champion));
     }
     /// <summary>
     /// The strike animation plays first. After 0.6 s an Animator, if present, plays "collect" and

@@ -17,10 +17,11 @@ public class LootableBuilding : BattleBuilding {
     public override void TakeDamage(int damageTaken) {
         if (dead) return;
         base.TakeDamage(damageTaken);
-        // redefine amount of resources
-        float percent = (float)HP / data.maxHP[idx];
+        // redefine amount of resources; a killing blow past 0 HP hands out no more than is left
+        float percent = (float)Mathf.Max(HP, 0) / data.maxHP[idx];
         int amToSab = Mathf.CeilToInt(amount - percent * baseAmount);
-        if (amToSab <= 1) return;
+        // Single units wait for the next hit, but the killing blow hands out what is left.
+        if (amToSab < 1 || (amToSab == 1 && !dead)) return;
         amount -= amToSab;
         
         

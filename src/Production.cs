@@ -194,9 +194,11 @@ public class Production : MonoBehaviour
 		return tasks.ContainsKey(camp != null ? (PItem)camp.hero : b);
 	}
 
-	// Next level exists and the castle is high enough for it.
+	// Next level exists and the castle is high enough for it; a building shown from its data alone
+	// has nothing to upgrade.
 	public static bool BuildingUpgradeIsAvailable(PBuilding b)
 	{
+		if (b == null) return false;
 		var data = b.data as CityBuildingData;
 		return b.level < data.maxLevel && data.levelReq[b.level] <= castleLevel;
 	}

@@ -14,8 +14,8 @@ public class ResourceBar : MonoBehaviour
 	int currentValue;
 	int targetValue;
 	/// <summary>
-	/// Stays 0 until SetLimit is called; dividing by it before then gives infinity or NaN, which
-	/// Clamp01 then handles.
+	/// Stays 0 until SetLimit is called; dividing a positive value by it then gives infinity, which
+	/// Clamp01 makes a full bar, and a zero value gives an empty bar.
 	/// </summary>
 	float maxValue;
 	float progressTargetValue;
@@ -46,7 +46,7 @@ public class ResourceBar : MonoBehaviour
 	{
 		targetValue = newValue;
 		// Worked example: a value of 50 with a limit of 200 gives 0.25.
-		progressTargetValue = Mathf.Clamp01(newValue / maxValue);
+		progressTargetValue = newValue > 0 ? Mathf.Clamp01(newValue / maxValue) : 0;
 		
 		// Coroutines cannot start on an inactive object, so in that case only the target is
 		// stored.
@@ -74,7 +74,7 @@ public class ResourceBar : MonoBehaviour
 		currentValue = newValue;
 		
 		if(progress) {
-			progress.value = Mathf.Clamp01(newValue / maxValue);
+			progress.value = newValue > 0 ? Mathf.Clamp01(newValue / maxValue) : 0;
 		}
 		
 		Refresh();
@@ -99,13 +99,15 @@ public class ResourceBar : MonoBehaviour
 			label.text = string.Format(format, currentValue);
 		}
 		if(progress) {
-			progress.value = Mathf.Clamp01(currentValue / maxValue);
+			progress.value = currentValue > 0 ? Mathf.Clamp01(currentValue / maxValue) : 0;
 		}
 	}
 	
 	public void SetLimit(int maxValue)
 	{
 		this.maxValue = maxValue;
+		// A running tween ends on the bar's value under the new limit.
+		progressTargetValue = targetValue > 0 ? Mathf.Clamp01(targetValue / this.maxValue) : 0;
 		
 		Refresh();
 	}

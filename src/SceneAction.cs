@@ -145,7 +145,7 @@ public class SceneAction : SceneBasic
 		{
             // The target is revealed only while this step is still current, so steps replayed on
             // load do not show it twice.
-            if (target != null && id == parent.currentStep)
+            if (target != null && (parent == null || id == parent.currentStep))
 			{
 				// A hidden actor would take its child target down with it, so the target is moved
 				// up to the actor's parent first.

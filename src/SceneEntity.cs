@@ -12,7 +12,7 @@ public class SceneBasic
 	public SceneScenario parent;
 
 	/// <summary>
-	/// Reverses the highlights and tap subscriptions a step's triggers set up.
+	/// Reverses the highlights, tap and build subscriptions a step's triggers set up.
 	/// </summary>
 	public void undoTriggers()
 	{
@@ -38,6 +38,10 @@ public class SceneBasic
 				{
 					altar.tapped -= play;
 				}
+			}
+			else if (triggers[i].type == TriggerType.buildingBuild)
+			{
+				Production.onBuildingUpgradeDone -= play;
 			}
 		}
 	}

@@ -248,6 +248,7 @@ public class SceneScenario : MonoBehaviour
         }
         //clear triggers from previous step
         if (clearTriggers != null) clearTriggers.Invoke();
+        clearTriggers = null;
 
         // Cancels a pending timeSkip delay from the previous step.
         StopAllCoroutines();
@@ -341,12 +342,16 @@ public class SceneScenario : MonoBehaviour
     }
 
     /// <summary>
-    /// Undoes the current step's triggers and jumps straight to the last step.
+    /// Undoes the current step's triggers, its distance and damage triggers and a pending timeSkip
+    /// delay, and jumps straight to the last step.
     /// </summary>
     public void forceEnd()
     {
         if (currentStep == int.MaxValue) return;
         getByID(currentStep).undoTriggers();
+        if (clearTriggers != null) clearTriggers.Invoke();
+        clearTriggers = null;
+        StopAllCoroutines();
         currentStep = ids[ids.Count - 1];
         getByID(currentStep).parent = this;
         getByID(currentStep).play();

@@ -126,10 +126,14 @@ public class Static : MonoBehaviour
 		// 32 nodes per axis. For example, bounds 40 wide with node size 1 give a width of 72.
 		Pathfinding.GridGraph gg = (Pathfinding.GridGraph) Pathfinding.astarData.graphs[0];
 		Bounds bounds = new Bounds();
+		bool empty = true;
 		Collider[] all = (Collider[]) FindObjectsOfType(typeof(Collider));
 		for(int i=0; i<all.Length; i++){
 			if(LayersManager.IsInLayerMask(all[i].gameObject, gg.collision.heightMask)){
-				bounds.Encapsulate(all[i].bounds);
+				// The first collider starts the bounds, so the origin is not taken in.
+				if(empty) bounds = all[i].bounds;
+				else bounds.Encapsulate(all[i].bounds);
+				empty = false;
 			}
 		}
 		//Will be used for camera constraints

@@ -116,11 +116,9 @@ public class Store : CityBuilding
 	{
 		base.OnLoaded();
 		
-		// At this point stores may still be unset, so the amount shows as empty until the next
-		// refresh after SetStore.
-		RefreshGoodAmount();
-		
 		SetStore();
+		
+		RefreshGoodAmount();
 	}
 	
 	protected override void OnDestroy()

@@ -18,6 +18,8 @@ public class TextGUI : MonoBehaviour
 	UILabel[] labels;
 	TweenAlpha[] alphaTweeners;
 	TweenScale[] scaleTweeners;
+	// Each label's running fade-out, stopped when the label is taken for a new message.
+	IEnumerator[] fadeOuts;
 	
 	//available colors
 	readonly Color[] colors = new Color[]{new Color(1, 0.3529412f, 1),new Color(1,0,0),new Color(0,1,0)};
@@ -37,6 +39,7 @@ public class TextGUI : MonoBehaviour
 		labels = grid.GetComponentsInChildren<UILabel>();
 		alphaTweeners = grid.GetComponentsInChildren<TweenAlpha>();
 		scaleTweeners = grid.GetComponentsInChildren<TweenScale>();
+		fadeOuts = new IEnumerator[labels.Length];
 		// Reuses the level-load reset to hide every label at start.
 		OnLevelWasLoaded();
 	}
@@ -85,7 +88,9 @@ public class TextGUI : MonoBehaviour
 		alphaTweeners[cursor].PlayForward();
 		scaleTweeners[cursor].PlayForward();
 		grid.Reposition();
-		StartCoroutine(MessageFadeOut(cursor));
+		if (fadeOuts[cursor] != null) StopCoroutine(fadeOuts[cursor]);
+		fadeOuts[cursor] = MessageFadeOut(cursor);
+		StartCoroutine(fadeOuts[cursor]);
 	}
 	
 	void HideMessage(int i)

@@ -16,7 +16,7 @@ public class Unit : MonoBehaviour
 		}
 		set
 		{
-			value = Mathf.Clamp(value, 0, data.getMaxLevel());
+			value = Mathf.Clamp(value, 1, data.getMaxLevel());
 			if (value == level) return;
 			// Level is one-based over the zero-based idx into data.visual, so level 3 copies
 			// visual[2].

@@ -76,6 +76,15 @@ public class UnitComponent : MonoBehaviour
         flashTweener.onFinished = new Tweener.EventDelegate(Finish);
     }
 
+    // The materials made for this unit alone are not kept by any scene, so they go with it.
+    void OnDestroy()
+    {
+        if (_flashMaterial != null)
+            Destroy(_flashMaterial);
+        if (_defaultMaterial != null)
+            Destroy(_defaultMaterial);
+    }
+
     public void ToggleRendererToDefault()
     {
         spriteRenderer.material = defaultMaterial;

@@ -85,8 +85,11 @@ public class Utils
 
 							// Existing clips are removed first so the target ends with exactly the
 							// source's clips.
+							var oldClips = new List<AnimationClip>();
 							foreach (AnimationState state in dstAnm)
-								dstAnm.RemoveClip(state.clip);
+								oldClips.Add(state.clip);
+							foreach (AnimationClip clip in oldClips)
+								dstAnm.RemoveClip(clip);
 
 							foreach (AnimationState state in srcAnm)
 								dstAnm.AddClip(state.clip, state.clip.name);

@@ -23,11 +23,11 @@ public class Wall : BattleBuilding
 
         set
         {
-            // Out-of-range values fall back to 4 * idx before the sprite lookup, which adds 4 *
-            // idx again.
+            // Out-of-range values fall back to orientation 0; the sprite lookup adds the level's
+            // offset of 4 * idx.
             this._wallOrient = (int)value;
-            if (this._wallOrient < 0 || this._wallOrient >= this.data.sprites.Count)
-                this._wallOrient = 4 * this.idx;
+            if (this._wallOrient < 0 || this._wallOrient + 4 * this.idx >= this.data.sprites.Count)
+                this._wallOrient = 0;
             SpriteRenderer renderer = this.GetComponent<SpriteRenderer>();
             Sprite s = this.data.sprites[this._wallOrient + (4 * this.idx)];
             renderer.sprite = s;
@@ -42,7 +42,11 @@ public class Wall : BattleBuilding
         List<GraphNode> nodes = graph.GetNodesInArea(this.GetBounds());
 
         if (nodes == null || nodes.Count == 0)
+        {
+            if (nodes != null)
+                ListPool<GraphNode>.Release(nodes);
             return;
+        }
         GraphNode node = nodes[nodes.Count - 1];
 
         // A neighbour above (greater z) adds 2 and one to the right (greater x) adds 1, so

@@ -69,7 +69,7 @@ public class WaveGenerator : BasicGenerator{
 			threat += (int)((lastPlayed.x * 10 + lastPlayed.y) * (lastPlayed.x + 1));
 		}
 		
-		UnitManager uManager = Static.instance.uManager;
+		UnitManager uManager = Static.instance != null ? Static.instance.uManager : FindObjectOfType<UnitManager>();
 		AttachSide side = (AttachSide)UnityEngine.Random.Range(0, 4);
 
 		int size = 4;

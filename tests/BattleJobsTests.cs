@@ -49,6 +49,19 @@ public class BattleJobsTests : HostTest
 	public void TroopsOfTheBarrackAndTheHeroLandByBoat()
 	{
 		Battle(2);
+		// The landing highlight's squares cover only its band of water along the shores.
+		var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+		var band = (bool[,])typeof(HighlightArea).GetField("highlight", flags).GetValue(HighlightArea.instance);
+		var nodes = (Pathfinding.GraphNode[,])typeof(HighlightArea).GetField("nodes", flags).GetValue(HighlightArea.instance);
+		Vector3[] corners = HighlightArea.instance.GetComponent<MeshFilter>().sharedMesh.vertices;
+		for (int q = 0; q < corners.Length; q += 4)
+			for (int x = 0; x < nodes.GetLength(0); x++)
+				for (int z = 0; z < nodes.GetLength(1); z++)
+				{
+					Vector3 p = (Vector3)nodes[x, z].position;
+					if (p.x > corners[q].x && p.x < corners[q + 3].x && p.z > corners[q].z && p.z < corners[q + 3].z)
+						Assert.True(band[x, z], p + " is not by a shore");
+				}
 		string s = Do("click StartButton", "screen");
 		Assert.Contains("Timer \"3:00\"", s);
 		Assert.DoesNotContain("[StartButton]", s);
@@ -134,6 +147,8 @@ public class BattleJobsTests : HostTest
 		int gold = Units.resourcesLoot[ResourceType.Gold];
 		Assert.InRange(stored - store.amount, 1, gold);
 		Assert.Equal(gold.ToString(), Label("Loot/GoldLoot"));
+		// A bar with no loot stands empty.
+		Assert.Equal(0f, Object.FindObjectsOfType<ResourceBar>().Single(b => b.name == "WoodLoot").progress.value);
 		Assert.Contains("Gold " + (500 + gold) + "/1000", s);
 		// A fallen building gives 3 mana, any other defender 1.
 		var fallen = defenders.Where(d => !d && !(d is Wall)).ToArray();
@@ -159,6 +174,7 @@ public class BattleJobsTests : HostTest
 		// Back on the island, the beaten guard has left a chest; the survivors are home.
 		s = Do("click ContinueButton", "wait 4", "screen");
 		Assert.StartsWith("scene ExploreNextGen", s);
+		Assert.False(GUIManager.inMap);
 		Assert.Single(Regex.Matches(s, "  Enemy at"));
 		s = Do("click GoHomeButton", "wait 4", "screen");
 		Assert.Equal(8 - lost, s.Split('\n').Count(l => l.Contains("Swordman level") || l.Contains("Crossbow level")));

@@ -63,6 +63,31 @@ public class EverywhereJobsTests : HostTest
 	}
 
 	[Fact]
+	public void AFingerHeldStillThenLiftedForAFrameAndPutDownAgainPans()
+	{
+		// Held past the hold time the touch ends as a tap; the next touch on the same spot drags the ground along.
+		// The finger is held one frame longer the second time, so the lift falls on either frame of a hold routine's step.
+		for (int extra = 0; extra < 2; extra++)
+		{
+			Vector3 start = GameCamera.instance.transform.position, from = Camera.main.WorldToScreenPoint(new Vector3(6, 0, 2));
+			Vector3 to = Camera.main.WorldToScreenPoint(new Vector3(0, 0, 2));
+			Input.SetMouse(from, true);
+			Engine.Run(0.5f + extra * Engine.frameTime);
+			Input.SetMouse(from, false);
+			Engine.Frame();
+			for (int i = 0; i <= 10; i++)
+			{
+				Input.SetMouse(Vector3.Lerp(from, to, i / 10f), true);
+				Engine.Frame();
+			}
+			Input.SetMouse(to, false);
+			Engine.Run(0.5f);
+			Assert.InRange((GameCamera.instance.transform.position - start).magnitude, 5, 7);
+		}
+		NoErrors();
+	}
+
+	[Fact]
 	public void ZoomSlidesBackInsideItsLimitsAndAShakeLeavesTheCameraWhereItWas()
 	{
 		// The wheel reaches zoom 0 (size 3), and the zoom slides back to 0.2 (size 4.2).
@@ -173,6 +198,32 @@ public class EverywhereJobsTests : HostTest
 		Assert.False(marker.activeSelf);
 		Do("tap -6.5 -0.5", "click InfoButton", "click UpgradeButton", "click FinishNowButton", "click BuyButton");
 		Assert.True(marker.activeSelf);
+	}
+
+	[Fact]
+	public void AScenarioEndedEarlyLeavesNoStepWaitingToPlay()
+	{
+		// Step 0 waits for the gold store's upgrade or 1 s; the scenario is ended before either, on its last step.
+		var skipped = new GameObject("Skipped");
+		var last = new GameObject("Last");
+		skipped.SetActive(false);
+		last.SetActive(false);
+		var scenario = new GameObject("Scenario").AddComponent<SceneScenario>();
+		scenario.ids.AddRange(new[] { 0, 1 });
+		scenario.acts.Add(new SceneAction { id = 0, actor = skipped, action = CinematicAction.spawn, focusIt = false,
+			triggers = new System.Collections.Generic.List<ScenarioTrigger> { new ScenarioTrigger { type = TriggerType.buildingBuild, buildingID = ID.Store_Gold },
+				new ScenarioTrigger { type = TriggerType.timeSkip, trigValue = 1 } } });
+		scenario.acts.Add(new SceneAction { id = 1, actor = last, action = CinematicAction.spawn, focusIt = false, triggers = new System.Collections.Generic.List<ScenarioTrigger>() });
+		scenario.loadScene();
+		scenario.forceEnd();
+		Assert.True(last.activeSelf);
+		Do("wait 2");
+		Assert.False(skipped.activeSelf);
+		Do("tap 0 0", "click InteractButton", "click UpgradeButton", "click FinishNowButton", "click BuyButton", "click CloseButton",
+			"tap -6.5 -0.5", "click InfoButton", "click UpgradeButton", "click FinishNowButton", "click BuyButton");
+		Assert.Contains("StoreGold level 2", Screen());
+		Assert.False(skipped.activeSelf);
+		NoErrors();
 	}
 
 	[Fact]

@@ -136,6 +136,9 @@ public class MapDefenseJobsTests : HostTest
 		Assert.DoesNotContain("[InteractButton]", s);
 		Assert.Contains("Barrack level 1", s);
 		Assert.Contains("Champion level 1", s);
+		// The barrack blocks its ground: the waves walk around it.
+		var barrack = Object.FindObjectOfType<BattleBarrack>();
+		Assert.All(AstarPath.active.astarData.gridGraph.GetNodesInArea(barrack.GetBounds()), n => Assert.False(n.Walkable));
 		NoErrors();
 	}
 

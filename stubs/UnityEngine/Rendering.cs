@@ -84,6 +84,7 @@ namespace UnityEngine
 			foreach (Vector3 v in vertices) b.Encapsulate(v);
 			bounds = b;
 		}
+		public void Clear() { vertices = new Vector3[0]; uv = new Vector2[0]; triangles = new int[0]; }
 		public void Optimize() { }
 		public void MarkDynamic() { }
 	}
