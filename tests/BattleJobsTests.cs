@@ -3,7 +3,7 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 32-37: a generated battle, opened from the next island's guard, played by typed commands.</summary>
+/// <summary>A generated battle, opened from the next island's guard, played by typed commands.</summary>
 public class BattleJobsTests : HostTest
 {
 	static BattleUManager Units { get { return Static.instance.uManager as BattleUManager; } }

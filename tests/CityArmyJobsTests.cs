@@ -3,7 +3,7 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 16-19 and 21: barracks, lab, mage tower, hero camp and bank, played from the start.</summary>
+/// <summary>Barracks, lab, mage tower, hero camp and bank, played from the start.</summary>
 public class CityArmyJobsTests : HostTest
 {
 	static int Count(string screen, string text) { return Regex.Matches(screen, Regex.Escape(text)).Count; }

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 9-15 and 20: the city's buildings, played from the start; then the rules they rest on.</summary>
+/// <summary>The city's buildings, played from the start; then the rules they rest on.</summary>
 public class CityBuildingJobsTests : HostTest
 {
 	const string upgradeStoreGold = "tap -6.5 -0.5|click InfoButton|click UpgradeButton|click CloseButton";

@@ -3,7 +3,7 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 2-8 and 24: scene changes, saved scenarios, camera, taps, settings, quit, dialogs and the city tutorial.</summary>
+/// <summary>Scene changes, saved scenarios, camera, taps, settings, quit, dialogs and the city tutorial.</summary>
 public class EverywhereJobsTests : HostTest
 {
 	static readonly string[] toExplore = { tapPortal, "click InteractButton", "click Level1", "click Level1" };

@@ -4,7 +4,7 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 25-31: explore an island map, entered through the portal's episode map. A new island's map is made
+/// <summary>Explore an island map, entered through the portal's episode map. A new island's map is made
 /// from the clock: where a job needs what not every map holds, new games are started until the first island's map
 /// holds it.</summary>
 public class ExploreJobsTests : HostTest

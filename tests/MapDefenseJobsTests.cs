@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 22 (episode map), 23 (start a town defence) and 38 (defend the city in waves).</summary>
+/// <summary>The episode map, starting a town defence and defending the city in waves.</summary>
 public class MapDefenseJobsTests : HostTest
 {
 	string OpenMap() { return Do(tapPortal, "click InteractButton", "screen"); }

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Job 1: the game starts into the city.</summary>
+/// <summary>The game starts into the city.</summary>
 public class StartTests : HostTest
 {
 	[Fact]
