@@ -32,11 +32,11 @@ public class GUIManager : MonoBehaviour
 
 	private static GUIInfoWindow infoWindow;
 	// is side panel is activate menu
-	public static bool inInfo	{ get { return (bool)GUIInfoWindow.instance && GUIInfoWindow.instance.toggle.value; } }
-	public static bool inBarrack	{ get { return (bool)GUIBarrackWindow.instance && GUIBarrackWindow.instance.toggle.value; } }
+	public static bool inInfo	{ get { return GUIInfoWindow.instance && GUIInfoWindow.instance.toggle.value; } }
+	public static bool inBarrack	{ get { return GUIBarrackWindow.instance && GUIBarrackWindow.instance.toggle.value; } }
 	public static bool inTown	{ get { return instance.cityMenuToggle.value; } }
 	public static bool inExplore	{ get { return instance.exploreMenuToggle.value; } }
-	public static bool inLab		{ get { return (bool)GUILabWindow.instance && GUILabWindow.instance.toggle.value; } }
+	public static bool inLab		{ get { return GUILabWindow.instance && GUILabWindow.instance.toggle.value; } }
 	public static bool inMap		{ get { return instance.mapMenuToggle.value; } }
 	public static bool inCombatFinal	{ get { return instance.combatFinalToggle.value; } }
 	public static bool inMageTower	{ get { return instance.mageTowerToggle.value; } }
@@ -1066,7 +1066,7 @@ public class GUIManager : MonoBehaviour
 		// a building is selected.
 		gc.onClick = AutoDeselect;
 		Ray ray = gc.camera.ScreenPointToRay(Input.mousePosition);
-		RaycastHit[] hits = Physics.RaycastAll(ray, 500, (int)( LayersManager.clickableMask | LayersManager.groundMask ));
+		RaycastHit[] hits = Physics.RaycastAll(ray, 500, LayersManager.clickableMask | LayersManager.groundMask);
 		foreach(RaycastHit unitHit in hits)
 		{
 			if(LayersManager.IsInLayerMask(unitHit.collider.gameObject, LayersManager.groundMask) 
@@ -1479,8 +1479,7 @@ public class GUIManager : MonoBehaviour
 		// nothing.
 		int amount = Production.ReceiveResources(mine.mines);
 
-		Vector3 p = mine.transform.position;
-		SpawnResourceParticles(p, amount, mine.type);
+		SpawnResourceParticles(mine.transform.position, amount, mine.type);
 	}
 
 
@@ -2816,7 +2815,7 @@ public class GUIManager : MonoBehaviour
 					GUIManager.call = null;
 					return;
 				}
-				SubscribeToButton((hero.iconSprite as UI2DSprite).GetComponent<UIButton>(), call);
+				SubscribeToButton(hero.iconSprite.GetComponent<UIButton>(), call);
 				break;
 
 			case TutorialButton.Barrack:
@@ -2830,7 +2829,7 @@ public class GUIManager : MonoBehaviour
 					GUIManager.call = null;
 					return;
 				}
-				SubscribeToButton((barrack.iconSprite as UI2DSprite).GetComponent<UIButton>(), call);
+				SubscribeToButton(barrack.iconSprite.GetComponent<UIButton>(), call);
 				break;
 
 			case TutorialButton.Shop:
