@@ -637,7 +637,7 @@ public class GUIManager : MonoBehaviour
 		// value minus 1.
 		int typeIndex = (int)type-1;
 
-		Transform instance = (PoolManager.Pools["Particles"].Spawn (resourceParticlesPrefabs[typeIndex].transform));
+		Transform instance = (PoolManager.Pools[Hash.particlesPool].Spawn (resourceParticlesPrefabs[typeIndex].transform));
 		instance.parent = FloatingGUI.instance.floatingElementsNode;
 		Vector3 screenPosition;
 		if (!screenSpace) 
@@ -688,7 +688,7 @@ public class GUIManager : MonoBehaviour
 		if (amount <= 0 || !GameCamera.ScreenContainsPoint(position) && !screenSpace)
 			return;
 
-		Transform instance = (PoolManager.Pools["Particles"].Spawn (manaParticlePrefab));
+		Transform instance = (PoolManager.Pools[Hash.particlesPool].Spawn (manaParticlePrefab));
 		instance.parent = FloatingGUI.instance.floatingElementsNode;
 		Vector3 screenPosition;
 		if (!screenSpace) 
