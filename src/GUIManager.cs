@@ -165,7 +165,7 @@ public class GUIManager : MonoBehaviour
 	[HideInInspector]
 	public CityBuilding currentBuilding;
 	private Player player;
-	private GameCamera gc;
+	private GameCamera gameCamera;
 
 	[SerializeField]
 	private Transform manaParticlePrefab;
@@ -299,7 +299,7 @@ public class GUIManager : MonoBehaviour
 		instance = this;
 
 		player = Static.instance.Player;
-		gc = Static.instance.MainCamera;
+		gameCamera = Static.instance.MainCamera;
 
 		SetResourceData();
 		// This runs before the children are activated below, so the check for active buttons sees
@@ -637,25 +637,25 @@ public class GUIManager : MonoBehaviour
 		// value minus 1.
 		int typeIndex = (int)type-1;
 
-		Transform instance = (PoolManager.Pools[Hash.particlesPool].Spawn (resourceParticlesPrefabs[typeIndex].transform));
-		instance.parent = FloatingGUI.instance.floatingElementsNode;
+		Transform particle = (PoolManager.Pools[Hash.particlesPool].Spawn (resourceParticlesPrefabs[typeIndex].transform));
+		particle.parent = FloatingGUI.instance.floatingElementsNode;
 		Vector3 screenPosition;
 		if (!screenSpace) 
 		{
 			// Particles shrink down to half size as GameCamera.scaleFactor falls toward 0.
-			instance.localScale = Vector3.one*Mathf.Lerp(.5f, 1f, GameCamera.scaleFactor);
+			particle.localScale = Vector3.one*Mathf.Lerp(.5f, 1f, GameCamera.scaleFactor);
 			screenPosition = Camera.main.WorldToViewportPoint (position + Vector3.up*2f);
 			screenPosition = guiCamera.ViewportToWorldPoint (screenPosition);
 			screenPosition.z = 0f;
 		} 
 		else 
 		{
-			instance.localScale = Vector3.one;
+			particle.localScale = Vector3.one;
 			screenPosition = position;
 			// A screen-space spawn sits at z -0.5, in front of GUI elements at z 0.
 			screenPosition.z = -.5f;
 		}
-		instance.position = screenPosition;
+		particle.position = screenPosition;
 
 		EmissionControl emission;
 		if (amount <= 1)
@@ -674,9 +674,9 @@ public class GUIManager : MonoBehaviour
 		// The bars are tested through the first attractor's parent. The city bars take priority.
 		// If neither set is active, the spawned particle gets no attractor.
 		if (cityResourceParticleAttractors != null && cityResourceParticleAttractors.Length != 0 && cityResourceParticleAttractors[0].transform.parent.gameObject.activeInHierarchy)
-			cityResourceParticleAttractors [typeIndex].Add (instance.particleSystem, emission);
+			cityResourceParticleAttractors [typeIndex].Add (particle.particleSystem, emission);
 		else if (combatResourceParticleAttractors != null && combatResourceParticleAttractors.Length != 0 && combatResourceParticleAttractors[0].transform.parent.gameObject.activeInHierarchy)
-			combatResourceParticleAttractors [typeIndex].Add (instance.particleSystem, emission);
+			combatResourceParticleAttractors [typeIndex].Add (particle.particleSystem, emission);
 	}
 
 	/// <summary>
@@ -688,23 +688,23 @@ public class GUIManager : MonoBehaviour
 		if (amount <= 0 || !GameCamera.ScreenContainsPoint(position) && !screenSpace)
 			return;
 
-		Transform instance = (PoolManager.Pools[Hash.particlesPool].Spawn (manaParticlePrefab));
-		instance.parent = FloatingGUI.instance.floatingElementsNode;
+		Transform particle = (PoolManager.Pools[Hash.particlesPool].Spawn (manaParticlePrefab));
+		particle.parent = FloatingGUI.instance.floatingElementsNode;
 		Vector3 screenPosition;
 		if (!screenSpace) 
 		{
-			instance.localScale = Vector3.one*Mathf.Lerp(.5f, 1f, GameCamera.scaleFactor);
+			particle.localScale = Vector3.one*Mathf.Lerp(.5f, 1f, GameCamera.scaleFactor);
 			screenPosition = Camera.main.WorldToViewportPoint (position + Vector3.up*2f);
 			screenPosition = guiCamera.ViewportToWorldPoint (screenPosition);
 			screenPosition.z = 0f;
 		} 
 		else 
 		{
-			instance.localScale = Vector3.one;
+			particle.localScale = Vector3.one;
 			screenPosition = position;
 			screenPosition.z = -.5f;
 		}
-		instance.position = screenPosition;
+		particle.position = screenPosition;
 
 		EmissionControl emission;
 		if (amount <= 1)
@@ -721,7 +721,7 @@ public class GUIManager : MonoBehaviour
 			emission = EmissionControl.Many;
 
 		if (manaParticleAttractor.gameObject.activeInHierarchy)
-			manaParticleAttractor.Add (instance.particleSystem, emission);
+			manaParticleAttractor.Add (particle.particleSystem, emission);
 	}
 
 	public void BuildingInfo()
@@ -823,10 +823,10 @@ public class GUIManager : MonoBehaviour
 	void SelectBuilding(bool showMenu)
 	{
 		// enable extended click detection
-		gc.onTryObjectDrag =	OnTryBuildingDrag;
-		gc.onDragCellProgress = OnBuildingDragProgress;
-		gc.onDragEnd = OnBuildingDragEnd;
-		gc.onClick = AutoDeselect;
+		gameCamera.onTryObjectDrag =	OnTryBuildingDrag;
+		gameCamera.onDragCellProgress = OnBuildingDragProgress;
+		gameCamera.onDragEnd = OnBuildingDragEnd;
+		gameCamera.onClick = AutoDeselect;
 
 		// The drag hooks stay installed even when there is no profile data. Only the menu is
 		// skipped.
@@ -1039,10 +1039,10 @@ public class GUIManager : MonoBehaviour
 	/// </summary>
 	void HideSelectMenu()
 	{
-		gc.onTryObjectDrag = null;
-		gc.onDragCellProgress = null;
-		gc.onDragEnd = null;
-		gc.onClick = null;
+		gameCamera.onTryObjectDrag = null;
+		gameCamera.onDragCellProgress = null;
+		gameCamera.onDragEnd = null;
+		gameCamera.onClick = null;
 		Production.onTick -= RefreshBoostLabel;
 		Production.onTick -= RefreshMineResourceLabel;
 
@@ -1064,32 +1064,32 @@ public class GUIManager : MonoBehaviour
 		}
 		// Clicking during a drag still deselects, because the drag hooks are only installed while
 		// a building is selected.
-		gc.onClick = AutoDeselect;
-		Ray ray = gc.camera.ScreenPointToRay(Input.mousePosition);
+		gameCamera.onClick = AutoDeselect;
+		Ray ray = gameCamera.camera.ScreenPointToRay(Input.mousePosition);
 		RaycastHit[] hits = Physics.RaycastAll(ray, 500, LayersManager.clickableMask | LayersManager.groundMask);
-		foreach(RaycastHit unitHit in hits)
+		foreach(RaycastHit hit in hits)
 		{
-			if(LayersManager.IsInLayerMask(unitHit.collider.gameObject, LayersManager.groundMask) 
-				&& unitHit.collider.gameObject == currentBuilding.transform.parent.gameObject)
+			if(LayersManager.IsInLayerMask(hit.collider.gameObject, LayersManager.groundMask) 
+				&& hit.collider.gameObject == currentBuilding.transform.parent.gameObject)
 			{
 				currentBuilding.Interrupt();
-				dragPoint = unitHit.point;
-				buildingOrigin = unitHit.collider.bounds.center;
-				buildingTransformOrigin = unitHit.collider.transform.position;
-				return unitHit.collider.transform;
+				dragPoint = hit.point;
+				buildingOrigin = hit.collider.bounds.center;
+				buildingTransformOrigin = hit.collider.transform.position;
+				return hit.collider.transform;
 			}
 		}
-		foreach(RaycastHit unitHit in hits)
+		foreach(RaycastHit hit in hits)
 		{
-			if(LayersManager.IsInLayerMask(unitHit.collider.gameObject, LayersManager.clickableMask)
-				&& unitHit.collider.gameObject == currentBuilding.transform.gameObject 
-				&& !LayersManager.IsInLayerMask(unitHit.collider.transform.parent.gameObject,LayersManager.groundMask))
+			if(LayersManager.IsInLayerMask(hit.collider.gameObject, LayersManager.clickableMask)
+				&& hit.collider.gameObject == currentBuilding.transform.gameObject 
+				&& !LayersManager.IsInLayerMask(hit.collider.transform.parent.gameObject,LayersManager.groundMask))
 			{
 				currentBuilding.Interrupt();
-				dragPoint = unitHit.point;
-				buildingOrigin = unitHit.collider.bounds.center;
-				buildingTransformOrigin = unitHit.collider.transform.position;
-				return unitHit.collider.transform;
+				dragPoint = hit.point;
+				buildingOrigin = hit.collider.bounds.center;
+				buildingTransformOrigin = hit.collider.transform.position;
+				return hit.collider.transform;
 			}
 		}
 		dragPoint = Vector3.zero;
@@ -1113,7 +1113,7 @@ public class GUIManager : MonoBehaviour
 		// While a new construction is placed there is no old spot, so the list of excluded nodes
 		// is empty. When an existing building is moved, the nodes of its starting spot are
 		// excluded, because the graph still marks them from before the drag began.
-		var island = !currentConstruction ? gg.GetNodesInArea( GetIslandBounds(thisSpace, buildingOrigin)) : new List<GraphNode>();
+		var originIsland = !currentConstruction ? gg.GetNodesInArea( GetIslandBounds(thisSpace, buildingOrigin)) : new List<GraphNode>();
 		var border = gg.GetNodesInArea(GetBorderBounds(thisSpace));
 		var thisIsland = gg.GetNodesInArea(GetIslandBounds(thisSpace));
 		// Every node under the building's own footprint must be unwalkable, except nodes of the
@@ -1124,7 +1124,7 @@ public class GUIManager : MonoBehaviour
 			// Footprint nodes are removed from the border set so that the following loop only
 			// looks at the ring of cells around the building.
 			border.Remove(node);
-			if(node.Walkable && !island.Contains(node))
+			if(node.Walkable && !originIsland.Contains(node))
 			{
 				allow = false;
 				return false;
@@ -1136,7 +1136,7 @@ public class GUIManager : MonoBehaviour
 		// walkable ground.
 		foreach(var node in border)
 		{
-			if(node.Walkable && !island.Contains(node))
+			if(node.Walkable && !originIsland.Contains(node))
 			{
 				buildable = true;
 				break;
@@ -1702,26 +1702,26 @@ public class GUIManager : MonoBehaviour
 		int forward = 0;
 		int back = 0;
 		int x = 0;
-		int p = 0;
+		int ring = 0;
 		int y = 0;
 		// This starts at the origin. Note that the origin cell itself is never tested, because the
 		// first ring already sits at distance 1.
 		currentConstructionTransform.parent.position = new Vector3(x, 0, y);
-		while (p < 50)
+		while (ring < 50)
 		{
-			// p indexes Ring
+			// ring is the ring's distance from the origin
 			left--;
 			back--;
-			p++;
+			ring++;
 			forward++;
 
 			// reset y coordinate - front line
 			y = back;
 			// start at x = 0 -s.e. need to starts at center
 			x = 0;
-			// The right half of the row is scanned first (x from 0 up to p), then the left half (x
-			// from 0 down to left). For p = 2 that gives x = 0,1,2,0,-1,-2. Zero is tried twice.
-			for (; x<=p; x++)
+			// The right half of the row is scanned first (x from 0 up to ring), then the left half (x
+			// from 0 down to left). For ring = 2 that gives x = 0,1,2,0,-1,-2. Zero is tried twice.
+			for (; x<=ring; x++)
 				if (TryPlaceNewConstruction(new Vector3(x, 0, y)))
 					return;
 			x=0;
@@ -1733,7 +1733,7 @@ public class GUIManager : MonoBehaviour
 			y = forward;
 			// start from right
 			x = 0;
-			for (; x<=p; x++)
+			for (; x<=ring; x++)
 				if (TryPlaceNewConstruction(new Vector3(x, 0, y)))
 					return;
 			x=0;
@@ -1754,7 +1754,7 @@ public class GUIManager : MonoBehaviour
 					return;
 
 			// set x coordinate to right line
-			x = p;
+			x = ring;
 			// start from bottom
 			y = 0;
 			for (; y<=forward; y++)
@@ -1781,13 +1781,13 @@ public class GUIManager : MonoBehaviour
 		Transform thisSpace = currentConstructionTransform.parent;
 		// Here currentConstruction is always set when this runs from BuyBuilding, so the list of
 		// excluded nodes is empty and buildingOrigin is not used.
-		var island = !currentConstruction ? gg.GetNodesInArea(GetIslandBounds(thisSpace, buildingOrigin)) : new List<GraphNode>();
+		var originIsland = !currentConstruction ? gg.GetNodesInArea(GetIslandBounds(thisSpace, buildingOrigin)) : new List<GraphNode>();
 		var border = gg.GetNodesInArea(GetBorderBounds(thisSpace));
 		var thisIsland = gg.GetNodesInArea(GetIslandBounds(thisSpace));
 		foreach(var node in thisIsland)
 		{
 			border.Remove(node);
-			if(node.Walkable && !island.Contains(node))
+			if(node.Walkable && !originIsland.Contains(node))
 			{
 				allow = false;
 				return false;
@@ -1796,7 +1796,7 @@ public class GUIManager : MonoBehaviour
 		bool buildable = false;
 		foreach(var node in border)
 		{
-			if(node.Walkable && !island.Contains(node))
+			if(node.Walkable && !originIsland.Contains(node))
 			{
 				buildable = true;
 				break;
@@ -1964,16 +1964,16 @@ public class GUIManager : MonoBehaviour
 		combatFinalNoCasualtiesLabel.enabled = units.Count <= 0;
 
 		// The list is sized for every victim entry, but only units found in CityUnitData fill
-		// slots. Slots after c keep their old content.
+		// slots. Slots after iconIndex keep their old content.
 		cUnitIcons.RefreshList(units.Count);
-		int c = 0;
+		int iconIndex = 0;
 		foreach (var pair in units)
 		{
 			CityUnitData data = Item.GetAll<CityUnitData>().Find(s => s.ID == pair.Key);
 			if (data != null)
 			{
-				(cUnitIcons.list[c] as UnitIcon).SetUnitIcon(c, pair.Value, data.activIcon);
-				c++;
+				(cUnitIcons.list[iconIndex] as UnitIcon).SetUnitIcon(iconIndex, pair.Value, data.activIcon);
+				iconIndex++;
 			}
 		}
 	}
@@ -2079,7 +2079,7 @@ public class GUIManager : MonoBehaviour
 		(Static.instance.uManager as BattleUManager).onManaChanged = UpdateMana;
 
 
-		int uih = 0;
+		int iconIndex = 0;
 		if(Production.mageTower != null)
 		{
 			for (int i = 0; i < Production.mageTower.availableSpells.Length; i++)
@@ -2089,14 +2089,14 @@ public class GUIManager : MonoBehaviour
 				CitySpellData cs = Item.GetAll<CitySpellData>().Find(s =>s.ID == Production.mageTower.availableSpells[i]);
 				// The cost rises by delta each time the spell was cast in this battle. For
 				// example, manaReq 10 with delta 5 after 2 casts costs 20. spellSpawnCount is
-				// indexed by tower slot, not by the button position uih.
+				// indexed by tower slot, not by the button position iconIndex.
 				int manaReq = cs.spell.manaReq + (Static.instance.uManager as BattleUManager).spellSpawnCount[i]*cs.spell.delta;
 
-				(spellIcons.list[uih] as CombatIcon).SetCombatButton(Production.mageTower.availableSpells[i], cs.activIcon, SpawnType.Magic, manaReq);
-				(spellIcons.list[uih] as CombatIcon).SetLabelColor(mana >= manaReq ? Color.white : Color.red);
+				(spellIcons.list[iconIndex] as CombatIcon).SetCombatButton(Production.mageTower.availableSpells[i], cs.activIcon, SpawnType.Magic, manaReq);
+				(spellIcons.list[iconIndex] as CombatIcon).SetLabelColor(mana >= manaReq ? Color.white : Color.red);
 				// The negative scale flips the spell icon on both axes.
-				spellIcons.list[uih].transform.localScale = new Vector3(-1f, -1f, 0f);
-				uih ++;
+				spellIcons.list[iconIndex].transform.localScale = new Vector3(-1f, -1f, 0f);
+				iconIndex ++;
 			}
 		}
 
@@ -2143,16 +2143,16 @@ public class GUIManager : MonoBehaviour
 		if(Production.mageTower == null)
 			return;
 		manaLabel.text = amount.ToString();
-		int uih = 0;
+		int iconIndex = 0;
 		for (int i = 0; i < Production.mageTower.availableSpells.Length; i++)
 		{
 			if(Production.mageTower.availableSpells[i] <= 0)
 				continue;
 			CitySpellData cs = Item.GetAll<CitySpellData>().Find(s =>s.ID == Production.mageTower.availableSpells[i]);
 			int manaReq = cs.spell.manaReq + (Static.instance.uManager as BattleUManager).spellSpawnCount[i] * cs.spell.delta;
-			(spellIcons.list[uih] as CombatIcon).SetLabelText(manaReq);
-			(spellIcons.list[uih] as CombatIcon).SetLabelColor(amount >= manaReq ? Color.white : Color.red);
-			uih ++;
+			(spellIcons.list[iconIndex] as CombatIcon).SetLabelText(manaReq);
+			(spellIcons.list[iconIndex] as CombatIcon).SetLabelColor(amount >= manaReq ? Color.white : Color.red);
+			iconIndex ++;
 		}
 	}
 
