@@ -11,22 +11,22 @@ namespace UnityEngine
 		/// </summary>
 		public static void Invoke(this MonoBehaviour behaviour, string method, object options, float delay)
 		{
-			behaviour.StartCoroutine(_invoke(behaviour, method, delay, options));
+			behaviour.StartCoroutine(InvokeRoutine(behaviour, method, delay, options));
 		}
 		
-		private static IEnumerator _invoke(this MonoBehaviour behaviour, string method, float delay, object options)
+		private static IEnumerator InvokeRoutine(this MonoBehaviour behaviour, string method, float delay, object options)
 		{
 			if (delay > 0)
 			{
 				yield return new WaitForSeconds(delay);
 			}
 			
-			var instance = behaviour.GetType();
+			var type = behaviour.GetType();
 			
 			// GetMethod finds public methods only; a missing name throws when invoked.
-			MethodInfo mthd = instance.GetMethod(method);
+			MethodInfo methodInfo = type.GetMethod(method);
 			
-			mthd.Invoke(behaviour, new object[]{options});
+			methodInfo.Invoke(behaviour, new object[]{options});
 			
 			yield return null;
 		}
