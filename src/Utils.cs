@@ -142,12 +142,12 @@ public class Utils
 			fi.SetValue(toObj, fi.GetValue(fromObj));
 		}
 
-		PropertyInfo[] pi = type.GetProperties();
-		foreach (PropertyInfo pp in pi)
+		PropertyInfo[] properties = type.GetProperties();
+		foreach (PropertyInfo property in properties)
 		{
-			if (pp.CanWrite && pp.CanRead)
+			if (property.CanWrite && property.CanRead)
 			{
-				pp.SetValue(toObj, pp.GetValue(fromObj, null), null);
+				property.SetValue(toObj, property.GetValue(fromObj, null), null);
 			}
 		}
 	}
