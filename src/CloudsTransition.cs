@@ -51,11 +51,11 @@ public class CloudsTransition : MonoBehaviour
 	/// With fromMinMax the camera jumps to an extreme (18 or 1), waits 0.6 s, then gets the target
 	/// zoom (0.5 or 9). Otherwise it waits one frame.
 	/// </summary>
-	public static IEnumerator zoomIn(bool flag = false, bool fromMinMax = false)
+	public static IEnumerator zoomIn(bool zoomInFlag = false, bool fromMinMax = false)
 	{
 		if (fromMinMax)
 		{
-			if (flag)
+			if (zoomInFlag)
 			{
 				GameCamera.SetZoom(18f);
 			}
@@ -70,7 +70,7 @@ public class CloudsTransition : MonoBehaviour
 			yield return 0;
 		}
 
-		if (flag)
+		if (zoomInFlag)
 		{
 			GameCamera.zoom = 0.5f;
 		}
