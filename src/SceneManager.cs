@@ -72,10 +72,10 @@ public class SceneManager : MonoBehaviour
     /// </summary>
     public void SaveGame()
     {
-        PScenario scene = SaveScenario();
-        if (scene != null)
+        PScenario scenario = SaveScenario();
+        if (scenario != null)
         {
-            PPlayer.savedScenarios[param.scenarioId] = scene;
+            PPlayer.savedScenarios[param.scenarioId] = scenario;
         }
     }
     #endregion
