@@ -9,15 +9,15 @@ public class BuildingIcon : GUIItem
     /// Keeps the sprite's aspect ratio at the fixed width; a count label appears only for amounts
     /// above one, as "x3".
     /// </summary>
-    public void Set(int index, Sprite icon, int amount = 0)
+    public void Set(int index, Sprite sprite, int amount = 0)
     {
         this.index = index;
 
-        this.icon.sprite2D = icon;
+        this.icon.sprite2D = sprite;
 
-        if (icon)
+        if (sprite)
         {
-            this.icon.height = (int)(this.icon.width * (icon.bounds.extents.y / icon.bounds.extents.x));
+            this.icon.height = (int)(this.icon.width * (sprite.bounds.extents.y / sprite.bounds.extents.x));
         }
 
         if (amount > 1)
