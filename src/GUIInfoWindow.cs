@@ -385,7 +385,7 @@ public class GUIInfoWindow : Window
             RefreshCastleLabels();
 
         bool isBusy = false;
-        bool showBottomPanel = true;
+        bool showBlockedState = true;
         bool requiermentCompleted = false;
         string hintMessage = string.Empty;
         if (mode == GUIInfoWindowMode.Unit)
@@ -401,19 +401,19 @@ public class GUIInfoWindow : Window
                 && Production.labs != null
                 && meleeCityData.levelReq[nextLevel] <= Production.labs.level;
 
-            // showBottomPanel here means "show the blocked state" (a hint or nothing). The else
-            // branch further down is what shows the price or current upgrade.
-            showBottomPanel = maxedOut || !progressMet || !requiermentCompleted;
+            // showBlockedState means a hint or nothing is shown. The else branch further down is
+            // what shows the price or current upgrade.
+            showBlockedState = maxedOut || !progressMet || !requiermentCompleted;
             if (!requiermentCompleted && progressMet && !maxedOut)
                 hintMessage = string.Format(Localization.Get("gui_info_hint_labreq"), 
                     meleeCityData.levelReq[nextLevel]);
         }
         else if (mode == GUIInfoWindowMode.Building || mode == GUIInfoWindowMode.Castle)
         {
-            var buildingData = unit as PBuilding;
-            isBusy = Production.BuildingIsCurrentlyUpgrading(buildingData);
-            requiermentCompleted = Production.BuildingUpgradeIsAvailable(buildingData);
-            showBottomPanel = maxedOut || !requiermentCompleted;
+            var building = unit as PBuilding;
+            isBusy = Production.BuildingIsCurrentlyUpgrading(building);
+            requiermentCompleted = Production.BuildingUpgradeIsAvailable(building);
+            showBlockedState = maxedOut || !requiermentCompleted;
             if (!requiermentCompleted && !isBusy && !maxedOut)
                 hintMessage = string.Format(Localization.Get("gui_info_hint_castlereq"), 
                     (cityUnitData as CityBuildingData).levelReq[nextLevel]);
@@ -430,7 +430,7 @@ public class GUIInfoWindow : Window
                 && Production.mageTowerIsBusy
                 && cityUnitData.ID == (int)Production.mageTower.queuedUpgrade.Key;
 
-            showBottomPanel = maxedOut || !requiermentCompleted;
+            showBlockedState = maxedOut || !requiermentCompleted;
             if (!requiermentCompleted && !isBusy && !maxedOut)
                 hintMessage = string.Format(Localization.Get("gui_info_hint_magetowerreq"), 
                     spellData.levelReq[progressMet ? nextLevel : 0]);
@@ -441,11 +441,11 @@ public class GUIInfoWindow : Window
 
         // Price and build time are indexed by the next level. When maxed out this is the current
         // level, and the panel is hidden anyway.
-        int price = nextLevel;
+        int priceLevel = nextLevel;
 
-        pendingPrice = Production.ResourceDictionaryToArray(cityUnitData.price[price]);
+        pendingPrice = Production.ResourceDictionaryToArray(cityUnitData.price[priceLevel]);
 
-        if (showBottomPanel)
+        if (showBlockedState)
         {
             if (string.IsNullOrEmpty(hintMessage))
                 SetBottomPanel(false, false, false ,false);
@@ -463,7 +463,7 @@ public class GUIInfoWindow : Window
                 GUIManager.BuildResourceList(pendingPrice, upgradePriceIcons, upgradePriceLabels, upgradePriceGrid);
                 // buildingTime is scaled by 60 before formatting. For example, a table value of 5
                 // becomes 300.
-                upgradeTimeLabel.text = GUIManager.BuildRequiredTimeLabel(cityUnitData.buildingTime[price] * 60);
+                upgradeTimeLabel.text = GUIManager.BuildRequiredTimeLabel(cityUnitData.buildingTime[priceLevel] * 60);
             }
         }
     }
@@ -877,27 +877,27 @@ public class GUIInfoWindow : Window
 
     public void RefreshWaitingTimeLabel()
     {
-        float max = 0;
+        float timeLeft = 0;
 
         switch (mode)
         {
             case GUIInfoWindowMode.Unit:
-                max = Production.GetUnitUpgradeTime(Production.labs);
+                timeLeft = Production.GetUnitUpgradeTime(Production.labs);
                 break;
             case GUIInfoWindowMode.Building:
             case GUIInfoWindowMode.Castle:
-                max = Production.GetBuildingUpgradeTime(unit as PBuilding);
+                timeLeft = Production.GetBuildingUpgradeTime(unit as PBuilding);
                 break;
             case GUIInfoWindowMode.Spell:
-                max = Production.GetSpellUpgradeTime(Production.mageTower);
+                timeLeft = Production.GetSpellUpgradeTime(Production.mageTower);
                 break;
         }
 
-        waitingTimeLabel.text = GUIManager.BuildTimeLeftLabel(0, max);
+        waitingTimeLabel.text = GUIManager.BuildTimeLeftLabel(0, timeLeft);
         completeUpgradeButtonLabel.Localize();
         // The button text keeps "{re}" at slot 0 and the gem price at slot 1 of the localized
         // format.
-        completeUpgradeButtonLabel.text = string.Format(completeUpgradeButtonLabel.text, "{re}", Production.GetTimeGemPrice(max));
+        completeUpgradeButtonLabel.text = string.Format(completeUpgradeButtonLabel.text, "{re}", Production.GetTimeGemPrice(timeLeft));
     }
 
     public void Upgrade()
@@ -921,12 +921,12 @@ public class GUIInfoWindow : Window
     }
 
     public void SetToBuildingUpgrade(
-        PUnit u,
+        PUnit target,
         EnumDictionary price = null,
         EventHandler confirmFunc = null,
         EventHandler cancelFunc = null)
     {
-        customUnit = u;
+        customUnit = target;
         customPrice = price;
         customConfirmFunc = confirmFunc;
         customCancelFunc = cancelFunc;
@@ -964,17 +964,17 @@ public class GUIInfoWindow : Window
             return;
         }
 
-        float max = 0;
+        float blockingTime = 0;
 
-        // max is the time that blocks this upgrade: the owning building's own upgrade, or another
-        // item queued in the same lab or tower. The buyer can pay to finish that first.
+        // blockingTime is the time that blocks this upgrade: the owning building's own upgrade, or
+        // another item queued in the same lab or tower. The buyer can pay to finish that first.
         switch (mode)
         {
             case GUIInfoWindowMode.Unit:
                 if (Production.BuildingIsCurrentlyUpgrading(Production.labs))
-                    max = Production.GetBuildingUpgradeTime(Production.labs);
+                    blockingTime = Production.GetBuildingUpgradeTime(Production.labs);
                 else if ((int)Production.labs.queuedUpgrade.Key != cityUnitData.ID)
-                    max = Production.GetUnitUpgradeTime(Production.labs);
+                    blockingTime = Production.GetUnitUpgradeTime(Production.labs);
                 break;
             case GUIInfoWindowMode.Building:
             case GUIInfoWindowMode.Castle:
@@ -984,20 +984,20 @@ public class GUIInfoWindow : Window
                 if (instance.toggle.value && unit as PBuilding == currentBuilding)
                     currentBuilding = null;
                 if (currentBuilding != customUnit && currentBuilding != null)
-                    max = Production.GetBuildingUpgradeTime(currentBuilding);
+                    blockingTime = Production.GetBuildingUpgradeTime(currentBuilding);
 
                 if (unit != null)
                     if (unit.id == 52 && Production.labIsBusy)
-                        max += Production.GetUnitUpgradeTime(Production.labs);
+                        blockingTime += Production.GetUnitUpgradeTime(Production.labs);
                     else if (unit.id == 34 && Production.mageTowerIsBusy)
-                        max += Production.GetSpellUpgradeTime(Production.mageTower);
+                        blockingTime += Production.GetSpellUpgradeTime(Production.mageTower);
 
                 break;
             case GUIInfoWindowMode.Spell:
                 if (Production.BuildingIsCurrentlyUpgrading(Production.mageTower))
-                    max = Production.GetBuildingUpgradeTime(Production.mageTower);
+                    blockingTime = Production.GetBuildingUpgradeTime(Production.mageTower);
                 else if ((int)Production.mageTower.queuedUpgrade.Key != cityUnitData.ID)
-                    max = Production.GetSpellUpgradeTime(Production.mageTower);
+                    blockingTime = Production.GetSpellUpgradeTime(Production.mageTower);
                 break;
         }
 
@@ -1006,13 +1006,13 @@ public class GUIInfoWindow : Window
         {
             result = Production.instance.Pay(
                 Production.ResourceDictionaryToArray(customPrice),
-                max, 
+                blockingTime, 
                 ConfirmUpgrade, 
                 CancelUpgrade, 
                 CompletePrevious);
         }
         else if (instance.toggle.value)
-            result = Production.instance.Pay(pendingPrice, max, ConfirmUpgrade, CancelUpgrade, CompletePrevious);
+            result = Production.instance.Pay(pendingPrice, blockingTime, ConfirmUpgrade, CancelUpgrade, CompletePrevious);
 
         // When Pay returns false, the popup is closed and the whole flow is torn down, including
         // the custom callbacks.
@@ -1126,37 +1126,37 @@ public class GUIInfoWindow : Window
     /// construction, then hero respawn, lab research or spell research. Barracks hand off to their
     /// own window. For heroes, labs and towers, cityUnitData keeps its previous value.
     /// </summary>
-    public void SetToCompleteBuildingUpgrade(PUnit u)
+    public void SetToCompleteBuildingUpgrade(PUnit target)
     {
-        if (u.id == 51)
+        if (target.id == 51)
         {
-            cityUnitData = u.data as CityUnitData;
+            cityUnitData = target.data as CityUnitData;
             mode = GUIInfoWindowMode.Castle;
         }
-        else if (Production.BuildingIsCurrentlyUpgrading(u as PBuilding))
+        else if (Production.BuildingIsCurrentlyUpgrading(target as PBuilding))
         {
-            cityUnitData = u.data as CityUnitData;
+            cityUnitData = target.data as CityUnitData;
             mode = GUIInfoWindowMode.Building;
         }
-        else if (u is PHeroCamp)
+        else if (target is PHeroCamp)
         {
             mode = GUIInfoWindowMode.Hero;
         }
-        else if (u is PLab)
+        else if (target is PLab)
         {
             mode = GUIInfoWindowMode.Unit;
         }
-        else if (u is PMageTower)
+        else if (target is PMageTower)
         {
             mode = GUIInfoWindowMode.Spell;
         }
-        else if (u is PBarrack)
+        else if (target is PBarrack)
         {
             GUIBarrackWindow.instance.CompleteQueue();
             return;
         }
 
-        unit = u;
+        unit = target;
         Unsubscribe();
         Subscribe();
 
@@ -1213,28 +1213,28 @@ public class GUIInfoWindow : Window
 
     void RefreshPayTimeWindow()
     {
-        float max = 0;
+        float timeLeft = 0;
 
         switch (mode)
         {
             case GUIInfoWindowMode.Unit:
-                max = Production.GetUnitUpgradeTime(Production.labs);
+                timeLeft = Production.GetUnitUpgradeTime(Production.labs);
                 break;
             case GUIInfoWindowMode.Building:
             case GUIInfoWindowMode.Castle:
-                max = Production.GetBuildingUpgradeTime(unit as PBuilding);
+                timeLeft = Production.GetBuildingUpgradeTime(unit as PBuilding);
                 break;
             case GUIInfoWindowMode.Spell:
-                max = Production.GetSpellUpgradeTime(Production.mageTower);
+                timeLeft = Production.GetSpellUpgradeTime(Production.mageTower);
                 break;
             case GUIInfoWindowMode.Hero:
-                max = Production.GetHeroRespawnTime(unit as PHeroCamp);
+                timeLeft = Production.GetHeroRespawnTime(unit as PHeroCamp);
                 break;
         }
 
         // The false argument differs from RefreshPayWindow's Pay call. Here only the time is paid
         // for, with no resource price.
-        Production.instance.Pay(max, ConfirmCompleteUpgrade, CancelCompleteUpgrade, false);
+        Production.instance.Pay(timeLeft, ConfirmCompleteUpgrade, CancelCompleteUpgrade, false);
     }
 
     void ConfirmCompleteUpgrade()
