@@ -180,7 +180,7 @@ public class GUIInfoWindow : Window
     /// </summary>
     void SetUnit()
     {
-        if (cityUnitData.ID == 84 || cityUnitData.ID == 85)
+        if (cityUnitData.ID == (int)ID.Champion || cityUnitData.ID == (int)ID.Enchantress)
         {
             mode = GUIInfoWindowMode.Hero;
         }
@@ -624,8 +624,8 @@ public class GUIInfoWindow : Window
 
         // Only spell IDs 13, 14 and 16 get a stat row. Any other spell shows an empty stats list.
         // All of them are cast to SpellRangedData.
-        bool showDamage = spellData.ID == 14 || spellData.ID == 16;
-        bool showHealth = spellData.ID == 13;
+        bool showDamage = spellData.ID == (int)ID.Fireball || spellData.ID == (int)ID.Quake;
+        bool showHealth = spellData.ID == (int)ID.Heal;
         int showAmount = (showDamage ? 1 : 0) + (showHealth ? 1 : 0);
         int value;
         int next;
@@ -987,9 +987,9 @@ public class GUIInfoWindow : Window
                     blockingTime = Production.GetBuildingUpgradeTime(currentBuilding);
 
                 if (unit != null)
-                    if (unit.id == 52 && Production.labIsBusy)
+                    if (unit.id == (int)ID.Lab && Production.labIsBusy)
                         blockingTime += Production.GetUnitUpgradeTime(Production.labs);
-                    else if (unit.id == 34 && Production.mageTowerIsBusy)
+                    else if (unit.id == (int)ID.MageTower && Production.mageTowerIsBusy)
                         blockingTime += Production.GetSpellUpgradeTime(Production.mageTower);
 
                 break;
@@ -1046,9 +1046,9 @@ public class GUIInfoWindow : Window
                     Production.CompleteBuildingUpgrade(currentBuilding);
 
                 if (unit != null)
-                    if (unit.id == 52 && Production.labIsBusy)
+                    if (unit.id == (int)ID.Lab && Production.labIsBusy)
                         Production.CompleteUnitUpgrade();
-                    else if (unit.id == 34 && Production.mageTowerIsBusy)
+                    else if (unit.id == (int)ID.MageTower && Production.mageTowerIsBusy)
                         Production.CompleteSpellUpgrade();
 
                 break;
@@ -1128,7 +1128,7 @@ public class GUIInfoWindow : Window
     /// </summary>
     public void SetToCompleteBuildingUpgrade(PUnit target)
     {
-        if (target.id == 51)
+        if (target.id == (int)ID.Castle)
         {
             cityUnitData = target.data as CityUnitData;
             mode = GUIInfoWindowMode.Castle;
