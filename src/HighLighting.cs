@@ -17,7 +17,7 @@ public class HighLighting : MonoBehaviour
 	{
 		if(inst == null)
 		{
-			PrefabData data = Data.GetByID(110) as PrefabData;
+			PrefabData data = Data.GetByID((int)ID.HighLight) as PrefabData;
 			// Created only once; later calls reactivate and reuse this same instance.
 			GameObject go = UnityEngine.Object.Instantiate(data.prefab) as GameObject;
 			inst = go.GetComponent<HighLighting>();
