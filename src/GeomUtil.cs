@@ -13,12 +13,12 @@ public class GeomUtil : MonoBehaviour
 	public static Vector3 GetClosestPoint(Vector3 p, Bounds bounds)
 	{
 		//shifting the point to the origin
-		Vector3 o = p - bounds.center;
+		Vector3 offset = p - bounds.center;
 		//getting the center global coordinates
 		Vector3 rslt =  bounds.center;
 		
 		//calculating the projection of the vector from origin to the crossed point to the rectangle forward vector.
-		float norm = Vector3.Dot(o, Vector3.right);
+		float norm = Vector3.Dot(offset, Vector3.right);
 		//if projection's lenght is more than extents - will set it into extents
 		if(norm > bounds.extents.x) norm = bounds.extents.x;
 		if(norm < -bounds.extents.x) norm = -bounds.extents.x;
@@ -27,7 +27,7 @@ public class GeomUtil : MonoBehaviour
 		rslt += Vector3.right*norm;
 		
 		//both for dimensions
-		norm = Vector3.Dot(o, Vector3.forward);
+		norm = Vector3.Dot(offset, Vector3.forward);
 		if(norm > bounds.extents.z) norm = bounds.extents.z;
 		if(norm < -bounds.extents.z) norm = -bounds.extents.z;
 		
@@ -40,9 +40,9 @@ public class GeomUtil : MonoBehaviour
 	public static Vector3 GetClosestPoint(Vector3 a, Vector3 b, float distance)
 	{
 		//calculate the distance
-		float n = Mathf.Sqrt(Mathf.Pow(b.x - a.x, 2f) + Mathf.Pow(b.z - a.z, 2f));
-		//calulate the ballance factor, which is the necessary shift amount with regard to the total n distance
-		float ballance = distance/n;
+		float length = Mathf.Sqrt(Mathf.Pow(b.x - a.x, 2f) + Mathf.Pow(b.z - a.z, 2f));
+		//calulate the ballance factor, which is the necessary shift amount with regard to the total length
+		float ballance = distance/length;
 		//obtain the new catesian coordinates via ballance factor
 		Vector3 rslt = Vector3.zero;
 		rslt.x = (1f-ballance)*a.x + ballance*b.x;
@@ -53,13 +53,13 @@ public class GeomUtil : MonoBehaviour
 	//Gets the point that is defined by bounds but is deviated by factor from the specified point
 	public static Vector3 GetDisplacedPoint(Vector3 p, Bounds bounds, float factor)
 	{
-		Vector3 o = p - bounds.center;
+		Vector3 offset = p - bounds.center;
 		//zero coordinates
 		Vector3 rslt = Vector3.zero;
 		
 		//We should determine to which quarter p belongs
-		float x = Vector3.Dot(o, TURNED_RIGHT);
-		float z = Vector3.Dot(o, TURNED_FORWARD);
+		float x = Vector3.Dot(offset, TURNED_RIGHT);
+		float z = Vector3.Dot(offset, TURNED_FORWARD);
 		
 		if(x > 0)
 		{
@@ -84,14 +84,14 @@ public class GeomUtil : MonoBehaviour
 	public static Vector3 RevertClosestPoint(Vector3 p, Bounds bounds)
 	{
 		//shifting the point to the origin
-		Vector3 o = p - bounds.center;
+		Vector3 offset = p - bounds.center;
 		//getting the center global coordinates
 		Vector3 rslt =  bounds.center;
 		// The result is flattened to y = 0, unlike GetClosestPoint.
 		rslt.y = 0;
 		
 		//calculating the projection of the vector from origin to the crossed point to the rectangle forward vector.
-		float norm = Vector3.Dot(o, Vector3.right);
+		float norm = Vector3.Dot(offset, Vector3.right);
 		//if projection's lenght is more than extents - will set it into extents
 		if(norm > bounds.extents.x) norm = bounds.extents.x;
 		if(norm < -bounds.extents.x) norm = -bounds.extents.x;
@@ -100,7 +100,7 @@ public class GeomUtil : MonoBehaviour
 		rslt += -Vector3.right*norm;
 		
 		//both for dimensions
-		norm = Vector3.Dot(o, Vector3.forward);
+		norm = Vector3.Dot(offset, Vector3.forward);
 		if(norm > bounds.extents.z) norm = bounds.extents.z;
 		if(norm < -bounds.extents.z) norm = -bounds.extents.z;
 		
