@@ -73,30 +73,30 @@ public class SceneScenario : MonoBehaviour
         if (!ids.Contains(id)) return null;
         if (type == null || type == typeof(SceneTalk))
         {
-            foreach (SceneTalk go in talks)
+            foreach (SceneTalk step in talks)
             {
-                if (go.id == id) return go as SceneTalk;
+                if (step.id == id) return step;
             }
         }
         if (type == null || type == typeof(SceneAction))
         {
-            foreach (SceneAction go in acts)
+            foreach (SceneAction step in acts)
             {
-                if (go.id == id) return go as SceneAction;
+                if (step.id == id) return step;
             }
         }
         if (type == null || type == typeof(SceneFocus))
         {
-            foreach (SceneFocus go in focus)
+            foreach (SceneFocus step in focus)
             {
-                if (go.id == id) return go as SceneFocus;
+                if (step.id == id) return step;
             }
         }
         if (type == null || type == typeof(TutorialStep))
         {
-            foreach (TutorialStep go in tutor)
+            foreach (TutorialStep step in tutor)
             {
-                if (go.id == id) return go as TutorialStep;
+                if (step.id == id) return step;
             }
         }
 
