@@ -13,8 +13,7 @@ public class UnitManager : MonoBehaviour {
 			Static.instance.uManager = this;
 
 		// Units already placed in the scene are deserialized and tracked on load.
-		Unit[] scripts = FindObjectsOfType<Unit>();
-		foreach(Unit script in scripts){
+		foreach(Unit script in FindObjectsOfType<Unit>()){
 			script.Deserialize();
 			units.Add(script);
 		}
@@ -36,9 +35,9 @@ public class UnitManager : MonoBehaviour {
 	*/
 	public void stopAllUnits(){
 		foreach(Unit unit in units){
-			Mover script = unit as Mover;
-			if(script==null) continue;
-			script.changeAnim(Mover.anim.stay);
+			Mover mover = unit as Mover;
+			if(mover==null) continue;
+			mover.changeAnim(Mover.anim.stay);
 			// Spells keep running; only other movers are disabled.
 			if(unit as Spell){
 				continue;
