@@ -57,8 +57,7 @@ public class Loot : MonoBehaviour
     /// </summary>
     protected virtual void OnTap(Vector3 point)
     {
-        ExploreSManager expSman = (ExploreSManager)Static.instance.sManager;
-        Hero hero = expSman.hero;
+        Hero hero = ((ExploreSManager)Static.instance.sManager).hero;
         hero.Stay();
         if (hero.sidekick != null)
         {
