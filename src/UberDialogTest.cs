@@ -8,7 +8,7 @@ public class UberDialogTest : MonoBehaviour
     public string[] text;
     public bool[] point;
 
-    private int i;
+    private int step;
 
     void Awake()
     {
@@ -22,17 +22,17 @@ public class UberDialogTest : MonoBehaviour
     void StartDialog()
     {
         // Space restarts from the first step, even in the middle of a dialog.
-        i = 0;
+        step = 0;
         GUIManager.instance.ShowDialogMenu();
         DialogProgress();
     }
     public void DialogProgress()
     {
         // char1 sets the step count; the other arrays need at least as many entries.
-        if (i < char1.Length)
+        if (step < char1.Length)
         {
-            GUIManager.instance.SetDialogMenu(char1[i], char2[i], name[i], text[i], point[i] ? DialogTail.LowerLeft : DialogTail.LowerRight, null, DialogProgress, true);
-            i++;
+            GUIManager.instance.SetDialogMenu(char1[step], char2[step], name[step], text[step], point[step] ? DialogTail.LowerLeft : DialogTail.LowerRight, null, DialogProgress, true);
+            step++;
         }
         else
             GUIManager.instance.HideDialogMenu();
