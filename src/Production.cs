@@ -157,7 +157,7 @@ public class Production : MonoBehaviour
 	{
 		foreach (var b in barracks)
 			if (b.queue.Count > 0 && !tasks.ContainsKey(b))
-				Begin(tasks, b, UnitData(b.queue[0].id).hireTime);
+				Begin(tasks, b, CityMelee(b.queue[0].id).hireTime);
 		if (labs != null && labs.queuedUpgrade.Key != ID.None && !labIsBusy)
 			Begin(tasks, labs, ResearchMinutes((int)labs.queuedUpgrade.Key));
 		if (mageTower != null && mageTower.queuedUpgrade.Key != ID.None && !mageTowerIsBusy)
@@ -282,7 +282,7 @@ public class Production : MonoBehaviour
 	#endregion
 
 	#region Barracks
-	static CityMeleeData UnitData(int id)
+	static CityMeleeData CityMelee(int id)
 	{
 		return Data.GetByID(id) as CityMeleeData;
 	}
@@ -297,9 +297,9 @@ public class Production : MonoBehaviour
 	{
 		int room = 0;
 		foreach (var s in b.units)
-			room += s.amount * (UnitData(s.id).data as MeleeData).hireRoom;
+			room += s.amount * (CityMelee(s.id).data as MeleeData).hireRoom;
 		foreach (var s in b.queue)
-			room += s.amount * (UnitData(s.id).data as MeleeData).hireRoom;
+			room += s.amount * (CityMelee(s.id).data as MeleeData).hireRoom;
 		return room;
 	}
 
@@ -307,9 +307,9 @@ public class Production : MonoBehaviour
 	{
 		if (!tasks.ContainsKey(b))
 			return 0;
-		float time = Left(tasks, b) - UnitData(b.queue[0].id).hireTime * 60f;
+		float time = Left(tasks, b) - CityMelee(b.queue[0].id).hireTime * 60f;
 		foreach (var s in b.queue)
-			time += s.amount * UnitData(s.id).hireTime * 60f;
+			time += s.amount * CityMelee(s.id).hireTime * 60f;
 		return time;
 	}
 
@@ -353,7 +353,7 @@ public class Production : MonoBehaviour
 			return;
 		if (barrack.queue.Count > 0)
 		{
-			Begin(tasks, barrack, UnitData(barrack.queue[0].id).hireTime);
+			Begin(tasks, barrack, CityMelee(barrack.queue[0].id).hireTime);
 			UpdateBarrackProgress(barrack);
 		}
 		else
@@ -385,7 +385,7 @@ public class Production : MonoBehaviour
 		tasks.Remove(b);
 		if (b.queue.Count > 0)
 		{
-			float duration = UnitData(b.queue[0].id).hireTime * 60f;
+			float duration = CityMelee(b.queue[0].id).hireTime * 60f;
 			tasks[b] = new Task(end + duration, duration);
 		}
 
@@ -393,7 +393,7 @@ public class Production : MonoBehaviour
 		if (barrack)
 			barrack.SmoothPopulateBarrack(head.id);
 		if (onUnitPop != null)
-			onUnitPop(b, UnitData(head.id));
+			onUnitPop(b, CityMelee(head.id));
 		if (b.queue.Count > 0)
 			UpdateBarrackProgress(b);
 		else
