@@ -56,11 +56,11 @@ public class BattleBuilding : DamageDealer
 
         GameCamera.SetCameraShake(50f, true, 0.75f);
 
-        PoolManager.Pools["Particles"].Spawn("Smoke", transform.position, Quaternion.identity);
-        PoolManager.Pools["Combat"].Spawn(data.islandSize > 1 ? "Big Building Explosion" : "Small Building Explosion", transform.position, Hash.coneUpRotation);
+        PoolManager.Pools[Hash.particlesPool].Spawn(Hash.smokePrefab, transform.position, Quaternion.identity);
+        PoolManager.Pools[Hash.combatPool].Spawn(data.islandSize > 1 ? Hash.bigBuidlingExplosionPrefab : Hash.smallBuidlingExplosionPrefab, transform.position, Hash.coneUpRotation);
         // Ruin prefab chosen by island size, clamped into the array; size 1 or less uses the
         // first.
-        PoolManager.Pools["Combat"].Spawn(Hash.ruinsPrefabs[Mathf.Clamp((data.islandSize - 1), 0, Hash.ruinsPrefabs.Length - 1)], transform.position, Quaternion.identity);
+        PoolManager.Pools[Hash.combatPool].Spawn(Hash.ruinsPrefabs[Mathf.Clamp((data.islandSize - 1), 0, Hash.ruinsPrefabs.Length - 1)], transform.position, Quaternion.identity);
     }
 	
 	public void OnDrawGizmosSelected()

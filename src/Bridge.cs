@@ -53,16 +53,16 @@ public class Bridge : MonoBehaviour {
 
 	IEnumerator buildRoutine(){
 		// One particle effect marks where the worker appears, another where it leaves.
-		GameObject particlePrefab = ((PrefabData)Data.GetByID(113)).prefab;
+		GameObject particlePrefab = ((PrefabData)Data.GetByID((int)ID.SpawnEffect_Small)).prefab;
 		GameObject partIn = Instantiate(particlePrefab ) as GameObject;
 		partIn.transform.position = enterPoint.position;
 		yield return new WaitForSeconds(.25f);
 
-		GameObject workerObject = Instantiate(((MeleeData)Data.GetByID (109)).prefab[0]) as GameObject;
+		GameObject workerObject = Instantiate(((MeleeData)Data.GetByID ((int)ID.Worker)).prefab[0]) as GameObject;
 		Attacker worker = workerObject.AddComponent<Attacker>();
 		// A furniture worker is excluded from battle lists and stays disabled on resume.
 		worker.team = UnitTeam.Furniture;
-		worker.data = Data.GetByID(109) as UnitData;
+		worker.data = Data.GetByID((int)ID.Worker) as UnitData;
 		worker.Serialize();
 		worker.enabled = false;
 		worker.transform.position = enterPoint.position;
