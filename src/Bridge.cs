@@ -67,10 +67,10 @@ public class Bridge : MonoBehaviour {
 		worker.enabled = false;
 		worker.transform.position = enterPoint.position;
 
-		foreach( BridgeBlock go in blocksToBuild ){
+		foreach( BridgeBlock block in blocksToBuild ){
 			yield return new WaitForSeconds(.35f);
-			Vector3 newPos = go.getPoint(worker.transform.position);
-			CinematicMover mov = workerObject.AddComponent<CinematicMover>() as CinematicMover;
+			Vector3 newPos = block.getPoint(worker.transform.position);
+			CinematicMover mov = workerObject.AddComponent<CinematicMover>();
 			mov.sleeper = true;
 
 			mov.target = newPos;
@@ -85,7 +85,7 @@ public class Bridge : MonoBehaviour {
 			
 			yield return new WaitForSeconds(.2f);
 			// false picks the farthest side point, so the worker faces across the block.
-			worker.CheckAnimDirection(go.getPoint(worker.transform.position, false));
+			worker.CheckAnimDirection(block.getPoint(worker.transform.position, false));
 			yield return new WaitForEndOfFrame();
 			worker.changeAnim(Mover.anim.hit);
 			worker.isAttacking = true;
@@ -100,10 +100,10 @@ public class Bridge : MonoBehaviour {
 			worker.isAttacking = true;
 			
 			yield return new WaitForSeconds(.4f);
-			go.gameObject.SetActive(true);
+			block.gameObject.SetActive(true);
 			
 			// The block's area is made walkable again once it becomes visible.
-			Utils.ApplyNavArea(go.collider.bounds,true,0);
+			Utils.ApplyNavArea(block.collider.bounds,true,0);
 			
 			yield return new WaitForSeconds(.35f);
 			
@@ -124,9 +124,9 @@ public class Bridge : MonoBehaviour {
 	public virtual void initBuildable(){
 		if(isBuilt) return;
 		blocksToBuild = GetComponentsInChildren<BridgeBlock>();
-		foreach( BridgeBlock go in blocksToBuild ){
-			Utils.ApplyNavArea(go.collider.bounds,false,0);
-			go.gameObject.SetActive(false);
+		foreach( BridgeBlock block in blocksToBuild ){
+			Utils.ApplyNavArea(block.collider.bounds,false,0);
+			block.gameObject.SetActive(false);
 		}
 	}
 }
