@@ -41,8 +41,8 @@ public class BorderClouds : MonoBehaviour
 	/// The given altar ID counts as switched on even if its state has not changed yet (unless it
 	/// still waits for its key), and the ignore is cleared again afterwards.
 	/// </summary>
-	public void check(int dummy){
-		ignore = dummy;
+	public void check(int tappedAltarID){
+		ignore = tappedAltarID;
 		check();
 		ignore = -1;
 	}
