@@ -14,7 +14,7 @@ public class DamageTrigger : TriggerBase
     public virtual void tryTrigger(DamageDealer unit)
 	{
         //compare percents
-        if ((float)unit.HP / (float)unit.data.maxHP[unit.idx] <= HPPercent/100f)
+        if ((float)unit.HP / unit.data.maxHP[unit.idx] <= HPPercent/100f)
         {
             unit.onHpChanged -= new DamageDealer.DamageDealerEventHandler(tryTrigger);
 
