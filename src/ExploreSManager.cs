@@ -93,37 +93,37 @@ public class ExploreSManager : SceneManager
     {
         if (scenario.GetType() != typeof(PExploreScenario)) return;
 
-        PExploreScenario p = scenario as PExploreScenario;
-        map.init(p.seed, new Vector2(p.genEp, p.genStep));
+        PExploreScenario saved = scenario as PExploreScenario;
+        map.init(saved.seed, new Vector2(saved.genEp, saved.genStep));
         Static.instance.InitNav(-1, -1);
-        hero.transform.position = p.playerPos;
+        hero.transform.position = saved.playerPos;
 		if(hero.sidekick != null)
-        	hero.sidekick.transform.position = p.sidekickPos;
+        	hero.sidekick.transform.position = saved.sidekickPos;
 		if(Static.instance.sScenario != null)
-        	Static.instance.sScenario.currentStep = p.sceneStep;
+        	Static.instance.sScenario.currentStep = saved.sceneStep;
         if (map.mainObjective != null)
             map.mainObjective.tapped += EndScene;
 
         // Saved lists are applied only up to the shorter length, so a map with more items than the
         // save keeps their defaults.
-        for (int i = 0; i < map.battles.Length && i < p.enemies.Count; i++)
+        for (int i = 0; i < map.battles.Length && i < saved.enemies.Count; i++)
         {
-            map.battles[i].isLooted = p.enemies[i];            
+            map.battles[i].isLooted = saved.enemies[i];            
         }
 
-        for (int i = 0; i < map.roads.Length && i < p.roads.Count; i++)
+        for (int i = 0; i < map.roads.Length && i < saved.roads.Count; i++)
         {
-            map.roads[i].state = p.roads[i];
+            map.roads[i].state = saved.roads[i];
         }
 
-        for (int i = 0; i < map.loot.Count && i < p.looted.Count; i++)
+        for (int i = 0; i < map.loot.Count && i < saved.looted.Count; i++)
         {
-            map.loot[i].isLooted = p.looted[i];            
+            map.loot[i].isLooted = saved.looted[i];            
         }
 
-        for (int i = 0; i < map.buildable.Count && i < p.buildings.Count; i++)
+        for (int i = 0; i < map.buildable.Count && i < saved.buildings.Count; i++)
         {
-            map.buildable[i].isBuilt = p.buildings[i];
+            map.buildable[i].isBuilt = saved.buildings[i];
         }
 
         Static.instance.Player.lastBattleID = -1;
@@ -146,40 +146,40 @@ public class ExploreSManager : SceneManager
     /// </summary>
     protected override PScenario SaveScenario()
     {
-        PExploreScenario e = new PExploreScenario();
+        PExploreScenario saved = new PExploreScenario();
 
-        e.playerPos = hero.transform.position;
+        saved.playerPos = hero.transform.position;
 		if(hero.sidekick != null)
-        	e.sidekickPos = hero.sidekick.transform.position;
+        	saved.sidekickPos = hero.sidekick.transform.position;
 		if(Static.instance.sScenario != null)
-        	e.sceneStep = Static.instance.sScenario.currentStep;
+        	saved.sceneStep = Static.instance.sScenario.currentStep;
 		if(Static.instance.sScenario != null)
-        	e.sceneStep = Static.instance.sScenario.currentStep;
+        	saved.sceneStep = Static.instance.sScenario.currentStep;
         for (int i = 0; i < map.battles.Length; i++)
         {
-            e.enemies.Add(map.battles[i].isLooted);
+            saved.enemies.Add(map.battles[i].isLooted);
         }
 
         for (int i = 0; i < map.roads.Length; i++)
         {
-            e.roads.Add(map.roads[i].state);
+            saved.roads.Add(map.roads[i].state);
         }
 
         for (int i = 0; i < map.loot.Count; i++)
         {
-            e.looted.Add(map.loot[i].isLooted);
+            saved.looted.Add(map.loot[i].isLooted);
         }
 
         for (int i = 0; i < map.buildable.Count; i++)
         {
-            e.buildings.Add(map.buildable[i].isBuilt);
+            saved.buildings.Add(map.buildable[i].isBuilt);
         }
 
-        e.seed = map.seed;
-        e.genEp = (int)map.openedAt.x;
-        e.genStep = (int)map.openedAt.y;
+        saved.seed = map.seed;
+        saved.genEp = (int)map.openedAt.x;
+        saved.genStep = (int)map.openedAt.y;
 
-        return e;
+        return saved;
     }
 
     void StartGame()
