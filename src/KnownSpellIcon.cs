@@ -13,7 +13,7 @@ public class KnownSpellIcon : SpellIcon
     /// Unavailable icons are drawn taller, 84 instead of 72, with no frame and a disabled add
     /// button.
     /// </summary>
-    public void Set(int index, bool available, Sprite icon, SpellIcon.EventHandler infoButtonFunc = null, SpellIcon.EventHandler addSpellButton = null, bool active = false, int id = 0)
+    public void Set(int index, bool available, Sprite icon, SpellIcon.EventHandler infoButtonFunc = null, SpellIcon.EventHandler addSpellButtonFunc = null, bool active = false, int id = 0)
     {
         this.index = index;
         this.id = id;
@@ -21,7 +21,7 @@ public class KnownSpellIcon : SpellIcon
         this.available = available;
         this.icon.sprite2D = icon;
         this.onSpellButton = infoButtonFunc;
-        this.onAddSpellButton = addSpellButton;
+        this.onAddSpellButton = addSpellButtonFunc;
 
         this.addSpellButton.isEnabled = available;
         frameSprite.enabled = available;
