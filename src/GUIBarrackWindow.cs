@@ -225,21 +225,21 @@ public class GUIBarrackWindow : Window
 		int i=0;
 		foreach(PUnitStack unit in barrack.queue)
 		{
-			TrainingUnitIcon ic=tUnitIcons.list[i]as TrainingUnitIcon;
-			CityMeleeData sceData=Item.GetAll<CityMeleeData>().Find(u=>u.ID==unit.id);
-			ic.SetUnitIcon(
+			TrainingUnitIcon icon=tUnitIcons.list[i]as TrainingUnitIcon;
+			CityMeleeData cityData=Item.GetAll<CityMeleeData>().Find(u=>u.ID==unit.id);
+			icon.SetUnitIcon(
 				i,
 				unit.amount,
-				sceData.activIcon,
-				sceData,
+				cityData.activIcon,
+				cityData,
 				null, null, false, true, "+{0}"
 			);
 			if(i==0)
 			{
 				// Only the head of the queue gets a progress bar.
-				StartCoroutine(SubscribeRoutine(ic));
+				StartCoroutine(SubscribeRoutine(icon));
 			}
-			cachedBarrackUnitsCount+=unit.amount*(sceData.data as MeleeData).hireRoom;
+			cachedBarrackUnitsCount+=unit.amount*(cityData.data as MeleeData).hireRoom;
 			i++;
 		}
 		
