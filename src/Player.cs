@@ -72,30 +72,30 @@ public class Player : MonoBehaviour {
 	
 	public static Vector2 lastCompleteMap {
 		get {
-			Vector2 lc = Vector2.zero;
+			Vector2 lastComplete = Vector2.zero;
 			foreach (KeyValuePair<int, int> pair in PPlayer.episodeProgress) {
 				// Uses >= so that among keys with progress above zero the highest episode wins;
 				// episodes with zero progress never count, and if none qualify the result stays
 				// (0,0).
-				if (pair.Key >= (int)lc.x && pair.Value > 0) {
-					lc = new Vector2(pair.Key, pair.Value);
+				if (pair.Key >= (int)lastComplete.x && pair.Value > 0) {
+					lastComplete = new Vector2(pair.Key, pair.Value);
 				}
 			}
 	
-			return lc;
+			return lastComplete;
 		}
 	}
 	
 	public static int unlockedEpisode {
 		get {
-			Vector2 lc = lastCompleteMap;
+			Vector2 lastComplete = lastCompleteMap;
 
-			int unlocked = (int)lc.x;
+			int unlocked = (int)lastComplete.x;
 
 			// An episode counts as finished once its progress reaches its node count; the next
 			// episode index is then unlocked, e.g. progress 5 on an episode with 5 path nodes
 			// unlocks the following one.
-			if ((int)lc.y >= Static.instance.story.episodes [unlocked].pathNodes.Count) {
+			if ((int)lastComplete.y >= Static.instance.story.episodes [unlocked].pathNodes.Count) {
 				unlocked++;
 			}
 			
@@ -146,8 +146,7 @@ public class Player : MonoBehaviour {
 
 	public int availableHeroesCount {
 		get {
-			List<PHeroCamp> heroCamps = PItem.GetAll<PHeroCamp>();
-			return heroCamps.Count;
+			return PItem.GetAll<PHeroCamp>().Count;
 		}
 	}
 	
