@@ -125,12 +125,12 @@ public class UnitComponent : MonoBehaviour
     /// <summary>
     /// Shared scratch value for all instances, read only inside ApplyAlpha.
     /// </summary>
-    static Color c;
+    static Color scratchColor;
     void ApplyAlpha(float value)
     {
         // Only alpha changes here; ToggleRendererToDefault resets the color to opaque white.
-        c = spriteRenderer.color;
-        c.a = value;
-        spriteRenderer.color = c;
+        scratchColor = spriteRenderer.color;
+        scratchColor.a = value;
+        spriteRenderer.color = scratchColor;
     }
 }
