@@ -67,8 +67,8 @@ public class MapGenerator : BasicGenerator
 			}
 
 			var isleCons = new List<AttachSide>();
-			var atrs = new List<AttachSide>();
-			for (int j = 0; j < 4; j++) if (j != (int)cursor) atrs.Add((AttachSide)j);
+			var freeSides = new List<AttachSide>();
+			for (int j = 0; j < 4; j++) if (j != (int)cursor) freeSides.Add((AttachSide)j);
 
 			AttachSide tryedSide = AttachSide.xNeg;
 			if (Mathf.Abs(deviator) > 0.2f)
@@ -80,36 +80,36 @@ public class MapGenerator : BasicGenerator
 				// the perpendicular axis when the drift so far is positive, so that side is held
 				// back from the first connector.
 				if (deviator > 0) tryedSide = (AttachSide)((int)tryedSide + 1);
-				atrs.Remove(tryedSide);
+				freeSides.Remove(tryedSide);
 			}
 			//first connector
-			isleCons.Add(atrs[Random.Range(0, atrs.Count)]);
+			isleCons.Add(freeSides[Random.Range(0, freeSides.Count)]);
 
 			if (steps[i] != IslandClass.key_holder)
 			{
-				if (Mathf.Abs(deviator) > 0.2f) atrs.Add(tryedSide);
-				atrs.Add(cursor);
-				atrs.Remove(isleCons[0]);
+				if (Mathf.Abs(deviator) > 0.2f) freeSides.Add(tryedSide);
+				freeSides.Add(cursor);
+				freeSides.Remove(isleCons[0]);
 				// Removes the side opposite cursor: (int)cursor / 2 * 2 + 1 - (int)cursor % 2
 				// flips the low bit within each pair, so 0 gives 1, 1 gives 0, 2 gives 3 and 3
 				// gives 2. The second connector therefore never points back against the travel
 				// direction.
-				atrs.Remove((AttachSide)((int)cursor / 2 * 2 + 1 - (int)cursor % 2));
+				freeSides.Remove((AttachSide)((int)cursor / 2 * 2 + 1 - (int)cursor % 2));
 
 				//second connector
-				isleCons.Add(atrs[Random.Range(0, atrs.Count)]);
+				isleCons.Add(freeSides[Random.Range(0, freeSides.Count)]);
 			}
 
 			if (steps[i] == IslandClass.key_hidden)
 			{
-				atrs.Remove(cursor);
-				atrs.Remove(isleCons[1]);
+				freeSides.Remove(cursor);
+				freeSides.Remove(isleCons[1]);
 
 				// With cursor and both chosen connectors removed, no side may be left for a hidden
 				// branch; the island is then downgraded to normal so it keeps exactly two
 				// connectors.
-				if (atrs.Count == 0) steps[i] = IslandClass.normal;
-				else isleCons.Add(atrs[Random.Range(0, atrs.Count)]);
+				if (freeSides.Count == 0) steps[i] = IslandClass.normal;
+				else isleCons.Add(freeSides[Random.Range(0, freeSides.Count)]);
 			}
 
 
@@ -162,12 +162,12 @@ public class MapGenerator : BasicGenerator
 		// limit.
 		ptr = generateRoad(roads[roads.Length - 1].transform, ptr, cursor, isles[isles.Length - 1].isleCons [1], deviator, isles[isles.Length - 1].getRestrict(isles[isles.Length - 1].isleCons [1], cursor, true), Vector3.zero);
 
-		Vector3 ep = ptr.transform.position;
-		if (cursor == AttachSide.xPos) ep.x += ptr.collider.bounds.size.x;
-		else if (cursor == AttachSide.xNeg) ep.x -= 3;
-		else if (cursor == AttachSide.zPos) ep.z += ptr.collider.bounds.size.z;
-		else if (cursor == AttachSide.zNeg) ep.z -= 3;
-		exitPoint.transform.position = ep;
+		Vector3 exitPos = ptr.transform.position;
+		if (cursor == AttachSide.xPos) exitPos.x += ptr.collider.bounds.size.x;
+		else if (cursor == AttachSide.xNeg) exitPos.x -= 3;
+		else if (cursor == AttachSide.zPos) exitPos.z += ptr.collider.bounds.size.z;
+		else if (cursor == AttachSide.zNeg) exitPos.z -= 3;
+		exitPoint.transform.position = exitPos;
 	}
 
 	GameObject generateRoad(Transform parent, GameObject startingPoint, AttachSide align, AttachSide starter, float shift, Vector2 enterLim, Vector2 exitLim)
@@ -251,12 +251,12 @@ public class MapGenerator : BasicGenerator
 
 				if (traveled <= enterLim.x)
 				{
-					while ((int)(alignment + logOffset) > 0 == enterLim.y > 0 && Mathf.Abs(alignment + logOffset) > Mathf.Abs(enterLim.y)) if (enterLim.y > 0) logOffset --; else logOffset ++;
+					while ((alignment + logOffset) > 0 == enterLim.y > 0 && Mathf.Abs(alignment + logOffset) > Mathf.Abs(enterLim.y)) if (enterLim.y > 0) logOffset --; else logOffset ++;
 					alignment += logOffset;
 				}
 				if (lenght - traveled - tileSize <= exitLim.x)
 				{
-					while((int)(exitAlignment + logOffset) > 0 == exitLim.y < 0 && Mathf.Abs(exitAlignment + logOffset) > Mathf.Abs(exitLim.y)) if (exitLim.y < 0) logOffset --; else logOffset ++;
+					while((exitAlignment + logOffset) > 0 == exitLim.y < 0 && Mathf.Abs(exitAlignment + logOffset) > Mathf.Abs(exitLim.y)) if (exitLim.y < 0) logOffset --; else logOffset ++;
 					exitAlignment += logOffset;
 				}
 
@@ -356,11 +356,11 @@ public class MapGenerator : BasicGenerator
 		var tiles = new List<GameObject>();
 
 		int startingSize = Random.Range(3, 5);
-		var tl = getTile(startingSize);
+		var tile = getTile(startingSize);
 
-		tiles.Add(tl);
-		tl.transform.parent = parent.transform;
-		tl.transform.localPosition = Vector3.zero;
+		tiles.Add(tile);
+		tile.transform.parent = parent.transform;
+		tile.transform.localPosition = Vector3.zero;
 
 		// Area still to fill in square units after the starting square; each added tile subtracts
 		// its size squared, and the loop may overshoot below zero.
@@ -369,7 +369,7 @@ public class MapGenerator : BasicGenerator
 		if (stepType == IslandClass.key_holder || stepType == IslandClass.key_self)
 		{
 			var ch = (GameObject)Instantiate(chest);
-			ch.transform.parent = tl.transform;
+			ch.transform.parent = tile.transform;
 			ch.transform.localPosition = new Vector3(startingSize * 0.5f, 0, startingSize * 0.5f);
 			parent.chest = ch.GetComponent<LootChest>();
 		}
@@ -393,7 +393,7 @@ public class MapGenerator : BasicGenerator
 		limits.x = new Vector2(0, startingSize);
 		limits.z = new Vector2(0, startingSize);
 
-		var galkses = Item.GetAll<GenDecorData>().FindAll(x => x.size == 0 && x.tags.ContainsKey(visualType) && Player.checkProgress(x.unlock, map.openedAt));
+		var smallDecor = Item.GetAll<GenDecorData>().FindAll(x => x.size == 0 && x.tags.ContainsKey(visualType) && Player.checkProgress(x.unlock, map.openedAt));
 		var bigTrash = Item.GetAll<GenDecorData>().FindAll(x => x.size > 0 && x.tags.ContainsKey(visualType) && Player.checkProgress(x.unlock, map.openedAt));
 		var bigTrashSize = new List<int>();
 
@@ -443,13 +443,13 @@ public class MapGenerator : BasicGenerator
 
 			
 			// spawnPoint.z carries the tile size here, not a coordinate.
-			tl = getTile((int)spawnPoint.z);
+			tile = getTile((int)spawnPoint.z);
 
-			tiles.Add(tl);
+			tiles.Add(tile);
 
-			tl.transform.parent = parent.transform;
+			tile.transform.parent = parent.transform;
 			Vector3 coords = coordsFromSpawn(spawnPoint, strip);
-			tl.transform.localPosition = coords;
+			tile.transform.localPosition = coords;
 
 			trimShoreMap(limitMap, (int)spawnPoint.z, coords);
 
@@ -460,11 +460,11 @@ public class MapGenerator : BasicGenerator
 
 
 
-			if (Random.value > 0.6f && galkses.Count > 0)
+			if (Random.value > 0.6f && smallDecor.Count > 0)
 			{
-				GenDecorData dat = galkses[Random.Range(0, galkses.Count)];
+				GenDecorData dat = smallDecor[Random.Range(0, smallDecor.Count)];
 				var prf = (GameObject)Instantiate(dat.prefab[Random.Range(0, dat.prefab.Length)]);
-				prf.transform.parent = tl.transform;
+				prf.transform.parent = tile.transform;
 
 				Vector3 prefPosition = new Vector3(0.5f, 0, 0.5f);
 
@@ -484,9 +484,9 @@ public class MapGenerator : BasicGenerator
 				// Big decor fits a tile of its own size or one larger, which is why bigTrashSize
 				// lists both size and size + 1.
 				var acceptable = bigTrash.FindAll(x => x.size == (int)spawnPoint.z || x.size == (int)spawnPoint.z - 1);
-				var pref = acceptable[Random.Range(0, acceptable.Count)];
-				var prf = (GameObject)Instantiate(pref.prefab[Random.Range(0, pref.prefab.Length)]);
-				prf.transform.parent = tl.transform;
+				var decor = acceptable[Random.Range(0, acceptable.Count)];
+				var prf = (GameObject)Instantiate(decor.prefab[Random.Range(0, decor.prefab.Length)]);
+				prf.transform.parent = tile.transform;
 				prf.transform.localPosition = new Vector3(spawnPoint.z * 0.5f, 0, spawnPoint.z * 0.5f);
 
 				ruinsInside.Add(prf);
@@ -525,16 +525,16 @@ public class MapGenerator : BasicGenerator
 		//Entry Points
 		for (int i = 0; i < wayPoints.Count; i++)
 		{
-			AttachSide strip = (AttachSide)wayPoints[i];
+			AttachSide strip = wayPoints[i];
 
 
 			Vector3 spawnPoint = makeEntrance(limitMap[strip], limits.sRange(strip));
 			
-			tl = getTile((int)spawnPoint.z);
-			tl.transform.parent = parent.transform;
+			tile = getTile((int)spawnPoint.z);
+			tile.transform.parent = parent.transform;
 
 			Vector3 coords = coordsFromSpawn(spawnPoint, strip);
-			tl.transform.localPosition = coords;
+			tile.transform.localPosition = coords;
 			
 			trimShoreMap(limitMap, (int)spawnPoint.z, coords);
 			
@@ -543,7 +543,7 @@ public class MapGenerator : BasicGenerator
 			limits.z.y = Mathf.Max(limits.z.y, coords.z + spawnPoint.z);
 			limits.z.x = Mathf.Min(limits.z.x, coords.z);
 			
-			parent.attachPoints[strip] = tl;
+			parent.attachPoints[strip] = tile;
 
 			GameObject feature;
 			// The first connector, where the road enters, gets the guarding enemy; every later
@@ -561,13 +561,13 @@ public class MapGenerator : BasicGenerator
 				parent.altars.Add(al);
 			}
 
-			feature.transform.parent = tl.transform;
+			feature.transform.parent = tile.transform;
 			feature.transform.localPosition = new Vector3(spawnPoint.z * 0.5f, 0, spawnPoint.z * 0.5f);
 
 			if(i == 0)
 			{
-				MapEnemy me = feature.GetComponent<MapEnemy>();
-				me.stopBounds = new Vector2(spawnPoint.z, spawnPoint.z);
+				MapEnemy enemy = feature.GetComponent<MapEnemy>();
+				enemy.stopBounds = new Vector2(spawnPoint.z, spawnPoint.z);
 
 				if(visualType != IslandStyle.village && visualType != IslandStyle.village_ruins && ruinsInside.Count > 0)
 				{
@@ -580,16 +580,16 @@ public class MapGenerator : BasicGenerator
 						// Big decor moves under the enemy's active state and a ruined copy sized
 						// from its tile goes under the defeated state, so defeating the enemy
 						// swaps them.
-						ruinPart.transform.parent = me.activeState.transform;
-						defeated.transform.parent = me.defeatedState.transform;
+						ruinPart.transform.parent = enemy.activeState.transform;
+						defeated.transform.parent = enemy.defeatedState.transform;
 						defeated.transform.localPosition = ruinPart.transform.localPosition;
 					}
 				}
 
-				parent.enemy = me;
+				parent.enemy = enemy;
 				var drop = ((GameObject)Instantiate(chest)).GetComponent<LootChest>();
 				map.loot.Add(drop);
-				drop.transform.parent = me.defeatedState.transform;
+				drop.transform.parent = enemy.defeatedState.transform;
 				drop.transform.localPosition = Vector3.zero;
 
 				//Loot
