@@ -36,10 +36,10 @@ public class Archer : Attacker
     public override void CheckPath(Vector3 position)
     {
         // Before every repath the archer picks any closer enemy in range and aims the path at it.
-        var t = SearchTargetByDist();
-        if (t != null && t != target)
+        var nearest = SearchTargetByDist();
+        if (nearest != null && nearest != target)
         {
-            SetTarget(t);
+            SetTarget(nearest);
             position = targetTrans.position + attackOffset;
         }
 
@@ -52,7 +52,7 @@ public class Archer : Attacker
         // Only enemies within attackRange count; ties go to the later one in the list because of
         // the <= check.
         float min = data.attackRange;
-        DamageDealer t = null;
+        DamageDealer nearest = null;
 
         for (int i = 0; i < enemies.Count; i++)
         {
@@ -61,22 +61,22 @@ public class Archer : Attacker
             if (dist <= min)
             {
                 min = dist;
-                t = enemies[i];
+                nearest = enemies[i];
             }
         }
 
-        return t;
+        return nearest;
     }
 
     public override void SearchTarget()
     {
         changeAnim(anim.stay);
 
-        DamageDealer t = SearchTargetByDist();
+        DamageDealer nearest = SearchTargetByDist();
 
         // With nothing in range it falls back to the slower path-based search in Attacker.
-        if (t != null)
-            SetTarget(t);
+        if (nearest != null)
+            SetTarget(nearest);
         else
             base.SearchTarget();
     }
