@@ -60,10 +60,10 @@ public class Barrack : CityBuilding
         if (pData == null)
             return;
 
-        foreach (var item in pData.units)
+        foreach (var stack in pData.units)
         {
-            for (int i = 0; i < item.amount; i++)
-                PopulateBarrack(item.id);
+            for (int i = 0; i < stack.amount; i++)
+                PopulateBarrack(stack.id);
         }
     }
 
@@ -78,10 +78,10 @@ public class Barrack : CityBuilding
     /// </summary>
     public void Repopulate()
     {
-        foreach (var item in population)
+        foreach (var unit in population)
         {
-            if (item && item.gameObject)
-                Destroy(item.gameObject);
+            if (unit && unit.gameObject)
+                Destroy(unit.gameObject);
         }
         population.Clear();
 
@@ -91,19 +91,19 @@ public class Barrack : CityBuilding
     public void PopulateBarrack(int id)
     {
         // The spawned unit must be a CityMover, since it is cast to one below.
-        Unit u = Static.instance.uManager.spawn(id, 0, false, true);
+        Unit unit = Static.instance.uManager.spawn(id, 0, false, true);
 
-        UnitComponent component = u.GetComponent<UnitComponent>();
+        UnitComponent component = unit.GetComponent<UnitComponent>();
         if (component)
             component.ToggleRendererToDefault();
 
-        population.Add(u);
+        population.Add(unit);
 
         // Units are placed under the building's parent, at a random local point.
-        u.transform.parent = transform.parent;
-        u.transform.localPosition = GetRandomLocalPoint();
+        unit.transform.parent = transform.parent;
+        unit.transform.localPosition = GetRandomLocalPoint();
 
-        (u as CityMover).Set(this, false, 7.5f, 45f);
+        (unit as CityMover).Set(this, false, 7.5f, 45f);
 
     }
 
@@ -116,18 +116,18 @@ public class Barrack : CityBuilding
         if (!transform)
             return;
 
-        Unit u = Static.instance.uManager.spawn(id, 0, false, true);
+        Unit unit = Static.instance.uManager.spawn(id, 0, false, true);
 
-        UnitComponent component = u.GetComponent<UnitComponent>();
+        UnitComponent component = unit.GetComponent<UnitComponent>();
         if (component)
             component.ToggleRendererToDefault();
 
         
-        population.Add(u);
+        population.Add(unit);
 
-        u.transform.parent = transform.parent;
+        unit.transform.parent = transform.parent;
         
-        (u as CityMover).Set(this, true, 7.5f, 45f);
+        (unit as CityMover).Set(this, true, 7.5f, 45f);
     }
 
 
