@@ -11,7 +11,7 @@ public class BattleUManager : UnitManager
 	/// <summary>
 	/// Called with false when the attackers are wiped out and true when the defenders are.
 	/// </summary>
-	public delegate void AllDieHandler(bool flag);
+	public delegate void AllDieHandler(bool victory);
 	public AllDieHandler OnAllDie;
 
 	public delegate void ManaEventHandler(int count);
@@ -132,7 +132,7 @@ public class BattleUManager : UnitManager
 		unit.onHpRanOut-=onHpRanOutHandler;
 		if(unit.team == UnitTeam.Defenders && unit as Attacker != null){
 			Attacker attacker = unit as Attacker;
-			if(attacker.resourceType != 0 && attacker.amount > 0){
+			if(attacker.resourceType != ResourceType.None && attacker.amount > 0){
 				PPlayer.resources[attacker.resourceType]+=attacker.amount;
 				resourcesLoot[attacker.resourceType]+=attacker.amount;
 				GUIManager.instance.SpawnResourceParticles(attacker.transform.position,attacker.amount,attacker.resourceType);
@@ -177,8 +177,8 @@ public class BattleUManager : UnitManager
 		if(unit.data as WallData){
 			// When a wall falls, enemies aimed at a wall re-search so they do not keep targeting
 			// it.
-			List<Attacker> rangers = GetEnemies(unit.team).FindAll(x=>x as Attacker).ConvertAll<Attacker>(x=>(Attacker)x);
-			foreach(Attacker enemy in rangers){
+			List<Attacker> enemyAttackers = GetEnemies(unit.team).FindAll(x=>x as Attacker).ConvertAll<Attacker>(x=>(Attacker)x);
+			foreach(Attacker enemy in enemyAttackers){
 				if(enemy.target as Wall){
 					enemy.SearchTarget();
 				}
@@ -230,14 +230,14 @@ public class BattleUManager : UnitManager
 	/// Unlike GetEnemies, this includes walls.
 	/// </summary>
 	public List<DamageDealer> getUnitsByTeam(UnitTeam team){
-		List<DamageDealer> enemiesList = new List<DamageDealer> ();
+		List<DamageDealer> teamUnits = new List<DamageDealer> ();
 		foreach(Unit ent in units){
 			DamageDealer script = ent as DamageDealer;
 			if(script != null && script.team == team){
-				enemiesList.Add(script);
+				teamUnits.Add(script);
 			}
 		}
-		return enemiesList;
+		return teamUnits;
 	}
 
 	
