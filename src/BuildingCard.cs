@@ -81,7 +81,7 @@ public class BuildingCard : GUIItem
     /// </summary>
     public void Set(int index, EventHandler pressFunc, CityBuildingData bd)
     {
-        List<PBuilding> pb = PItem.GetAll<PBuilding>();
+        List<PBuilding> playerBuildings = PItem.GetAll<PBuilding>();
         this.index = index;
 
         nameLabel.text = Localization.Get((ID)bd.ID + "_name");
@@ -96,9 +96,9 @@ public class BuildingCard : GUIItem
 
         icon.sprite2D = bd.activIcon;
 
-        foreach (PBuilding build in pb)
+        foreach (PBuilding building in playerBuildings)
         {
-            if (build.id == bd.ID)
+            if (building.id == bd.ID)
             {
                 count++;
             }
@@ -111,7 +111,7 @@ public class BuildingCard : GUIItem
 
         // The requirement text is shown only when none are built and none can be; once one exists
         // the limit text is shown instead.
-        bool unavailable = !available && count == 0;
+        bool showRequirement = !available && count == 0;
 
 
         // Only the first level's time and price are shown; the buildingTime value is multiplied by
@@ -119,7 +119,7 @@ public class BuildingCard : GUIItem
         timeLabel.text = GUIManager.BuildRequiredTimeLabel(bd.buildingTime[0] * 60);
 
 
-        if (unavailable)
+        if (showRequirement)
         {
             NGUITools.SetActive(requirementLabel.gameObject, true);
             NGUITools.SetActive(limitLabel.gameObject, false);
