@@ -41,18 +41,18 @@ public class GUILabWindow : Window
 		unitIcons.RefreshList(list.Count);
 		for(int i=0; i<list.Count; i++)
 		{
-			CityMeleeData ut=list[i];
+			CityMeleeData unitData=list[i];
 			// The amount shown is the unit's level. Units not reached in the story yet are
 			// inactive, as in the barrack.
 			(unitIcons.list[i] as UnitIcon).SetUnitIcon(
 				i,
-				PPlayer.getLevel(ut.ID),
-				ut.activIcon,
-				ut,
+				PPlayer.getLevel(unitData.ID),
+				unitData.activIcon,
+				unitData,
 				UnitInfo,
 				UnitInfo,
 				true,
-				Player.checkProgress(ut.appear)
+				Player.checkProgress(unitData.appear)
 			);
 		}
 	}
