@@ -95,8 +95,8 @@ public class GameCamera : MonoBehaviour
         this.camera.clearFlags = CameraClearFlags.Depth;
         // Converts a vertical world shift into ground-plane movement for this camera tilt, so
         // dragging tracks the ground under the finger.
-        float tmp = Mathf.Cos(transform.localEulerAngles.y * Mathf.Deg2Rad) / Mathf.Tan(transform.localEulerAngles.x * Mathf.Deg2Rad);
-        scrollMod = new Vector3(tmp, -1, tmp);
+        float tiltFactor = Mathf.Cos(transform.localEulerAngles.y * Mathf.Deg2Rad) / Mathf.Tan(transform.localEulerAngles.x * Mathf.Deg2Rad);
+        scrollMod = new Vector3(tiltFactor, -1, tiltFactor);
         // Camera sits 50 units back along its view direction from the point it looks at.
         cameraOffset = -50 * transform.forward;
         // Pinch speed scales with screen height, so pinching the same fraction of the screen zooms
@@ -145,12 +145,12 @@ public class GameCamera : MonoBehaviour
             && Input.touches[1].phase == TouchPhase.Moved
             && !dragging)
         {
-            Vector2 a = Input.touches[0].position - Input.touches[1].position;
-            // Finger gap in the previous frame. A shrinking gap gives b > a, so zoom grows and the
-            // view zooms out.
-            Vector2 b = (Input.touches[0].position - Input.touches[0].deltaPosition) -
+            Vector2 fingerGap = Input.touches[0].position - Input.touches[1].position;
+            // Finger gap in the previous frame. A shrinking gap gives prevFingerGap > fingerGap, so
+            // zoom grows and the view zooms out.
+            Vector2 prevFingerGap = (Input.touches[0].position - Input.touches[0].deltaPosition) -
                 (Input.touches[1].position - Input.touches[1].deltaPosition);
-            zoom = Mathf.Clamp01(zoom + (b.magnitude - a.magnitude) * zoomSpeed * Mathf.Clamp01(1f - Time.deltaTime));
+            zoom = Mathf.Clamp01(zoom + (prevFingerGap.magnitude - fingerGap.magnitude) * zoomSpeed * Mathf.Clamp01(1f - Time.deltaTime));
         }
         else
         {
