@@ -40,17 +40,17 @@ public class Hero : Mover
 		AstarPath.StartPath(path, instantPath);
 	}
 
-	private void OnPathCalc(Path p)
+	private void OnPathCalc(Path path)
 	{
 		if (this == null)
 			return;
 
 		// The exact end point goes in before the funnel, so the last straight step is checked too.
-		if (exactPoint && p.vectorPath.Count > 0)
-			p.vectorPath[p.vectorPath.Count - 1] = ((ABPath)p).endPoint;
-		if (p.vectorPath.Count > 1)
-			Modify.Funnel(p);
-		movePath = p.vectorPath;
+		if (exactPoint && path.vectorPath.Count > 0)
+			path.vectorPath[path.vectorPath.Count - 1] = ((ABPath)path).endPoint;
+		if (path.vectorPath.Count > 1)
+			Modify.Funnel(path);
+		movePath = path.vectorPath;
 
 		if (movePath.Count == 0)
 		{
