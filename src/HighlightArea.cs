@@ -41,14 +41,14 @@ public class HighlightArea : MonoBehaviour
 	int planeSize;
 
 	MeshCollider meshCollider;
-	MeshRenderer mr;
+	MeshRenderer meshRenderer;
 
 	void Awake()
 	{
 		instance = this;
 		m_Mesh = new Mesh();
 		m_Mesh.MarkDynamic();
-		mr = GetComponent<MeshRenderer>();
+		meshRenderer = GetComponent<MeshRenderer>();
 		GetComponent<MeshFilter>().sharedMesh = m_Mesh;
 		meshCollider = GetComponent<MeshCollider>();
 		meshCollider.sharedMesh = m_Mesh;
@@ -59,7 +59,7 @@ public class HighlightArea : MonoBehaviour
 		yield return new WaitForEndOfFrame();
 		Rebuild();
 		// Starting fully clear makes the first Show fade in from zero.
-		mr.material.SetColor("_TintColor", Color.clear);
+		meshRenderer.material.SetColor("_TintColor", Color.clear);
 	}
 
 	void OnDestroy()
@@ -85,7 +85,7 @@ public class HighlightArea : MonoBehaviour
 
 	IEnumerator LerpHighlightColor(float targetWeight)
 	{
-		float currentWeight = mr.material.GetColor("_TintColor").a;
+		float currentWeight = meshRenderer.material.GetColor("_TintColor").a;
 		
 		// The exact comparison ends the loop because Clamp pins the weight to the target. Fade-in
 		// runs at 2 per second and fade-out at 1, so 0 to 0.5 takes 0.25 s and back to 0 takes 0.5
@@ -94,7 +94,7 @@ public class HighlightArea : MonoBehaviour
 		{
 			currentWeight = targetWeight > currentWeight ? Mathf.Clamp(currentWeight + (Time.deltaTime * 2), 0, targetWeight) : Mathf.Clamp(currentWeight - Time.deltaTime, targetWeight, 1);
 			// Weight w gives the color (w, w, w, w).
-			mr.material.SetColor("_TintColor", Color.Lerp(Color.clear, Color.white, currentWeight));
+			meshRenderer.material.SetColor("_TintColor", Color.Lerp(Color.clear, Color.white, currentWeight));
 			yield return null;
 		}
 
@@ -219,7 +219,7 @@ public class HighlightArea : MonoBehaviour
 
 	void BuildMaxPlane(int x, int y)
 	{
-		bool breakcycles = true;
+		bool canGrow = true;
 		planeSize = 1;
 		// Keeps the next column and row inside the grid before they are read.
 		while ((x + planeSize - 1 < highlight.GetLength(0) - 1) && (y + planeSize - 1 < highlight.GetLength(1) - 1))
@@ -228,22 +228,22 @@ public class HighlightArea : MonoBehaviour
 			{
 				if (!highlight[x + planeSize, i] || done[x + planeSize, i])
 				{
-					breakcycles = false;
+					canGrow = false;
 					break;
 				}
 			}
-			if (!breakcycles)
+			if (!canGrow)
 				break;
 			// The new row runs one cell further, to take in the corner cell as well.
 			for (int i = x; i <= x + planeSize; i++)
 			{
 				if (!highlight[i, y + planeSize] || done[i, y + planeSize])
 				{
-					breakcycles = false;
+					canGrow = false;
 					break;
 				}
 			}
-			if (!breakcycles)
+			if (!canGrow)
 				break;
 			planeSize++;
 		}
@@ -268,7 +268,7 @@ public class HighlightArea : MonoBehaviour
 
 	void AddBorderPlanes(Vector3 nodePosition)
 	{
-		int v = vertices.Count;
+		int firstVertex = vertices.Count;
 
 			vertices.Add(new Vector3(nodePosition.x - nodeHalfSize - border * nodeSize, 0, nodePosition.z + nodeHalfSize - border * nodeSize));
 			vertices.Add(new Vector3(nodePosition.x - nodeHalfSize + (gridGraph.width + border) * nodeSize, 0, nodePosition.z + nodeHalfSize - border * nodeSize));
@@ -282,13 +282,13 @@ public class HighlightArea : MonoBehaviour
 			uvs.Add(new Vector2(0, uvy));
 			uvs.Add(new Vector2(uvx, uvy));
 
-			triangles.Add(v);
-			triangles.Add(v + 2);
-			triangles.Add(v + 1);
-			triangles.Add(v + 2);
-			triangles.Add(v + 3);
-			triangles.Add(v + 1);
-		v = vertices.Count;
+			triangles.Add(firstVertex);
+			triangles.Add(firstVertex + 2);
+			triangles.Add(firstVertex + 1);
+			triangles.Add(firstVertex + 2);
+			triangles.Add(firstVertex + 3);
+			triangles.Add(firstVertex + 1);
+		firstVertex = vertices.Count;
 			vertices.Add(new Vector3(nodePosition.x - nodeHalfSize - border * nodeSize, 0, nodePosition.z - nodeHalfSize + (gridGraph.depth) * nodeSize));
 			vertices.Add(new Vector3(nodePosition.x - nodeHalfSize + (gridGraph.width + border) * nodeSize, 0, nodePosition.z - nodeHalfSize + (gridGraph.depth) * nodeSize));
 			vertices.Add(new Vector3(nodePosition.x - nodeHalfSize - border * nodeSize, 0, nodePosition.z + nodeHalfSize + (border + gridGraph.depth) * nodeSize));
@@ -301,13 +301,13 @@ public class HighlightArea : MonoBehaviour
 			uvs.Add(new Vector2(0, uvy));
 			uvs.Add(new Vector2(uvx, uvy));
 
-			triangles.Add(v);
-			triangles.Add(v + 2);
-			triangles.Add(v + 1);
-			triangles.Add(v + 2);
-			triangles.Add(v + 3);
-			triangles.Add(v + 1);
-		v = vertices.Count;
+			triangles.Add(firstVertex);
+			triangles.Add(firstVertex + 2);
+			triangles.Add(firstVertex + 1);
+			triangles.Add(firstVertex + 2);
+			triangles.Add(firstVertex + 3);
+			triangles.Add(firstVertex + 1);
+		firstVertex = vertices.Count;
 			vertices.Add(new Vector3(nodePosition.x - nodeHalfSize - (border) * nodeSize, 0, nodePosition.z - nodeHalfSize));
 			vertices.Add(new Vector3(nodePosition.x - nodeHalfSize, 0, nodePosition.z - nodeHalfSize));
 			vertices.Add(new Vector3(nodePosition.x - nodeHalfSize - (border) * nodeSize, 0, nodePosition.z - nodeHalfSize + (gridGraph.depth) * nodeSize));
@@ -320,14 +320,14 @@ public class HighlightArea : MonoBehaviour
 			uvs.Add(new Vector2(0, uvy));
 			uvs.Add(new Vector2(uvx, uvy));
 
-			triangles.Add(v);
-			triangles.Add(v + 2);
-			triangles.Add(v + 1);
-			triangles.Add(v + 2);
-			triangles.Add(v + 3);
-			triangles.Add(v + 1);
+			triangles.Add(firstVertex);
+			triangles.Add(firstVertex + 2);
+			triangles.Add(firstVertex + 1);
+			triangles.Add(firstVertex + 2);
+			triangles.Add(firstVertex + 3);
+			triangles.Add(firstVertex + 1);
 
-		v = vertices.Count;
+		firstVertex = vertices.Count;
 			vertices.Add(new Vector3(nodePosition.x - nodeHalfSize + gridGraph.width * nodeSize, 0, nodePosition.z - nodeHalfSize));
 			vertices.Add(new Vector3(nodePosition.x - nodeHalfSize + (border + gridGraph.width) * nodeSize, 0, nodePosition.z - nodeHalfSize));
 			vertices.Add(new Vector3(nodePosition.x - nodeHalfSize + gridGraph.width * nodeSize, 0, nodePosition.z - nodeHalfSize + (gridGraph.depth) * nodeSize));
@@ -340,17 +340,17 @@ public class HighlightArea : MonoBehaviour
 			uvs.Add(new Vector2(0, uvy));
 			uvs.Add(new Vector2(uvx, uvy));
 
-			triangles.Add(v);
-			triangles.Add(v + 2);
-			triangles.Add(v + 1);
-			triangles.Add(v + 2);
-			triangles.Add(v + 3);
-			triangles.Add(v + 1);
+			triangles.Add(firstVertex);
+			triangles.Add(firstVertex + 2);
+			triangles.Add(firstVertex + 1);
+			triangles.Add(firstVertex + 2);
+			triangles.Add(firstVertex + 3);
+			triangles.Add(firstVertex + 1);
 	}
 
 	void AddPlane(Vector3 nodePosition, int planeSize)
 	{
-		int v = vertices.Count;
+		int firstVertex = vertices.Count;
 
 		// A square of planeSize nodes spans from the start node's lower-left corner, so planeSize
 		// 3 with nodeSize 1 ends 2.5 units past the node center. UVs run one unit per node.
@@ -367,17 +367,17 @@ public class HighlightArea : MonoBehaviour
 			uvs.Add(new Vector2(size, size));
 
 			// The triangles wind clockwise as seen from above, so the quad faces up.
-			triangles.Add(v);
-			triangles.Add(v + 2);
-			triangles.Add(v + 1);
-			triangles.Add(v + 2);
-			triangles.Add(v + 3);
-			triangles.Add(v + 1);
+			triangles.Add(firstVertex);
+			triangles.Add(firstVertex + 2);
+			triangles.Add(firstVertex + 1);
+			triangles.Add(firstVertex + 2);
+			triangles.Add(firstVertex + 3);
+			triangles.Add(firstVertex + 1);
 	}
 
 	void AddPlane(Vector3 nodePosition)
 	{
-		int v = vertices.Count;
+		int firstVertex = vertices.Count;
 
 			vertices.Add(new Vector3(nodePosition.x - nodeHalfSize, 0, nodePosition.z - nodeHalfSize));
 			vertices.Add(new Vector3(nodePosition.x + nodeHalfSize, 0, nodePosition.z - nodeHalfSize));
@@ -389,12 +389,12 @@ public class HighlightArea : MonoBehaviour
 			uvs.Add(new Vector2(0, 1));
 			uvs.Add(new Vector2(1, 1));
 
-			triangles.Add(v);
-			triangles.Add(v + 2);
-			triangles.Add(v + 1);
-			triangles.Add(v + 2);
-			triangles.Add(v + 3);
-			triangles.Add(v + 1);
+			triangles.Add(firstVertex);
+			triangles.Add(firstVertex + 2);
+			triangles.Add(firstVertex + 1);
+			triangles.Add(firstVertex + 2);
+			triangles.Add(firstVertex + 3);
+			triangles.Add(firstVertex + 1);
 	}
 
 	void Update()
