@@ -30,11 +30,11 @@ public class LayersManager
         waterLayer		= LayerMask.NameToLayer("Water");
 
         // Each mask has only its layer's bit set; layer 8 gives 256.
-        groundMask		= (LayerMask)((int)1 << groundLayer);
-        clickableMask	= (LayerMask)((int)1 << clickableLayer);
-        edgeMask		= (LayerMask)((int)1 << edgeLayer);
-        guiMask			= (LayerMask)((int)1 << guiLayer);
-        waterMask		= (LayerMask)((int)1 << waterLayer);
+        groundMask		= (LayerMask)(1 << groundLayer);
+        clickableMask	= (LayerMask)(1 << clickableLayer);
+        edgeMask		= (LayerMask)(1 << edgeLayer);
+        guiMask			= (LayerMask)(1 << guiLayer);
+        waterMask		= (LayerMask)(1 << waterLayer);
     }
 
     public static LayerMask moveClickMask
@@ -46,9 +46,9 @@ public class LayersManager
         }
     }
 
-    public static bool IsInLayerMask(GameObject obj, LayerMask mask)
+    public static bool IsInLayerMask(GameObject gameObject, LayerMask mask)
     {
         // Checks whether the object's layer bit is set in the mask.
-        return (mask.value & 1 << obj.layer) > 0;
+        return (mask.value & 1 << gameObject.layer) > 0;
     }
 }
