@@ -41,10 +41,10 @@ public class MapManager : MonoBehaviour
 			}
 			// Roads that are not on have their tiles hidden and removed from navigation until
 			// animGround brings them back.
-			foreach(Transform trnsfrm in roads[i].road)
+			foreach(Transform tile in roads[i].road)
 			{
-				Utils.ApplyNavArea(trnsfrm.collider.bounds, false, 0);
-				trnsfrm.gameObject.SetActive(false);
+				Utils.ApplyNavArea(tile.collider.bounds, false, 0);
+				tile.gameObject.SetActive(false);
 			}
 			
 			// Road 0 never gets an altar hookup; ExploreSManager activates it directly when it has
@@ -166,22 +166,22 @@ public class MapManager : MonoBehaviour
 		}
 		foreach(Transform child in tiles)
 		{
-			GameObject aG = child.gameObject;
-			aG.SetActive(true);
+			GameObject childObject = child.gameObject;
+			childObject.SetActive(true);
 			foreach(Transform tile in child)
 			{
-				Animation aA = tile.gameObject.AddComponent<Animation>();
-				aA.AddClip(rise, "up");
-				aA.Play("up");
+				Animation riseAnimation = tile.gameObject.AddComponent<Animation>();
+				riseAnimation.AddClip(rise, "up");
+				riseAnimation.Play("up");
 			}
 			// Each group rises, then after 0.4 s becomes walkable; after 0.1 s more, the area of
 			// each loot it holds is made walkable only if that loot is looted.
 			yield return new WaitForSeconds(0.4f);
-			Utils.ApplyNavArea(aG.collider.bounds, true, 0);
+			Utils.ApplyNavArea(childObject.collider.bounds, true, 0);
 			yield return new WaitForSeconds(0.1f);
-			foreach(Loot l in aG.GetComponentsInChildren<Loot>())
+			foreach(Loot heldLoot in childObject.GetComponentsInChildren<Loot>())
 			{
-				Utils.ApplyNavArea(l.GetBounds(), l.isLooted, 0);
+				Utils.ApplyNavArea(heldLoot.GetBounds(), heldLoot.isLooted, 0);
 			}	
 		}
 	}
