@@ -31,9 +31,9 @@ public class UnitIcon : GUIItem
         this.portraitSprite.sprite2D = portraitSprite;
 
         // Keeps the portrait aspect ratio at its fixed width.
-        float wh = portraitSprite.rect.height / portraitSprite.rect.width;
+        float heightPerWidth = portraitSprite.rect.height / portraitSprite.rect.width;
 
-        this.portraitSprite.height = (int)(this.portraitSprite.width * wh);
+        this.portraitSprite.height = (int)(this.portraitSprite.width * heightPerWidth);
 
         this.ut = ut;
         this.onUnitButtonPress = (active || alwaysClickable) ? onUnitButtonPress : InactivePress;
@@ -93,7 +93,7 @@ public class UnitIcon : GUIItem
         }
     }
 
-    private static void InactivePress(CityMeleeData type)
+    private static void InactivePress(CityMeleeData cityMeleeData)
     {
         TextGUI.instance.ShowMessage("gui_warning_unavailable", TextGUI.Colors.Red, null);
     }
