@@ -44,7 +44,7 @@ public class DefenseUManager : BattleUManager
 			if(generator != null){
 				generator.tiles.Add(unit.transform.parent.gameObject);
 			}
-			if(pData.data.getID() == 55 && unit is DamageDealer ){
+			if(pData.data.getID() == (int)ID.Portal && unit is DamageDealer ){
 				(unit as DamageDealer).team = UnitTeam.Furniture;
 			}
 		}
@@ -55,9 +55,9 @@ public class DefenseUManager : BattleUManager
 
 		// The extra component is added first, so the base GetComponent<Unit> finds it and attaches
 		// nothing more.
-		if (entData.getID () == 48 ) {
+		if (entData.getID () == (int)ID.HumanCamp_Combat ) {
 			entObject.AddComponent<BattleBarrack>();
-		} else if (entData.getID () == 49 ) {
+		} else if (entData.getID () == (int)ID.HeroCamp_Combat ) {
 			entObject.AddComponent<BattleHeroCamp>();
 		}
 		return base.AttachUnitScript (entObject, entData);
