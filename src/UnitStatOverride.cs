@@ -29,56 +29,56 @@ public class UnitStatOverride : MonoBehaviour
 	{
 		for(int i=0;i<overrides.Length;i++)
 		{
-			Data temp = null;
+			Data clone = null;
 			// Several overrides of one target apply to the same clone.
 			if(takeOver.ContainsKey(overrides[i].target))
 			{
-				temp = takeOver[overrides[i].target];
+				clone = takeOver[overrides[i].target];
 			}
 			else
 			{
-				Data main = Item.GetAll<Data>().Find(x=> (int)x.ID == (int)overrides[i].target);
+				Data original = Item.GetAll<Data>().Find(x=> x.ID == (int)overrides[i].target);
 				// Overrides for ids without Data are skipped.
-				if(main == null)
+				if(original == null)
 				{
 					continue;
 				}
-				temp = Instantiate(main) as Data;
+				clone = Instantiate(original) as Data;
 			}
 
 			if(overrides[i].targetStat == OverrideStat.HP)
 			{
-				if(!(temp as UnitData))
+				if(!(clone as UnitData))
 				{
 					continue;
 				}
 				// The new value is written to every level below maxLevel and truncated to int.
-				for(int l = 0;l<temp.maxLevel;l++)
+				for(int l = 0;l<clone.maxLevel;l++)
 				{
-					(temp as UnitData).maxHP[l] = (int)overrides[i].newValue;
+					(clone as UnitData).maxHP[l] = (int)overrides[i].newValue;
 				}
 			}
 			else if(overrides[i].targetStat == OverrideStat.damage)
 			{
-				if(temp as MeleeData)
+				if(clone as MeleeData)
 				{
-					for(int l = 0;l<temp.maxLevel;l++)
+					for(int l = 0;l<clone.maxLevel;l++)
 					{
-						(temp as MeleeData).damage[l] = (int)overrides[i].newValue;
+						(clone as MeleeData).damage[l] = (int)overrides[i].newValue;
 					}
 				}
-				else if(temp as TowerData)
+				else if(clone as TowerData)
 				{
-					for(int l = 0;l<temp.maxLevel;l++)
+					for(int l = 0;l<clone.maxLevel;l++)
 					{
-						(temp as TowerData).damage[l] = (int)overrides[i].newValue;
+						(clone as TowerData).damage[l] = (int)overrides[i].newValue;
 					}
 				}
-				else if(temp as SpellRangedData)
+				else if(clone as SpellRangedData)
 				{
-					for(int l = 0;l<temp.maxLevel;l++)
+					for(int l = 0;l<clone.maxLevel;l++)
 					{
-						(temp as SpellRangedData).bulletValue[l] = (int)overrides[i].newValue;
+						(clone as SpellRangedData).bulletValue[l] = (int)overrides[i].newValue;
 					}
 				}
 				else
@@ -90,7 +90,7 @@ public class UnitStatOverride : MonoBehaviour
 			// A clone whose stat was skipped is still stored when another override kept it.
 			if(!takeOver.ContainsKey(overrides[i].target))
 			{
-				takeOver[overrides[i].target] = temp;
+				takeOver[overrides[i].target] = clone;
 			}
 		}
 	}
