@@ -80,19 +80,19 @@ public class Spawner : MonoBehaviour
 		}
 		var data = barracksList[spawnId];
 
-		GameObject boatPrefab = null;
+		GameObject boat = null;
 		var boatList = Item.GetAll<IslandData>();
 		// A barracks uses the size-4 ice island prefab and a hero uses size 2. Nothing spawns if
 		// that prefab is not listed.
-		var res = boatList.Find(x => x.size == 4 && x.type == IslandData.TileType.Ice);
+		var island = boatList.Find(x => x.size == 4 && x.type == IslandData.TileType.Ice);
 
-		if (res == null)
+		if (island == null)
 		{
 			return;
 		}
-		boatPrefab = Instantiate(res.prefab) as GameObject;
-		boatPrefab.transform.position = coords;
-		var boatComp = boatPrefab.AddComponent<Boat>();
+		boat = Instantiate(island.prefab) as GameObject;
+		boat.transform.position = coords;
+		var boatComp = boat.AddComponent<Boat>();
 		boatComp.barrack = data;
 		boatComp.size = 4;
 		HighlightArea.instance.Hide();
@@ -109,19 +109,19 @@ public class Spawner : MonoBehaviour
 
 	void SpawnSpell(Vector3 coords)
 	{
-		var sorted = Item.GetAll<CitySpellData>();
-		var res = sorted.Find(x => x.ID == spawnId);
+		var spellList = Item.GetAll<CitySpellData>();
+		var citySpell = spellList.Find(x => x.ID == spawnId);
 		// spellsIndex indexes spellSpawnCount, so the spell must be among the mage tower's
 		// available spells.
 		var spellsIndex = System.Array.IndexOf(Production.mageTower.availableSpells, spawnId);
-		if (res == null || spellsIndex < 0)
+		if (citySpell == null || spellsIndex < 0)
 		{
 			return;
 		}
-		var level = PPlayer.getLevel(res.ID);
+		var level = PPlayer.getLevel(citySpell.ID);
 		// Each cast raises the price. With manaReq 10, delta 5 and two earlier casts the cost is
 		// 20.
-		var manaTax = res.spell.manaReq + uManager.spellSpawnCount[spellsIndex] * res.spell.delta;
+		var manaTax = citySpell.spell.manaReq + uManager.spellSpawnCount[spellsIndex] * citySpell.spell.delta;
 
 		if (uManager.mana < manaTax)
 		{
@@ -129,7 +129,7 @@ public class Spawner : MonoBehaviour
 		}
 		else
 		{
-			var spell = uManager.spawn(res.spell, level, false, true) as Spell;
+			var spell = uManager.spawn(citySpell.spell, level, false, true) as Spell;
 			uManager.spellSpawnCount[spellsIndex]++;
 			uManager.mana -= manaTax;
 			spell.transform.position = coords;
@@ -146,16 +146,16 @@ public class Spawner : MonoBehaviour
 		var data = heroList[spawnId];
 
 		var boatList = Item.GetAll<IslandData>();
-		var res = boatList.Find(x => x.size == 2 && x.type == IslandData.TileType.Ice);
+		var island = boatList.Find(x => x.size == 2 && x.type == IslandData.TileType.Ice);
 
-		if (res == null)
+		if (island == null)
 		{
 			return;
 		}
 
-		GameObject boatPrefab = Instantiate(res.prefab) as GameObject;
-		boatPrefab.transform.position = coords;
-		var boatComp = boatPrefab.AddComponent<Boat>();
+		GameObject boat = Instantiate(island.prefab) as GameObject;
+		boat.transform.position = coords;
+		var boatComp = boat.AddComponent<Boat>();
 		boatComp.barrack = data;
 		boatComp.size = 2;
 		HighlightArea.instance.Hide();
