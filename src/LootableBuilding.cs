@@ -19,15 +19,15 @@ public class LootableBuilding : BattleBuilding {
         base.TakeDamage(damageTaken);
         // redefine amount of resources; a killing blow past 0 HP hands out no more than is left
         float percent = (float)Mathf.Max(HP, 0) / data.maxHP[idx];
-        int amToSab = Mathf.CeilToInt(amount - percent * baseAmount);
+        int lootAmount = Mathf.CeilToInt(amount - percent * baseAmount);
         // Single units wait for the next hit, but the killing blow hands out what is left.
-        if (amToSab < 1 || (amToSab == 1 && !dead)) return;
-        amount -= amToSab;
+        if (lootAmount < 1 || (lootAmount == 1 && !dead)) return;
+        amount -= lootAmount;
         
         
-        PPlayer.resources[resourceType] += amToSab;
-        uManager.resourcesLoot[resourceType] += amToSab;
-        GUIManager.instance.SpawnResourceParticles(transform.position, amToSab, resourceType);
+        PPlayer.resources[resourceType] += lootAmount;
+        uManager.resourcesLoot[resourceType] += lootAmount;
+        GUIManager.instance.SpawnResourceParticles(transform.position, lootAmount, resourceType);
         GUIManager.instance.UpdateLoot();
     }
 }
