@@ -17,7 +17,7 @@ public class CombatIcon : GUIItem
     [SerializeField] private GameObject highlight;
     [SerializeField] private UIButton button;
 
-    private SpawnType st;
+    private SpawnType spawnType;
 
 
     private int originalWidth;
@@ -43,43 +43,43 @@ public class CombatIcon : GUIItem
     }
 
 
-    public void SetCombatButton(int index, Sprite iconSprite, SpawnType st, int amount = 0)
+    public void SetCombatButton(int index, Sprite iconSprite, SpawnType spawnType, int amount = 0)
     {
         this.index = index;
         highlight.SetActive(false);
 
-        manaSprite.enabled = st == SpawnType.Magic;
+        manaSprite.enabled = spawnType == SpawnType.Magic;
         if (iconSprite != null)
         {
             this.iconSprite.sprite2D = iconSprite;
-            float wh;
+            float ratio;
             // Heroes keep the original width, magic and other types keep the original height;
             // magic also gets one extra pixel of height and width and sits one pixel lower.
-            switch (st)
+            switch (spawnType)
             {
                 case SpawnType.Hero:
 
                     this.iconSprite.transform.localPosition = new Vector3(this.iconSprite.transform.localPosition.x, originalY, this.iconSprite.transform.localPosition.z);
-                    wh = iconSprite.rect.height / iconSprite.rect.width;
+                    ratio = iconSprite.rect.height / iconSprite.rect.width;
 
                     this.iconSprite.width = originalWidth;
 
-                    this.iconSprite.height = (int)(this.iconSprite.width * wh);
+                    this.iconSprite.height = (int)(this.iconSprite.width * ratio);
                     break;
                 case SpawnType.Magic:
                     this.iconSprite.transform.localPosition = new Vector3(this.iconSprite.transform.localPosition.x,originalY-1, this.iconSprite.transform.localPosition.z);
 
-                    float ww = iconSprite.rect.width / iconSprite.rect.height;
+                    float aspect = iconSprite.rect.width / iconSprite.rect.height;
                     this.iconSprite.height = originalHeight + 1;
-                    this.iconSprite.width = (int)(this.iconSprite.height * ww) + 1;
+                    this.iconSprite.width = (int)(this.iconSprite.height * aspect) + 1;
                     break;
                 default:
                     this.iconSprite.transform.localPosition = new Vector3(this.iconSprite.transform.localPosition.x, originalY, this.iconSprite.transform.localPosition.z);
-                    wh = iconSprite.rect.width / iconSprite.rect.height;
+                    ratio = iconSprite.rect.width / iconSprite.rect.height;
 
                     this.iconSprite.height = originalHeight;
 
-                    this.iconSprite.width = (int)(this.iconSprite.height * wh);
+                    this.iconSprite.width = (int)(this.iconSprite.height * ratio);
                     break;
             }
         }
@@ -87,9 +87,9 @@ public class CombatIcon : GUIItem
 
         // Magic always shows a count even at zero; heroes show a localized text instead of a
         // number.
-        if (amount > 0 || st == SpawnType.Magic)
+        if (amount > 0 || spawnType == SpawnType.Magic)
         {
-            if (st != SpawnType.Hero)
+            if (spawnType != SpawnType.Hero)
             {
                 label.text = amount.ToString();
             }
@@ -104,7 +104,7 @@ public class CombatIcon : GUIItem
         backSprite.color = Color.white;
         this.iconSprite.color = Color.white;
 
-        this.st = st;
+        this.spawnType = spawnType;
 
         // Deselect also unsubscribes Done, so a reused icon never keeps a stale spawn handler.
         Deselect();
@@ -138,9 +138,9 @@ public class CombatIcon : GUIItem
         selectedCombatIcon = this;
 
         highlight.gameObject.SetActive(true);
-        GUIManager.instance.Cast(st, index);
+        GUIManager.instance.Cast(spawnType, index);
 
-        if (st == SpawnType.Barracks || st == SpawnType.Hero)
+        if (spawnType == SpawnType.Barracks || spawnType == SpawnType.Hero)
         {
             Spawner.onBarracksSpawn += Done;
         }
