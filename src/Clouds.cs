@@ -32,10 +32,10 @@ public class Clouds : MonoBehaviour
 	{
 		for (var i = 0; i < cloudCount; i++)
 		{
-			var obj = new GameObject("Cloud");
-			obj.transform.parent = transform;
+			var cloud = new GameObject("Cloud");
+			cloud.transform.parent = transform;
 			
-			var renderer = obj.AddComponent<SpriteRenderer>();
+			var renderer = cloud.AddComponent<SpriteRenderer>();
 			renderer.sprite = Sprites[Random.Range(0, Sprites.Length)];
 			renderers.Add(renderer);
 		}
@@ -91,7 +91,7 @@ public class Clouds : MonoBehaviour
 		float xLim = 10;
 		float yLim = 8;
 
-		for (var eachObj = 0; eachObj < renderers.Count; ++eachObj)
+		for (var i = 0; i < renderers.Count; ++i)
 		{
 			// Integer range, so key is 200 to 499. Scale 300/key gives 1.5 at 200 and about 0.6 at
 			// 499. The parallax factor in Update is half the scale.
@@ -99,16 +99,16 @@ public class Clouds : MonoBehaviour
 
 			// A larger key means a smaller cloud and a lower sorting order, so small clouds draw
 			// behind big ones.
-			renderers[eachObj].sortingOrder = -10 * Mathf.RoundToInt(key);
+			renderers[i].sortingOrder = -10 * Mathf.RoundToInt(key);
 
 			// Set cloud size
-			renderers[eachObj].transform.localScale = new Vector3(300.0f / (float)key, 300.0f / (float)key, 300.0f / (float)key);
+			renderers[i].transform.localScale = new Vector3(300.0f / key, 300.0f / key, 300.0f / key);
 
 			// Set default cloud rotation
-			renderers[eachObj].transform.localRotation = Quaternion.identity;
+			renderers[i].transform.localRotation = Quaternion.identity;
 
 			// Random location
-			renderers[eachObj].transform.localPosition = new Vector3(
+			renderers[i].transform.localPosition = new Vector3(
 				Random.Range(-xLim, xLim), Random.Range(-yLim, yLim), 0);
 		}
 	}
