@@ -22,7 +22,7 @@ public class HealerProtection : DamageTrigger
 	public override void tryTrigger (DamageDealer unit)
 	{
 		//if hp is low enough
-		if ((float)unit.HP / (float)unit.data.maxHP[unit.idx] <= HPPercent/100.0f)
+		if ((float)unit.HP / unit.data.maxHP[unit.idx] <= HPPercent/100.0f)
 		{
 			//if healer is gone, stop protecting
 			if (healer == null)

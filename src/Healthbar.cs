@@ -23,7 +23,7 @@ public class Healthbar : FloatingElement
 
 	public void Refresh()
 	{
-		slider.value = Mathf.Clamp ((float)dd.HP / (float)dd.data.maxHP[dd.idx], 0.01f, 1f);
+		slider.value = Mathf.Clamp ((float)dd.HP / dd.data.maxHP[dd.idx], 0.01f, 1f);
 		
 		// Each refresh shows the bar fully and restarts the 1.5 s countdown before fading out.
 		if(duration >= 0)

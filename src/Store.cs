@@ -86,7 +86,7 @@ public class Store : CityBuilding
 			// Stock maps linearly to 1..3 as it goes from empty to the limit, and is truncated:
 			// half full gives 2. Zero stock shows sprite 0.
 			goodAmount = PPlayer.resources[type] == 0 ? 
-				0 : (int)Mathf.Lerp(1, 3, (float)PPlayer.resources[type] / (float)Production.resourceLimits[type]);
+				0 : (int)Mathf.Lerp(1, 3, (float)PPlayer.resources[type] / Production.resourceLimits[type]);
 		}
 		
 		// Clamped so fewer sprites than fill states cannot go out of range.
