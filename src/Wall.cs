@@ -29,8 +29,7 @@ public class Wall : BattleBuilding
             if (this._wallOrient < 0 || this._wallOrient + 4 * this.idx >= this.data.sprites.Count)
                 this._wallOrient = 0;
             SpriteRenderer renderer = this.GetComponent<SpriteRenderer>();
-            Sprite s = this.data.sprites[this._wallOrient + (4 * this.idx)];
-            renderer.sprite = s;
+            renderer.sprite = this.data.sprites[this._wallOrient + (4 * this.idx)];
         }
     }
 
