@@ -25,11 +25,11 @@ public class Magic : MonoBehaviour
         if (enemyBuildings.Count > 0)
         {
             float distance = bangRange;
-            foreach (GameObject obj in enemyBuildings)
+            foreach (GameObject building in enemyBuildings)
 			{
 				// Only objects within bangRange of this object are hit.
-				if(Vector3.Distance(trans.position, obj.transform.position) <= bangRange)
-                    obj.GetComponent<DamageDealer>().Invoke("TakeDamage", 40, 0.3f);
+				if(Vector3.Distance(trans.position, building.transform.position) <= bangRange)
+                    building.GetComponent<DamageDealer>().Invoke("TakeDamage", 40, 0.3f);
 			}
         }
     }
