@@ -24,26 +24,26 @@ public class SimpleGrader : MonoBehaviour
 	{
 		//0 isn't random (clean)
 		//1-11 are buildings
-		if((int)myType > 12 || myType == EntityList.House)
+		if((int)myType > (int)EntityList.Wall || myType == EntityList.House)
 			setLooks(grader.entities[(int)myType], UnityEngine.Random.Range(0,grader.entities[(int)myType].faceList.Length));
 	}
 	
 	public virtual void setLooks(EntityGradeData data, int grade, int variation=0)
 	{	
-		SpriteRenderer lcl = gameObject.GetComponent<SpriteRenderer>();
-		if(lcl != null)
-			lcl.sprite = data.faceList[grade];
+		SpriteRenderer spriteRenderer = gameObject.GetComponent<SpriteRenderer>();
+		if(spriteRenderer != null)
+			spriteRenderer.sprite = data.faceList[grade];
 	}
 	
 	public int lookNumber(EntityGradeData data)
 	{
-		SpriteRenderer lcl = gameObject.GetComponent<SpriteRenderer>();
-		if(lcl == null)
+		SpriteRenderer spriteRenderer = gameObject.GetComponent<SpriteRenderer>();
+		if(spriteRenderer == null)
 			return 0;
 		
 		for(int i=0; i<data.faceList.Length; i++)
 		{
-			if(data.faceList[i] == lcl.sprite)
+			if(data.faceList[i] == spriteRenderer.sprite)
 			{
 				return i;
 			}
@@ -63,12 +63,12 @@ public class WallPlacer : SimpleGrader
 	/// </summary>
 	public override void setLooks(EntityGradeData data, int grade, int variation=0)
 	{
-		Unit u = GetComponent<Unit>();
-		if(u != null)
-			level = u.level - 1;
-		SpriteRenderer lcl = gameObject.GetComponent<SpriteRenderer>();
-		if(lcl != null)
-			lcl.sprite = data.faceList[(level * data.subStep) + variation];
+		Unit unit = GetComponent<Unit>();
+		if(unit != null)
+			level = unit.level - 1;
+		SpriteRenderer spriteRenderer = gameObject.GetComponent<SpriteRenderer>();
+		if(spriteRenderer != null)
+			spriteRenderer.sprite = data.faceList[(level * data.subStep) + variation];
 	}
 }
 
@@ -88,7 +88,7 @@ public class IslandGrid : MonoBehaviour
 		// from "Map" onward.
 		bool mapMapper = transform.parent != null && transform.parent.name.IndexOf("Animated")>= 0;
 	
-		EntityGradeData wallData = grades.GetComponent<GradeList>().entities[12];
+		EntityGradeData wallData = grades.GetComponent<GradeList>().entities[(int)EntityList.Wall];
 		Dictionary<Vector2, WallPlacer> tempWalls = new Dictionary<Vector2, WallPlacer>();
 		for(int i=0; i<gameObject.transform.childCount; i++)
 		{
@@ -99,13 +99,13 @@ public class IslandGrid : MonoBehaviour
 				int ind = node.name.IndexOf("Map");
 				node.name = s + i + node.name.Substring(ind);
 			}
-			Vector3 naPos = node.localPosition;
+			Vector3 nodePos = node.localPosition;
 			// Each node's height is folded into x and z by half and then rounded onto the grid, so
 			// y becomes 0. For example, (2, 2, 3) becomes (3, 0, 4).
-			node.localPosition = new Vector3(Mathf.RoundToInt(naPos.x + naPos.y/2), 0,Mathf.RoundToInt(naPos.z + naPos.y/2));
+			node.localPosition = new Vector3(Mathf.RoundToInt(nodePos.x + nodePos.y/2), 0,Mathf.RoundToInt(nodePos.z + nodePos.y/2));
 			
-			WallPlacer l = node.GetComponentInChildren<WallPlacer>();
-			if(l != null)
+			WallPlacer wallPlacer = node.GetComponentInChildren<WallPlacer>();
+			if(wallPlacer != null)
 			{
 				Vector2 pos = new Vector2(node.localPosition.x, node.localPosition.z);
 				// Two walls on the same cell keep only the first one, and the second is only
@@ -113,7 +113,7 @@ public class IslandGrid : MonoBehaviour
 				if(tempWalls.ContainsKey(pos)){
 					Debug.LogError("Double walls at "+pos.ToString());
 				} else {
-					tempWalls[pos] = l;
+					tempWalls[pos] = wallPlacer;
 				}
 			}
 		}
@@ -124,19 +124,19 @@ public class IslandGrid : MonoBehaviour
 		
 		// Variation 0 to 3 encodes the neighbours: 1 is a wall at x-1, 2 is a wall at z-1, and 3
 		// is both.
-		foreach(KeyValuePair<Vector2, WallPlacer> me in tempWalls)
+		foreach(KeyValuePair<Vector2, WallPlacer> wall in tempWalls)
 		{
-			bool up = tempWalls.ContainsKey(me.Key + vecX);
-			bool left = tempWalls.ContainsKey(me.Key + vecZ);
+			bool up = tempWalls.ContainsKey(wall.Key + vecX);
+			bool left = tempWalls.ContainsKey(wall.Key + vecZ);
 			
 			if(up && left){
-				me.Value.setLooks(wallData, 0, 3);
+				wall.Value.setLooks(wallData, 0, 3);
 			}else if(up){
-				me.Value.setLooks(wallData, 0, 2);
+				wall.Value.setLooks(wallData, 0, 2);
 			}else if(left){
-				me.Value.setLooks(wallData, 0, 1);
+				wall.Value.setLooks(wallData, 0, 1);
 			}else{
-				me.Value.setLooks(wallData, 0, 0);
+				wall.Value.setLooks(wallData, 0, 0);
 			}
 		}
 	}
@@ -145,7 +145,7 @@ public class IslandGrid : MonoBehaviour
 	/// With no sides given, the heights of all four edges are measured from this map's children.
 	/// Given sides and ranges are used as passed.
 	/// </summary>
-	public void doCloud(Dictionary<AttachSide, Dictionary<int,int>> sideIn=null, RangeLimits rIn=null)
+	public void doCloud(Dictionary<AttachSide, Dictionary<int,int>> sideIn=null, RangeLimits limitsIn=null)
 	{
 		BorderClouds myClouds = GetComponentInChildren<BorderClouds>();
 		if(myClouds == null){
@@ -159,32 +159,32 @@ public class IslandGrid : MonoBehaviour
 			}
 		}
 		
-		List<GameObject> N = new List<GameObject>();
+		List<GameObject> children = new List<GameObject>();
 		for(int i=0; i<transform.childCount; i++){
-			N.Add(transform.GetChild(i).gameObject);
+			children.Add(transform.GetChild(i).gameObject);
 		}
 		
 		Dictionary<AttachSide, Dictionary<int,int>> sides;
-		RangeLimits R;
+		RangeLimits limits;
 		if(sideIn == null)
 		{
 			sides = new Dictionary<AttachSide, Dictionary<int,int>>();
-			sides[AttachSide.xNeg] = BasicGenerator.sideMapper(N, AttachSide.xNeg, Vector2.zero);
-			sides[AttachSide.zNeg] = BasicGenerator.sideMapper(N, AttachSide.zNeg, Vector2.zero);
-			sides[AttachSide.xPos] = BasicGenerator.sideMapper(N, AttachSide.xPos, Vector2.zero);
-			sides[AttachSide.zPos] = BasicGenerator.sideMapper(N, AttachSide.zPos, Vector2.zero);
+			sides[AttachSide.xNeg] = BasicGenerator.sideMapper(children, AttachSide.xNeg, Vector2.zero);
+			sides[AttachSide.zNeg] = BasicGenerator.sideMapper(children, AttachSide.zNeg, Vector2.zero);
+			sides[AttachSide.xPos] = BasicGenerator.sideMapper(children, AttachSide.xPos, Vector2.zero);
+			sides[AttachSide.zPos] = BasicGenerator.sideMapper(children, AttachSide.zPos, Vector2.zero);
 			
-			R = new RangeLimits();
+			limits = new RangeLimits();
 			//Since you want these to start in a corner, I use the min ID value, which is all I need to guarantee a corner startup
 			int[] x = new List<int>(sides[AttachSide.xNeg].Keys).ToArray();
 			int[] z = new List<int>(sides[AttachSide.zNeg].Keys).ToArray();
 			//Doesn't really matter which side gets used here
-			R.z = new Vector2(Mathf.Min(x), Mathf.Max(x)+1);
-			R.x = new Vector2(Mathf.Min(z), Mathf.Max(z)+1);
+			limits.z = new Vector2(Mathf.Min(x), Mathf.Max(x)+1);
+			limits.x = new Vector2(Mathf.Min(z), Mathf.Max(z)+1);
 		}else{
 			sides = sideIn;
 			myClouds.transform.localPosition = Vector3.zero;
-			R = rIn;
+			limits = limitsIn;
 		}
 		
 		Dictionary<AttachSide, int> maxLengths = new Dictionary<AttachSide, int>();
@@ -194,7 +194,7 @@ public class IslandGrid : MonoBehaviour
 		{
 			Dictionary<int,int> sideDic = sides[s];
 			maxLengths[s] = 0;
-			Vector2 lineR = R.sRange(s);
+			Vector2 lineR = limits.sRange(s);
 			
 			bool logged = false;
 			bool heightLogger = true;
@@ -250,7 +250,7 @@ public class IslandGrid : MonoBehaviour
 		
 		for(int sCounter = 0; sCounter < sideList.Count; sCounter++)
 		{
-			Vector2 LL = R.sRange(sideList[sCounter]);
+			Vector2 range = limits.sRange(sideList[sCounter]);
 		 	//RangeLimits should make this work
 			for(int i = 0; i<sCounter; i++)
 			{
@@ -263,36 +263,36 @@ public class IslandGrid : MonoBehaviour
 				if((int)sideList[sCounter]%2 == 0)
 				{
 					if((int)sideList[i]%2 == 1)
-						LL.y = Mathf.Min(LL.y, sides[sideList[i]][int.MinValue]);
+						range.y = Mathf.Min(range.y, sides[sideList[i]][int.MinValue]);
 					else 
-						LL.x = Mathf.Max(LL.x, -sides[sideList[i]][int.MinValue]);
+						range.x = Mathf.Max(range.x, -sides[sideList[i]][int.MinValue]);
 				} else {
 					if((int)sideList[i]%2 == 1)
-						LL.y = Mathf.Min(LL.y, sides[sideList[i]][int.MaxValue]);
+						range.y = Mathf.Min(range.y, sides[sideList[i]][int.MaxValue]);
 					else 
-						LL.x = Mathf.Max(LL.x, -sides[sideList[i]][int.MaxValue]);
+						range.x = Mathf.Max(range.x, -sides[sideList[i]][int.MaxValue]);
 				}
 			}
-			Dictionary<int,int> lcldic = sides[sideList[sCounter]];
+			Dictionary<int,int> sideDic = sides[sideList[sCounter]];
 			// The first and last heights are stored under int.MinValue and int.MaxValue, so later
 			// sides can clip against this side's ends.
-			lcldic[int.MinValue] = lcldic[(int)LL.x];
-			lcldic[int.MaxValue] = lcldic[(int)LL.y - 1];
+			sideDic[int.MinValue] = sideDic[(int)range.x];
+			sideDic[int.MaxValue] = sideDic[(int)range.y - 1];
 
 			GameObject newInstance;
 			int cloudCounter = 0;
-			int v = lcldic[(int)LL.x];
-			trySpawnCorner(new Vector3(v, (int)LL.x, 0), sideList[sCounter], true, myClouds);
+			int height = sideDic[(int)range.x];
+			trySpawnCorner(new Vector3(height, (int)range.x, 0), sideList[sCounter], true, myClouds);
 			// This walks along the edge. A straight run is filled when the height changes or the
 			// range ends.
-			for(int i = (int)LL.x+1; i<=(int)LL.y; i++)
+			for(int i = (int)range.x+1; i<=(int)range.y; i++)
 			{
-				if(i == (int)LL.y || v != lcldic[i])
+				if(i == (int)range.y || height != sideDic[i])
 				{
 					int value = cloudCounter;
-					if(i == (int)LL.y) trySpawnCorner(new Vector3(v, (float)i, 0), sideList[sCounter], false, myClouds);
+					if(i == (int)range.y) trySpawnCorner(new Vector3(height, i, 0), sideList[sCounter], false, myClouds);
 					if(value > 1){
-						if(i == (int)LL.y) value--;
+						if(i == (int)range.y) value--;
 						while(value>0){
 							int size;
 							// Runs are split into clouds of size 2 or 3. Random sizes are used
@@ -305,23 +305,23 @@ public class IslandGrid : MonoBehaviour
 							else
 								size = 2;
 							newInstance = getCloud(size, sideList[sCounter]);
-							Vector3 val = new Vector3(v, (float)i+value-cloudCounter, size);
+							Vector3 spawnPoint = new Vector3(height, (float)i+value-cloudCounter, size);
 							value -= size;
 							
 							newInstance.transform.parent = myClouds.transform;
-							newInstance.transform.position = BasicGenerator.coordsFromSpawn(val,sideList[sCounter]);
+							newInstance.transform.position = BasicGenerator.coordsFromSpawn(spawnPoint,sideList[sCounter]);
 						}
 					}
 					
-					if(i == (int)LL.y)break;
+					if(i == (int)range.y)break;
 					
 					cloudCounter = 0;
 					// A step down in height is filled by clouds on the perpendicular side, with an
 					// offset of +1. A step up uses an offset of -1.
-					if(v > lcldic[i])
+					if(height > sideDic[i])
 					{
-						trySpawnCorner(new Vector3(v, i, 0), sideList[sCounter], false, myClouds);
-						value = v - lcldic[i] - 1;
+						trySpawnCorner(new Vector3(height, i, 0), sideList[sCounter], false, myClouds);
+						value = height - sideDic[i] - 1;
 						AttachSide nextSide = AttachSide.xPos;
 						if(sideList[sCounter] == AttachSide.xPos || sideList[sCounter] == AttachSide.xNeg)
 						{
@@ -340,16 +340,16 @@ public class IslandGrid : MonoBehaviour
 									
 								newInstance = getCloud(size, nextSide);
 								value -= size;
-								Vector3 val = new Vector3(v - value - 1, i, size);
+								Vector3 spawnPoint = new Vector3(height - value - 1, i, size);
 								newInstance.transform.parent = myClouds.transform;
-								newInstance.transform.position = BasicGenerator.coordsFromSpawn(val, sideList[sCounter], true, 1);
+								newInstance.transform.position = BasicGenerator.coordsFromSpawn(spawnPoint, sideList[sCounter], true, 1);
 							}
 						}
 					}
-					else if(v < lcldic[i])
+					else if(height < sideDic[i])
 					{
-						trySpawnCorner(new Vector3(lcldic[i], i, 0), sideList[sCounter], true, myClouds);
-						value = lcldic[i] - v - 1;
+						trySpawnCorner(new Vector3(sideDic[i], i, 0), sideList[sCounter], true, myClouds);
+						value = sideDic[i] - height - 1;
 						AttachSide nextSide = AttachSide.xNeg;
 						if(sideList[sCounter] == AttachSide.xPos || sideList[sCounter] == AttachSide.xNeg)
 						{
@@ -367,14 +367,14 @@ public class IslandGrid : MonoBehaviour
 									size = 2;
 								newInstance = getCloud(size, nextSide);
 								value -= size;
-								Vector3 val = new Vector3(v + value, i, size);
+								Vector3 spawnPoint = new Vector3(height + value, i, size);
 								newInstance.transform.parent = myClouds.transform;
-								newInstance.transform.position = BasicGenerator.coordsFromSpawn(val, sideList[sCounter], true, -1);
+								newInstance.transform.position = BasicGenerator.coordsFromSpawn(spawnPoint, sideList[sCounter], true, -1);
 							}
 						}
 					}
 					
-					v = lcldic[i];
+					height = sideDic[i];
 				}
 				else
 				{
@@ -405,13 +405,13 @@ public class IslandGrid : MonoBehaviour
 			else 
 				pick = clouds.neg3[UnityEngine.Random.Range(0, clouds.neg3.Length)];
 		}
-		GameObject nex = (GameObject) Instantiate(pick);
+		GameObject cloud = (GameObject) Instantiate(pick);
 		if(side == AttachSide.xPos || side == AttachSide.xNeg)
 		{
 			// On x sides the cloud is mirrored and stretched to 1.33 in height.
-			nex.transform.localScale = new Vector3(-1,1.33f,1);
+			cloud.transform.localScale = new Vector3(-1,1.33f,1);
 		}
-		return nex;
+		return cloud;
 	}
 	
 	protected void trySpawnCorner(Vector3 spawnPoint, AttachSide side, bool open, BorderClouds myClouds){
@@ -419,9 +419,9 @@ public class IslandGrid : MonoBehaviour
 		Vector3 pos = BasicGenerator.coordsFromSpawn(spawnPoint, side, false);
 		// If a cloud already sits at the exact spot, nothing is added, so shared corners are not
 		// spawned twice.
-		foreach(Transform T in myClouds.transform)
+		foreach(Transform child in myClouds.transform)
 		{
-			if(T.position == pos)
+			if(child.position == pos)
 				return;
 		}
 
@@ -448,9 +448,9 @@ public class IslandGrid : MonoBehaviour
 			else pick = clouds.bottom;
 		}
 		
-		GameObject corn = (GameObject) Instantiate(pick);
-		corn.transform.parent = myClouds.transform;
-		corn.transform.position = pos;
+		GameObject corner = (GameObject) Instantiate(pick);
+		corner.transform.parent = myClouds.transform;
+		corner.transform.position = pos;
 		
 	}
 }
