@@ -34,7 +34,7 @@ public class CombatGenerator : BasicGenerator
 		TowerData archer = Item.GetAll<TowerData>()[0];
 		int track = 2;
 		int currSpace = spaceToCover;
-		int thrt = totalThreat;
+		int threat = totalThreat;
 		int loot = totalLoot;
 		int enemyLimit = 150;
 		int defLimit = 16;
@@ -43,7 +43,7 @@ public class CombatGenerator : BasicGenerator
 			Vector2 prog = Player.lastCompleteMap;
 			loot += (int)prog.x;
 			// Threat grows with progress, e.g. prog (2,3) adds (20+3)*(2+1) = 69.
-			thrt += (int)((prog.x*10+prog.y)*(prog.x+1));
+			threat += (int)((prog.x*10+prog.y)*(prog.x+1));
 			// Space grows the same way but scaled by prog.x, so at prog (0,y) it adds nothing;
 			// prog (2,3) adds 23*2*2 = 92.
 			currSpace += (int)((prog.x*10+prog.y)*prog.x*2);
@@ -91,7 +91,7 @@ public class CombatGenerator : BasicGenerator
 		UnitManager manager = Static.instance != null ? Static.instance.uManager : FindObjectOfType<UnitManager>();
 		// The loop runs until every budget is spent; a branch that never lowers its budget keeps
 		// the loop going.
-		while(spaceLeft>0 || thrt>0 || loot>0)
+		while(spaceLeft>0 || threat>0 || loot>0)
 		{
 			AttachSide side = AttachSide.xNeg;
 			Vector3 spawnPoint = Vector3.zero;
@@ -132,7 +132,7 @@ public class CombatGenerator : BasicGenerator
 				
 				//Every once and a while.. and this should take over size restrictions...
 				//HACK! leaves as if Enemies still remain...
-				if(UnityEngine.Random.Range(1,5)<track && thrt>0)
+				if(UnityEngine.Random.Range(1,5)<track && threat>0)
 				{
 					track = -1;
 					// Size 5 is the only size that spawns a defender camp, and only while threat
@@ -191,13 +191,13 @@ public class CombatGenerator : BasicGenerator
 			if((int)spawnPoint.z==5)
 			{
 				// At most defLimit defenders' room is spent even when threat is higher.
-				int defs = (int)Mathf.Min(defLimit,thrt);
+				int defs = Mathf.Min(defLimit,threat);
 				float used = 0;
-				DamageDealer theHut = (DamageDealer)manager.spawn(50,0);
+				DamageDealer theHut = (DamageDealer)manager.spawn((int)ID.OrcCamp_Combat,0);
 				theHut.team = UnitTeam.Defenders;
 				theHut.transform.parent = isle.transform;
 				theHut.transform.localPosition = new Vector3(2.5f,0,2.5f);
-				// used and thrt both drop by hireRoom, so a camp can overshoot defs by one hire.
+				// used and threat both drop by hireRoom, so a camp can overshoot defs by one hire.
 				while(used<defs)
 				{
 					//Choose defender
@@ -207,50 +207,49 @@ public class CombatGenerator : BasicGenerator
 					//Err, clean?? This code is scuff... actually, why must it be swappable code?
 					if(defender==null || !defender.GetType().IsSubclassOf(typeof(DamageDealer)))
 					{
-						// Setting thrt negative stops every later threat branch when a defender
+						// Setting threat negative stops every later threat branch when a defender
 						// cannot be spawned as a DamageDealer.
-						thrt = -10;
+						threat = -10;
 						break;
 					}
 					((DamageDealer)defender).team = UnitTeam.Defenders;
-					Attacker attack = defender.GetComponent<Attacker>();
-					attack.defendObject = theHut.transform;
-					attack.searchRadius = 7;
+					Attacker attacker = defender.GetComponent<Attacker>();
+					attacker.defendObject = theHut.transform;
+					attacker.searchRadius = 7;
 
 					Vector3 offset = new Vector3(UnityEngine.Random.Range(1.75f,2.25f),0,0);
 					// Defenders are spread over 1.9*PI, not a full turn, so the last one does not
 					// land on the first.
-					attack.transform.position = theHut.transform.position + offset.RotateY(Mathf.PI*1.9f*(used+0.5f*((MeleeData)chose.data).hireRoom)/defs);
+					attacker.transform.position = theHut.transform.position + offset.RotateY(Mathf.PI*1.9f*(used+0.5f*((MeleeData)chose.data).hireRoom)/defs);
 
 					//Oh, also resources.
 					if(chose.ID==4)
 					{
-						attack.resourceType = ResourceType.Stone;
-						attack.amount = 5;
+						attacker.resourceType = ResourceType.Stone;
+						attacker.amount = 5;
 					}
 					else
 					{
-						attack.resourceType = ResourceType.Gold;
+						attacker.resourceType = ResourceType.Gold;
 						if(chose.ID==3)
-							attack.amount = 10;
+							attacker.amount = 10;
 						else
-							attack.amount = 5;
+							attacker.amount = 5;
 					}
 					
 					used += ((MeleeData)chose.data).hireRoom;
-					thrt -= (int)((MeleeData)chose.data).hireRoom;
+					threat -= ((MeleeData)chose.data).hireRoom;
 					
 					//Keep things neat...
 					defender.transform.parent = units.transform;
 				}
 			}//Enemies
-			else if(thrt>0 && spawnPoint.z>2 && UnityEngine.Random.value>0.3f)
+			else if(threat>0 && spawnPoint.z>2 && UnityEngine.Random.value>0.3f)
 			{
-				TowerData data = (archer);
-				DamageDealer defender = (DamageDealer)manager.spawn(data,0);
+				DamageDealer defender = (DamageDealer)manager.spawn(archer,0);
 				defender.team = UnitTeam.Defenders;
 				// Each tower counts as 4 threat.
-				thrt -= 4;
+				threat -= 4;
 
 				defender.transform.parent = isle.transform;
 				defender.transform.localPosition = new Vector3(spawnPoint.z/2.0f,0,spawnPoint.z/2.0f);
@@ -262,15 +261,15 @@ public class CombatGenerator : BasicGenerator
 				List<GenLootData> theEntries = lootData.FindAll(x=>x.building.islandSize==(int)spawnPoint.z);
 				if(theEntries.Count>0)
 				{
-					GenLootData check = theEntries[UnityEngine.Random.Range(0,theEntries.Count)];
-					LootableBuilding defender = (LootableBuilding)manager.spawn(check.building,0);
+					GenLootData lootEntry = theEntries[UnityEngine.Random.Range(0,theEntries.Count)];
+					LootableBuilding defender = (LootableBuilding)manager.spawn(lootEntry.building,0);
 					defender.team = UnitTeam.Defenders;
-					defender.resourceType = check.drop;
+					defender.resourceType = lootEntry.drop;
 					//DUH! Resource type, not Chest #
-					if(check.drop==ResourceType.Gold || check.drop==ResourceType.Wood)
+					if(lootEntry.drop==ResourceType.Gold || lootEntry.drop==ResourceType.Wood)
 						defender.amount = currSpace;
 					else
-						defender.amount = currSpace/(int)check.drop;
+						defender.amount = currSpace/(int)lootEntry.drop;
 
 					loot --;
 					defender.transform.parent = isle.transform;
@@ -284,20 +283,20 @@ public class CombatGenerator : BasicGenerator
 				{
 					// decorData must not be empty, or Random.Range(0,0) returns 0 and indexing
 					// throws.
-					GenDecorData theTile = decorData[UnityEngine.Random.Range(0,decorData.Count)];
-					GameObject dec = (GameObject)GameObject.Instantiate(theTile.prefab[UnityEngine.Random.Range(0,theTile.prefab.Length)]);
+					GenDecorData decorEntry = decorData[UnityEngine.Random.Range(0,decorData.Count)];
+					GameObject dec = (GameObject)GameObject.Instantiate(decorEntry.prefab[UnityEngine.Random.Range(0,decorEntry.prefab.Length)]);
 					dec.transform.parent = isle.transform;
 					Vector3 offsetted = new Vector3(0.5f,0,0.5f);
 					if((int)spawnPoint.z>1)
 					{
 						//Certain sides need more editing than others...
-						if(theTile.side>=0)
+						if(decorEntry.side>=0)
 							offsetted.z += UnityEngine.Random.value*(spawnPoint.z-1);
 						else
 							offsetted.z += UnityEngine.Random.value*(spawnPoint.z-1)/5;//n-n, don't expand east or merge with below stuff
 						// side below 0 spreads along x only, above 0 along z only, and 0 along
 						// both; the narrow axis is cut to a fifth.
-						if(theTile.side<=0)
+						if(decorEntry.side<=0)
 							offsetted.x += UnityEngine.Random.value*(spawnPoint.z-1);
 						else
 							offsetted.x += UnityEngine.Random.value*(spawnPoint.z-1)/5;//n-n, don't expand east or merge with below stuff
@@ -319,9 +318,9 @@ public class CombatGenerator : BasicGenerator
 				validSides.Add(AttachSide.xPos);
 				validSides.Add(AttachSide.zPos);
 
-				List<AttachSide> theOnes = new List<AttachSide>();
+				List<AttachSide> wallSides = new List<AttachSide>();
 				int rand = UnityEngine.Random.Range(0,validSides.Count);
-				theOnes.Add(validSides[rand]);
+				wallSides.Add(validSides[rand]);
 				validSides.RemoveAt(rand);
 
 				//66% "perimeter walls", at most, 33% more junk.
@@ -329,16 +328,16 @@ public class CombatGenerator : BasicGenerator
 				if(UnityEngine.Random.value<0.65f)
 				{
 					rand = UnityEngine.Random.Range(0,validSides.Count);
-					theOnes.Add(validSides[rand]);
+					wallSides.Add(validSides[rand]);
 					validSides.RemoveAt(rand);
 					if(UnityEngine.Random.value<0.15f)
 					{
 						rand = UnityEngine.Random.Range(0,validSides.Count);
-						theOnes.Add(validSides[rand]);
+						wallSides.Add(validSides[rand]);
 						validSides.RemoveAt(rand);
 					}
 				}
-				islands.AddRange(multyWall(spaceMap,lims,theOnes,map.gameObject,false));
+				islands.AddRange(multyWall(spaceMap,lims,wallSides,map.gameObject,false));
 				
 				map.doGrid();
 				
