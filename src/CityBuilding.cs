@@ -234,7 +234,7 @@ public class CityBuilding : UniqueUnit
 
 	protected void ShowScaffold()
 	{
-		var prefabData = Data.GetByID(95) as PrefabData;
+		var prefabData = Data.GetByID((int)ID.Scaffold) as PrefabData;
 		var go = Instantiate(prefabData.prefab) as GameObject;
 		
 		scaffold = go.GetComponent<Scaffold>();
@@ -264,7 +264,7 @@ public class CityBuilding : UniqueUnit
 		// workers.
 		for (int i = 0; i < data.data.size; i++)
 		{
-			var unit = Static.instance.uManager.spawn(109, 0, false, true);
+			var unit = Static.instance.uManager.spawn((int)ID.Worker, 0, false, true);
 			var uc = unit.GetComponent<UnitComponent>();
 
 			if (uc != null)

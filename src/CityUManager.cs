@@ -41,15 +41,15 @@ public class CityUManager : UnitManager {
 				script=entObject.AddComponent<Store>();
 			} else if(entData as MageTowerData){
 				script=entObject.AddComponent<MageTower>();
-			} else if(entData.getID() == 55){
+			} else if(entData.getID() == (int)ID.Portal){
 				script=entObject.AddComponent<Portal>();
-			} else if(entData.getID() == 44){
+			} else if(entData.getID() == (int)ID.HeroCamp){
 				script=entObject.AddComponent<HeroCamp>();
-			} else if(entData.getID() == 52){
+			} else if(entData.getID() == (int)ID.Lab){
 				script=entObject.AddComponent<Lab>();
 			} else if(entData as CityBuildingData != null){
 				script=entObject.AddComponent<CityBuilding>();
-			} else if(entData as CityMeleeData != null || entData.getID() == 109 || entData.getID() == 85 || entData.getID() == 84 ){
+			} else if(entData as CityMeleeData != null || entData.getID() == (int)ID.Worker || entData.getID() == (int)ID.Enchantress || entData.getID() == (int)ID.Champion ){
 				script=entObject.AddComponent<CityMover>();
 			} 
 		}

@@ -23,9 +23,9 @@ public class HeroCamp : CityBuilding
         // The first camp gets hero 84 and any later camp gets hero 85; the count is taken when the
         // profile is created.
         if (PItem.GetAll<PHeroCamp>().Count == 1)
-            pHC.hero.id = 84;
+            pHC.hero.id = (int)ID.Champion;
         else
-            pHC.hero.id = 85;
+            pHC.hero.id = (int)ID.Enchantress;
     }
 
     protected override void OnLoaded()
