@@ -375,7 +375,7 @@ public class CityBuilding : UniqueUnit
 		{
 			// Stops the flash loop first, otherwise it would keep fighting the fade to white.
 			StopAllCoroutines();
-			StartCoroutine(LerpToBlack(1));
+			StartCoroutine(LerpToBrightness(1));
 		}
 	}
 
@@ -392,13 +392,13 @@ public class CityBuilding : UniqueUnit
 		{
 			if (!flashDirection)
 			{
-				yield return StartCoroutine(LerpToBlack(0.5f));
+				yield return StartCoroutine(LerpToBrightness(0.5f));
 				flashDirection = true;
 			}
 
 			if (flashDirection)
 			{
-				yield return StartCoroutine(LerpToBlack(1));
+				yield return StartCoroutine(LerpToBrightness(1));
 				flashDirection = false;
 			}
 
@@ -406,7 +406,7 @@ public class CityBuilding : UniqueUnit
 		}
 	}
 	
-	IEnumerator LerpToBlack(float targetWeight)
+	IEnumerator LerpToBrightness(float targetWeight)
 	{
 		if (spriteRenderers == null || spriteRenderers[0] == null)
 			yield break;
