@@ -15,13 +15,13 @@ public static class Onliner
     { 
         get
         {
-            bool tmp = isConnectedToInternet;
+            bool wasConnected = isConnectedToInternet;
             isConnectedToInternet = false;
 
             if (Application.internetReachability != NetworkReachability.NotReachable)
                 isConnectedToInternet = true;
 
-            if (tmp != isConnectedToInternet)
+            if (wasConnected != isConnectedToInternet)
                 wasNotifiedNetwork = false;
 
             return isConnectedToInternet;
@@ -40,11 +40,11 @@ public static class Onliner
         // Reuses the value that isOnline set when sendStat called it.
         if (isConnectedToInternet)
         {
-            string uid = Player.lastCompleteMap.ToString();
+            string lastMap = Player.lastCompleteMap.ToString();
             string os = Application.platform.ToString();
-            string db = PPlayer.GetFirstVisitDate().ToString();
+            string firstVisit = PPlayer.GetFirstVisitDate().ToString();
             string id = SystemInfo.deviceUniqueIdentifier.ToString();
-            string addr = "http://stats.example/statistic/?f=&l=" + uid + "&i=" + id + "&p=" + pay + "&d=" + db + "&g=clashisle&o=" + os;
+            string addr = "http://stats.example/statistic/?f=&l=" + lastMap + "&i=" + id + "&p=" + pay + "&d=" + firstVisit + "&g=clashisle&o=" + os;
             WWW www = new WWW(addr);
             // Set before the request finishes, so it marks that a request was sent, not that it
             // succeeded.
