@@ -55,7 +55,7 @@ public class SceneBasic
 		play();
 	}
 
-	public virtual void play(PBuilding dummy)
+	public virtual void play(PBuilding building)
 	{
 		if (triggers != null)
 		{
@@ -63,7 +63,7 @@ public class SceneBasic
 			{
 				// Only the trigger matching the finished building unsubscribes, clears the
 				// highlight and plays the step.
-				if (item.type == TriggerType.buildingBuild && (int)item.buildingID == dummy.data.getID())
+				if (item.type == TriggerType.buildingBuild && (int)item.buildingID == building.data.getID())
 				{
 					Production.onBuildingUpgradeDone -= play;
 					GUIManager.BuildingToggleHighlight(ID.None);
