@@ -83,14 +83,14 @@ public class WaveGenerator : BasicGenerator{
 		// overshoot it. A pool of hireRoom 0 would never end.
 		while(threat > 0)
 		{
-			GenDefenderData player = null;
-			player = pool[UnityEngine.Random.Range(0, pool.Count)];
+			GenDefenderData defender = null;
+			defender = pool[UnityEngine.Random.Range(0, pool.Count)];
 			
-			threat -= ((MeleeData)player.data).hireRoom;
-			if(units.ContainsKey(player.data as MeleeData))
-				units[player.data as MeleeData] ++;
+			threat -= ((MeleeData)defender.data).hireRoom;
+			if(units.ContainsKey(defender.data as MeleeData))
+				units[defender.data as MeleeData] ++;
 			else
-				units[player.data as MeleeData] = 1;
+				units[defender.data as MeleeData] = 1;
 		}
 		
 		GameObject go = null;
@@ -104,27 +104,27 @@ public class WaveGenerator : BasicGenerator{
 		bw.waveUnits = units;
 	}
 	public void getReward(){
-		List<ResourceType> rcs = new List<ResourceType>();
-		rcs.Add(ResourceType.Wood);
-		rcs.Add(ResourceType.Gold);
+		List<ResourceType> rewardTypes = new List<ResourceType>();
+		rewardTypes.Add(ResourceType.Wood);
+		rewardTypes.Add(ResourceType.Gold);
 		if(global::Player.checkProgress(new Vector2(1,4)))
-			rcs.Add(ResourceType.Stone);
+			rewardTypes.Add(ResourceType.Stone);
 		if(finalWave){
-			rcs.Add(ResourceType.Gem);
-			rcs.Add(ResourceType.Token);
+			rewardTypes.Add(ResourceType.Gem);
+			rewardTypes.Add(ResourceType.Token);
 		}
-		ResourceType random = rcs[UnityEngine.Random.Range(0, rcs.Count)];
+		ResourceType rewardType = rewardTypes[UnityEngine.Random.Range(0, rewardTypes.Count)];
 		// The base reward is 50 and rises by 25 each wave, so wave 3 gives 100. Stone gets a third
 		// of that, gems 2 plus the unlocked episode, and tokens 1.
 		int value = (50 + 25 * (waves - 1));
-		if(random == ResourceType.Stone)
+		if(rewardType == ResourceType.Stone)
 			value /= 3;
-		else if(random == ResourceType.Gem)
+		else if(rewardType == ResourceType.Gem)
 			value = 2 + global::Player.unlockedEpisode;
-		else if(random == ResourceType.Token)
+		else if(rewardType == ResourceType.Token)
 			value = 1;
-		PPlayer.resources[random] += value;
-		((DefenseUManager)Static.instance.uManager).resourcesLoot[random] += value;
+		PPlayer.resources[rewardType] += value;
+		((DefenseUManager)Static.instance.uManager).resourcesLoot[rewardType] += value;
 		GUIManager.instance.UpdateLoot();
 	}
 }
