@@ -63,15 +63,15 @@ public class BuildingCategory : GUIItem
         // player owns; zero or less hides the badge.
         int amount = 0;
 
-        List<CityBuildingData> cbd = Item.GetAll<CityBuildingData>();
-        List<PBuilding> pb = PItem.GetAll<PBuilding>();
+        List<CityBuildingData> allBuildingData = Item.GetAll<CityBuildingData>();
+        List<PBuilding> ownedBuildings = PItem.GetAll<PBuilding>();
 
-        foreach (var item in cbd)
+        foreach (var item in allBuildingData)
         {
             if (item.category == category)
             {
                 amount += item.amountAvailable;
-                foreach (var builded in pb)
+                foreach (var builded in ownedBuildings)
                 {
                     if (builded.id == item.ID)
                     {
