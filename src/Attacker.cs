@@ -319,9 +319,9 @@ public class Attacker : Mover
 		if (!GameCamera.ScreenContainsPoint(transform.position))
 			return;
 
-		PoolManager.Pools["Combat"].Spawn("Grave", transform.position, Quaternion.identity);
-        PoolManager.Pools["Particles"].Spawn("Grave Dust", transform.position, Quaternion.identity);
-        PoolManager.Pools["Combat"].Spawn("Ghost", transform.position, Quaternion.identity);
+		PoolManager.Pools[Hash.combatPool].Spawn(Hash.gravePrefab, transform.position, Quaternion.identity);
+        PoolManager.Pools[Hash.particlesPool].Spawn(Hash.graveDustPrefab, transform.position, Quaternion.identity);
+        PoolManager.Pools[Hash.combatPool].Spawn(Hash.ghostPrefab, transform.position, Quaternion.identity);
     }
 
     void OnDrawGizmosSelected()

@@ -113,7 +113,7 @@ public class Bullet : SpawnableProp
 
     public static void Spawn(Transform bulletPrefab, Vector3 initialPosition, DamageDealer target, int damage, Unit from = null)
     {
-        Transform bullet = PoolManager.Pools["Projectiles"].Spawn(bulletPrefab, 
+        Transform bullet = PoolManager.Pools[Hash.projectilesPool].Spawn(bulletPrefab, 
             initialPosition + projectileOffset, Hash.isometricRotation);
 
 		Bullet b = bullet.GetComponent<Bullet>();

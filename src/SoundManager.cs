@@ -42,14 +42,14 @@ public class SoundManager : MonoBehaviour {
 	public static void SetSFX(bool enabled) {
 		
 		sfx = enabled;
-		AudioController.SetCategoryVolume("SFX", enabled ? 1 : 0);
+		AudioController.SetCategoryVolume(Hash.sfxCategory, enabled ? 1 : 0);
 	}
 
 	public static void SetMusic(bool enabled) {
 		
 		music = enabled;
 
-		AudioController.SetCategoryVolume("Music", enabled ? 1 : 0);
+		AudioController.SetCategoryVolume(Hash.musicCategory, enabled ? 1 : 0);
 
 		// Turning music on restarts the explore track, so this needs a live SoundManager instance.
 		if(!enabled)
