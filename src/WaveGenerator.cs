@@ -60,11 +60,11 @@ public class WaveGenerator : BasicGenerator{
 		rLim.z = new Vector2(Mathf.Min(vKeys), Mathf.Max(vKeys)+1);
 		rLim.x = new Vector2(Mathf.Min(hKeys), Mathf.Max(hKeys)+1);
 		List<GenDefenderData> pool =
-			Item.GetAll<GenDefenderData>().FindAll(x=>(Static.instance == null || global::Player.checkProgress(x.storyLevel)));
+			Item.GetAll<GenDefenderData>().FindAll(x=>(Static.instance == null || Player.checkProgress(x.storyLevel)));
 		int threat = totalThreat;
 		if(Static.instance != null )
 		{
-			Vector2 lastPlayed = global::Player.lastCompleteMap;
+			Vector2 lastPlayed = Player.lastCompleteMap;
 			// Threat grows with the last finished map. For (2,3), it adds (20+3)*3 = 69.
 			threat += (int)((lastPlayed.x * 10 + lastPlayed.y) * (lastPlayed.x + 1));
 		}
@@ -83,8 +83,7 @@ public class WaveGenerator : BasicGenerator{
 		// overshoot it. A pool of hireRoom 0 would never end.
 		while(threat > 0)
 		{
-			GenDefenderData defender = null;
-			defender = pool[UnityEngine.Random.Range(0, pool.Count)];
+			GenDefenderData defender = pool[UnityEngine.Random.Range(0, pool.Count)];
 			
 			threat -= ((MeleeData)defender.data).hireRoom;
 			if(units.ContainsKey(defender.data as MeleeData))
@@ -107,7 +106,7 @@ public class WaveGenerator : BasicGenerator{
 		List<ResourceType> rewardTypes = new List<ResourceType>();
 		rewardTypes.Add(ResourceType.Wood);
 		rewardTypes.Add(ResourceType.Gold);
-		if(global::Player.checkProgress(new Vector2(1,4)))
+		if(Player.checkProgress(new Vector2(1,4)))
 			rewardTypes.Add(ResourceType.Stone);
 		if(finalWave){
 			rewardTypes.Add(ResourceType.Gem);
@@ -120,7 +119,7 @@ public class WaveGenerator : BasicGenerator{
 		if(rewardType == ResourceType.Stone)
 			value /= 3;
 		else if(rewardType == ResourceType.Gem)
-			value = 2 + global::Player.unlockedEpisode;
+			value = 2 + Player.unlockedEpisode;
 		else if(rewardType == ResourceType.Token)
 			value = 1;
 		PPlayer.resources[rewardType] += value;
