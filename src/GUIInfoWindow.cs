@@ -393,13 +393,13 @@ public class GUIInfoWindow : Window
             CityMeleeData meleeCityData = cityUnitData as CityMeleeData;
             // A unit is busy only when the lab is upgrading this exact unit. Other queued units
             // still show the price panel.
-            isBusy = Production.labs != null
+            isBusy = Production.lab != null
                 && Production.labIsBusy
-                && cityUnitData.ID == (int)Production.labs.queuedUpgrade.Key;
+                && cityUnitData.ID == (int)Production.lab.queuedUpgrade.Key;
             var progressMet = Player.checkProgress(meleeCityData.appear);
             requiermentCompleted = progressMet
-                && Production.labs != null
-                && meleeCityData.levelReq[nextLevel] <= Production.labs.level;
+                && Production.lab != null
+                && meleeCityData.levelReq[nextLevel] <= Production.lab.level;
 
             // showBlockedState means a hint or nothing is shown. The else branch further down is
             // what shows the price or current upgrade.
@@ -882,7 +882,7 @@ public class GUIInfoWindow : Window
         switch (mode)
         {
             case GUIInfoWindowMode.Unit:
-                timeLeft = Production.GetUnitUpgradeTime(Production.labs);
+                timeLeft = Production.GetUnitUpgradeTime(Production.lab);
                 break;
             case GUIInfoWindowMode.Building:
             case GUIInfoWindowMode.Castle:
@@ -971,10 +971,10 @@ public class GUIInfoWindow : Window
         switch (mode)
         {
             case GUIInfoWindowMode.Unit:
-                if (Production.BuildingIsCurrentlyUpgrading(Production.labs))
-                    blockingTime = Production.GetBuildingUpgradeTime(Production.labs);
-                else if ((int)Production.labs.queuedUpgrade.Key != cityUnitData.ID)
-                    blockingTime = Production.GetUnitUpgradeTime(Production.labs);
+                if (Production.BuildingIsCurrentlyUpgrading(Production.lab))
+                    blockingTime = Production.GetBuildingUpgradeTime(Production.lab);
+                else if ((int)Production.lab.queuedUpgrade.Key != cityUnitData.ID)
+                    blockingTime = Production.GetUnitUpgradeTime(Production.lab);
                 break;
             case GUIInfoWindowMode.Building:
             case GUIInfoWindowMode.Castle:
@@ -988,7 +988,7 @@ public class GUIInfoWindow : Window
 
                 if (unit != null)
                     if (unit.id == (int)ID.Lab && Production.labIsBusy)
-                        blockingTime += Production.GetUnitUpgradeTime(Production.labs);
+                        blockingTime += Production.GetUnitUpgradeTime(Production.lab);
                     else if (unit.id == (int)ID.MageTower && Production.mageTowerIsBusy)
                         blockingTime += Production.GetSpellUpgradeTime(Production.mageTower);
 
@@ -1036,8 +1036,8 @@ public class GUIInfoWindow : Window
             case GUIInfoWindowMode.Unit:
                 if (Production.labIsBusy)
                     Production.CompleteUnitUpgrade();
-                if (Production.BuildingIsCurrentlyUpgrading(Production.labs))
-                    Production.CompleteBuildingUpgrade(Production.labs);
+                if (Production.BuildingIsCurrentlyUpgrading(Production.lab))
+                    Production.CompleteBuildingUpgrade(Production.lab);
                 break;
             case GUIInfoWindowMode.Building:
             case GUIInfoWindowMode.Castle:
@@ -1218,7 +1218,7 @@ public class GUIInfoWindow : Window
         switch (mode)
         {
             case GUIInfoWindowMode.Unit:
-                timeLeft = Production.GetUnitUpgradeTime(Production.labs);
+                timeLeft = Production.GetUnitUpgradeTime(Production.lab);
                 break;
             case GUIInfoWindowMode.Building:
             case GUIInfoWindowMode.Castle:

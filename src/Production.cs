@@ -127,7 +127,7 @@ public class Production : MonoBehaviour
 
 	#region Player's buildings
 	public static PMageTower mageTower { get { return First(PItem.GetAll<PMageTower>()); } }
-	public static PLab labs { get { return First(PItem.GetAll<PLab>()); } }
+	public static PLab lab { get { return First(PItem.GetAll<PLab>()); } }
 	public static List<PBarrack> barracks { get { return PItem.GetAll<PBarrack>(); } }
 
 	static T First<T>(List<T> list) where T : class
@@ -158,8 +158,8 @@ public class Production : MonoBehaviour
 		foreach (var b in barracks)
 			if (b.queue.Count > 0 && !tasks.ContainsKey(b))
 				Begin(tasks, b, CityMelee(b.queue[0].id).hireTime);
-		if (labs != null && labs.queuedUpgrade.Key != ID.None && !labIsBusy)
-			Begin(tasks, labs, ResearchMinutes((int)labs.queuedUpgrade.Key));
+		if (lab != null && lab.queuedUpgrade.Key != ID.None && !labIsBusy)
+			Begin(tasks, lab, ResearchMinutes((int)lab.queuedUpgrade.Key));
 		if (mageTower != null && mageTower.queuedUpgrade.Key != ID.None && !mageTowerIsBusy)
 			Begin(tasks, mageTower, ResearchMinutes((int)mageTower.queuedUpgrade.Key));
 
@@ -402,7 +402,7 @@ public class Production : MonoBehaviour
 	#endregion
 
 	#region Research
-	public static bool labIsBusy { get { return labs != null && tasks.ContainsKey(labs); } }
+	public static bool labIsBusy { get { return lab != null && tasks.ContainsKey(lab); } }
 	public static bool mageTowerIsBusy { get { return mageTower != null && tasks.ContainsKey(mageTower); } }
 
 	public static float GetUnitUpgradeTime(PLab lab) { return Left(tasks, lab); }
@@ -421,7 +421,7 @@ public class Production : MonoBehaviour
 	public static void UpdateLabProgress()
 	{
 		if (labIsBusy)
-			FloatingGUI.instance.RefreshProductionProgress(labs);
+			FloatingGUI.instance.RefreshProductionProgress(lab);
 	}
 
 	public static void UpdateMageTowerProgress()
@@ -435,8 +435,8 @@ public class Production : MonoBehaviour
 	/// </summary>
 	public void UpgradeUnit(CityMeleeData unit)
 	{
-		labs.queuedUpgrade = new KeyValuePair<ID, int>((ID)unit.ID, PPlayer.getLevel(unit.ID) + 1);
-		Begin(tasks, labs, ResearchMinutes(unit.ID));
+		lab.queuedUpgrade = new KeyValuePair<ID, int>((ID)unit.ID, PPlayer.getLevel(unit.ID) + 1);
+		Begin(tasks, lab, ResearchMinutes(unit.ID));
 		UpdateLabProgress();
 	}
 
@@ -450,7 +450,7 @@ public class Production : MonoBehaviour
 	public static void CompleteUnitUpgrade()
 	{
 		if (labIsBusy)
-			FinishResearch(labs);
+			FinishResearch(lab);
 	}
 
 	public static void CompleteSpellUpgrade()
