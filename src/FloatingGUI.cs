@@ -324,7 +324,7 @@ public class FloatingGUI : MonoBehaviour
 			{
 				if (cb as Mine)
 				{
-					HideMineNotification((cb as Mine).mines);
+					HideMineNotification((cb as Mine).pMine);
 				}
 				else if (cb as Barrack)
 				{

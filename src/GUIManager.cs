@@ -1477,7 +1477,7 @@ public class GUIManager : MonoBehaviour
 			return;
 		// The particle count follows the amount actually received, so an empty mine spawns
 		// nothing.
-		int amount = Production.ReceiveResources(mine.mines);
+		int amount = Production.ReceiveResources(mine.pMine);
 
 		SpawnResourceParticles(mine.transform.position, amount, mine.type);
 	}

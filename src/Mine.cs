@@ -11,7 +11,7 @@ public class Mine : CityBuilding
 	public ResourceType type;
 
 	[UnityEngine.HideInInspector]
-	public PMine mines;
+	public PMine pMine;
 	
 	public MineData data
 	{
@@ -32,7 +32,7 @@ public class Mine : CityBuilding
 	
 	public void SetMine()
 	{
-		mines = pData;
+		pMine = pData;
 		type = data.resorceType;
 
 		// No duplicate check here, unlike Store, so calling SetMine twice adds the mine twice.

@@ -14,7 +14,7 @@ public class Store : CityBuilding
 	public ResourceType type;
 
 	[UnityEngine.HideInInspector]
-	public PStore stores;
+	public PStore pStore;
 
 	public int goodAmount;
 
@@ -77,7 +77,7 @@ public class Store : CityBuilding
 		if (!goodSprite)
 			return;
 		
-		if (stores == null || stores.level == -1) 
+		if (pStore == null || pStore.level == -1) 
 		{
 			goodAmount = 0;
 		} 
@@ -97,7 +97,7 @@ public class Store : CityBuilding
 	#region Events
 	public void SetStore()
 	{
-		stores = pData;
+		pStore = pData;
 		type = data.resorceType;
 		
 		if (!storeList.Contains(this))
