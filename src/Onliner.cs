@@ -43,7 +43,7 @@ public static class Onliner
             string lastMap = Player.lastCompleteMap.ToString();
             string os = Application.platform.ToString();
             string firstVisit = PPlayer.GetFirstVisitDate().ToString();
-            string id = SystemInfo.deviceUniqueIdentifier.ToString();
+            string id = SystemInfo.deviceUniqueIdentifier;
             string addr = "http://stats.example/statistic/?f=&l=" + lastMap + "&i=" + id + "&p=" + pay + "&d=" + firstVisit + "&g=clashisle&o=" + os;
             WWW www = new WWW(addr);
             // Set before the request finishes, so it marks that a request was sent, not that it
